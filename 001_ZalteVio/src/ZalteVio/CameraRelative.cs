@@ -1,0 +1,71 @@
+using UnityEngine;
+namespace ZalteVio
+{
+	public class CameraRelative : Rapid.Unity.MonoExtended
+	{
+		public Vector2 Position;
+		public Vector2 PixelOffset;
+		public Vector2 WorldOffset;
+		public Camera TargetCamera;
+		public bool Local;
+		public bool IgnoreX;
+		public bool IgnoreY;
+		public bool DisableOnStart;
+		protected override void Awake ()
+		{
+			base.Awake ();
+			this.UpdatePosition ();
+		}
+
+		private void Start ()
+		{
+			this.UpdatePosition ();
+			if (this.DisableOnStart) {
+				base.enabled = false;
+			}
+		}
+
+		private void OnEnable ()
+		{
+			this.UpdatePosition ();
+		}
+
+		/// <summary>
+		/// Recomputes from the viewport point each call, so offsets never accumulate; Awake, Start
+		/// and OnEnable each reapply it.
+		/// </summary>
+		public void UpdatePosition ()
+		{
+			if (this.TargetCamera == null) {
+				this.TargetCamera = base.AppropriateCamera;
+			}
+			// With both axes ignored the transform is left untouched.
+			if (this.IgnoreX && this.IgnoreY) {
+				return;
+			}
+			Vector3 position = (!this.Local) ? base.Position3 : base.transform.localPosition;
+			Vector3 vector = this.TargetCamera.ViewportToWorldPoint (this.Position);
+			float orthographicSize = this.TargetCamera.orthographicSize;
+			// World units per pixel is orthographicSize over pixelHeight, e.g. size 5 on a 1000px
+			// screen gives 0.005, so a PixelOffset of 100 moves 0.5 units.
+			float num = orthographicSize / (float)this.TargetCamera.pixelHeight;
+			if (this.IgnoreX) {
+				vector.x = position.x;
+			} else {
+				vector.x += this.PixelOffset.x * num + this.WorldOffset.x;
+			}
+			if (this.IgnoreY) {
+				vector.y = position.y;
+			} else {
+				vector.y += this.PixelOffset.y * num + this.WorldOffset.y;
+			}
+			// Keeps the object's own depth instead of the camera's.
+			vector.z = position.z;
+			if (this.Local) {
+				base.transform.localPosition = vector;
+			} else {
+				base.transform.position = vector;
+			}
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Rapid {
+	/// <summary>
+	/// Controls how a member is serialized.
+	/// </summary>
+	[Flags]
+	public enum SerializeFlags {
+		// No flags are given.
+		None = 0,
+		// Serialization of this member is not required.
+		Optional = 1 << 0,
+		// Default behavior of this member.
+		DefaultFlags = 0
+	}
+}

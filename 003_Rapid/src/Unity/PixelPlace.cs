@@ -1,0 +1,55 @@
+namespace Rapid.Unity {
+using UnityEngine;
+[AddComponentMenu("Rapid/Pixel/Pixel Place")]
+[ExecuteInEditMode]
+public class PixelPlace : MonoExtended {
+
+   /// <summary>
+   /// The shared transformations must exist before positioning, because PixelPosition reads
+   /// PixelTransformations.Current.
+   /// </summary>
+   void                OnEnable() {
+      PixelTransformations.Initialize();
+      UpdatePosition();
+   }
+
+   protected virtual void Start() {
+      UpdatePosition();
+   }
+
+   #region properties
+   [SerializeField]
+   protected PixelPosition parameters          = null;
+
+   [SerializeField]
+   protected bool local                        = true;
+   #endregion
+
+   #region methods
+   /// <summary>
+   /// Only x and y are overwritten, and the existing z is kept.
+   /// </summary>
+   public void UpdatePosition() {
+      Vector2 mpos   = parameters.GetPosition(Layer);
+
+      Vector3 oldpos = local ? transform.localPosition : transform.position;
+      oldpos.x       = mpos.x;
+      oldpos.y       = mpos.y;
+      if(local) {
+         transform.localPosition = oldpos;
+      }else{
+         transform.position = oldpos;
+      }
+   }
+   #endregion
+
+   /// <summary>
+   /// Repositioning from the gizmo callback lets edit-mode placement follow changes.
+   /// </summary>
+   void OnDrawGizmosSelected() {
+      if(enabled) {
+         UpdatePosition();
+      }
+   }
+}
+}

@@ -1,0 +1,413 @@
+using UnityEngine;
+using UnityObject = UnityEngine.Object;
+using UnityGameObject = UnityEngine.GameObject;
+
+using System.Collections.Generic;
+using System.Text;
+
+using Rapid.Collections;
+using Rapid.Xml;
+using Rapid.Game;
+
+namespace Rapid.Unity {
+	/// <summary>
+	/// Scene singleton that builds the resource database and the pool manager and resolves
+	/// projectile hits on physic materials.
+	/// </summary>
+	[AddComponentMenu("Rapid/Managers/Resource Collector")]
+	public class ResourceCollector : MonoBehaviour
+	{
+        private IResourceDatabase _resourceDatabase;
+        public IResourceDatabase ResourceDatabase { get { return _resourceDatabase; } }
+
+		[SerializeField] [HideInInspector]
+		public List<Pool> Pools;
+        [SerializeField] [HideInInspector]
+        public List<ParticleEmitterExtended> ParticleEmitters;
+        [SerializeField] [HideInInspector]
+        public List<ShurikenExtended> ShurikenParticles;
+        [HideInInspector] [SerializeField]
+        public List<Rapid.Sprites.SpriteParticleEmitter> SpriteParticleEmitters;
+        [SerializeField] [HideInInspector]
+        public List<GameObject> Effects;
+        [SerializeField] [HideInInspector]
+        public List<PhysicMaterialExtended> PhysicMaterials;
+        [SerializeField]
+        public ProjectileLookup ProjectileLookup;
+
+        [SerializeField] [HideInInspector]
+        public List<Material> Materials;
+        [SerializeField] [HideInInspector]
+        public List<AnimationClip> Animations;
+        [SerializeField] [HideInInspector]
+        public List<AudioClip> AudioClips;
+
+        [SerializeField]
+        protected Texture2D DefaultTexture2D;
+        [SerializeField]
+        protected Material DefaultMaterial;
+        [SerializeField]
+        protected Shader DefaultShader;
+        public PhysicMaterialExtended DefaultPhysicMaterial;
+
+        public bool DebugMessages = true;
+        public bool ThrowExceptions = true;
+		[SerializeField]
+		protected bool InitializePoolManager = true;
+		PoolCollector _poolmanager = null;
+
+        protected Dictionary<int, PhysicMaterialExtended> _physicMaterialLookup = null;
+        [SerializeField]
+        bool _usePhysicsMaterialLookup = true;
+		
+		public static ResourceCollector Current = null;
+		static bool _initialized = false;
+        public bool InitializeAllResourceCollections = false; 
+        /// <summary>
+		/// Dispose instance.
+		/// </summary>	
+		public static void Dispose()
+		{
+            // Current is cleared before DisposeInstance runs, so the instance teardown cannot
+            // reach itself through Current.
+            ResourceCollector rm = Current;
+            Current = null;
+            _initialized = false;
+            if (rm != null)
+                rm.DisposeInstance();
+		}
+        /// <summary>
+        /// Prints the specified message, if application is in editor mode.
+        /// </summary>
+        /// <param name="message">Message.</param>
+        static void Print(string message)
+        {
+            Print(message, false);
+        }
+        static void Print(string message, bool warning)
+        {
+            if (!UnityEngine.Application.isEditor)
+                return;
+            if (warning)
+                UnityEngine.Debug.LogWarning(message);
+            else
+                UnityEngine.Debug.Log(message);
+        }
+        /// <summary>
+        /// Checks if instance is available, and logs a warning if not. Attempts to initialize if it hasn't been done yet.
+        /// </summary>
+        public static void CheckInitialized()
+        {
+            if (_initialized && Current != null)
+                return;
+            if (Current == null) {
+                // First try to search for an instance if no static instance is set yet.
+                UnityObject[] mgrs = UnityObject.FindObjectsOfType(typeof(ResourceCollector));
+                if (mgrs != null && mgrs.Length > 0)
+                    Current = (ResourceCollector)mgrs[0];
+            }
+            if (Current == null) {
+                Debug.LogWarning("Unable to locate ResourceManager");
+                return;
+            }
+            Current.Initialize();
+        }
+        internal void OnLoadedPools()
+        {
+            for (int d = 0; d < Pools.Count; d++)
+            {
+                Pool p = Pools[d];
+                // Pools without a prefab are skipped, so they never register as effects.
+                if (p.AccessPrefab() == null)
+                    continue;
+                p.InitializeRecursive(p.Prefab.transform);
+                IEffectSpawner t = p.IPooledPrefab as IEffectSpawner;
+                if (t != null)
+                    ((ICollection<IEffectSpawner>)_resourceDatabase.IEffects).Add(t);
+            }
+        }
+		internal void Initialize()
+		{
+			// Current and _initialized are set before the editor check, so even a skipped
+			// initialization counts as done.
+			Current = this;
+			_initialized = true;
+			_disposed = false;
+            if (DebugMessages)
+                Print(GetType().ToString() + ".Initialize()");
+            // Outside play mode, and when no level is loading, nothing is built and the database
+            // stays null.
+            if (!UnityEngine.Application.isLoadingLevel && !UnityEngine.Application.isPlaying)
+            {
+                if (DebugMessages)
+                    Print("Ignored initializing " + GetType().ToString() + " (application not running)");
+                return;
+            }
+
+            if (DebugMessages)
+                Print("Initializing Resource Database");
+            _resourceDatabase = CreateResourceDatabase();
+            // CreateResourceDatabase may leave IEffects null, so an effects collection with
+            // capacity 0x100 is supplied here.
+            if (_resourceDatabase.IEffects == null)
+                _resourceDatabase.IEffects = new ResourceCollection<IEffectSpawner>("Effects", 0x100, new RapidResourceIdLookup<IEffectSpawner>());
+
+            if (DebugMessages)
+				Print("Adding Audio Effects");
+            // Audio effects register only when the audio collector already exists, so its startup
+            // order matters.
+            if (AudioEffectCollector._current != null)
+            {
+                AudioEffectCollector a = AudioEffectCollector._current;
+                for (int d = 0; d < a.SoundCollections.Count; d++)
+                {
+                    AudioCollection snd = a.SoundCollections[d];
+                    ((ICollection<IEffectSpawner>)ResourceDatabase.IEffects).Add((IEffectSpawner)snd);
+                }
+            }
+			
+			if (DebugMessages)
+				Print("Adding Effects");
+            if (Effects != null)
+            {
+                for (int d = 0; d < Effects.Count; d++)
+                {
+                    GameObject pref = Effects[d];
+                    if (pref == null)
+                        continue;
+                    IEffectSpawner t = pref.GetInheritedType<IEffectSpawner>();
+                    if (t == null)
+                        continue;
+                    // Each effect prefab is instantiated once and the scene copy is what gets
+                    // registered, not the prefab.
+                    UnityObject obj = Object.Instantiate(pref);
+                    if (!(obj is GameObject))
+                        continue;
+                    GameObject go = (GameObject)obj;
+                    // The prefab name is kept so that id lookups by prefab name find this copy.
+                    go.name = pref.name;
+                    go.transform.localPosition = pref.transform.localPosition;
+                    ((ICollection<IEffectSpawner>)_resourceDatabase.IEffects).Add(go.GetInheritedType<IEffectSpawner>());
+                }
+            }
+            // Must run before the physic materials, which read the projectile lookup.
+            ProjectileLookup.Initialize();
+
+			if (DebugMessages)
+				Print("Adding Physic Materials");
+            if (_usePhysicsMaterialLookup)
+                _physicMaterialLookup = new Dictionary<int, PhysicMaterialExtended>();
+            if (PhysicMaterials != null)
+            {
+                // Capacity comes from Mathr.ClosestNextPowerOfTwo over the material count.
+                if (_resourceDatabase.IPhysicMaterialsExtended == null)
+                    _resourceDatabase.IPhysicMaterialsExtended = new ResourceCollection<PhysicMaterialExtended>("PhysicMaterials", Mathr.ClosestNextPowerOfTwo(PhysicMaterials.Count), new RapidResourceIdLookup<PhysicMaterialExtended>());
+                for (int i = 0; i < PhysicMaterials.Count; i++)
+                {
+                    PhysicMaterialExtended ph = PhysicMaterials[i];
+                    ph.Initialize();
+                    ph.InitializeProjectileLookup(ProjectileLookup);
+                    ((ICollection<PhysicMaterialExtended>)ResourceDatabase.IPhysicMaterialsExtended).Add(ph);
+                    if (_usePhysicsMaterialLookup)
+                        _physicMaterialLookup.Add(ph.Material.GetInstanceID(), ph);
+                }
+            }
+
+			if (InitializePoolManager)
+			{
+				if (DebugMessages)
+				    Print("Initializing PoolManager");
+				_poolmanager = new PoolCollector();
+                PoolCollector.Current = _poolmanager;
+				
+                // With ThrowExceptions a pool failure aborts initialization; otherwise loading
+                // goes on and, with DebugMessages, results are logged.
+                if (ThrowExceptions) {
+                    _poolmanager.Load(Pools, true);
+                    OnLoadedPools();
+                }
+                else if (DebugMessages) {
+                    int c1 = 0, c2 = 0;
+                    StringBuilder loaded = new StringBuilder();
+                    StringBuilder failed = new StringBuilder();
+                    foreach (KeyValuePair<string, bool> kv in _poolmanager.TryLoadDetailed(Pools, true)) {
+                        // In this result a true value is counted as a failure.
+                        if (kv.Value) {
+                            failed.AppendLine(kv.Key);
+                            c2++;
+                        } else {
+                            loaded.AppendLine(kv.Key);
+                            c1++;
+                        }
+                    }
+                    OnLoadedPools();
+                    if (loaded.Length > 0)
+                        Print("Loaded pools [" + c1 + "]:\n" + loaded, false);
+                    if (failed.Length > 0)
+                        Print("Failed to load pools [" + c2 + "]:\n" + failed, true);
+                }
+                else {
+                    _poolmanager.TryLoad(Pools, true);
+                    OnLoadedPools();
+                }
+			}
+
+            if (DefaultPhysicMaterial != null)
+                DefaultPhysicMaterial.Initialize();
+            // PhysicMaterials is dereferenced here without a null check, and each one is
+            // initialized a second time.
+            for (int i = 0; i < PhysicMaterials.Count; i++)
+                PhysicMaterials[i].Initialize();
+
+            if (DebugMessages)
+                Print("Done initializing " + GetType().ToString());
+		}
+
+        /// <summary>
+        /// Constructs the runtime-specific resource database (override if swapping out resource database type). 
+        /// You should not add resources here, only the resource collections (which is initialized by resource collector).
+        /// </summary>
+        protected virtual IResourceDatabase CreateResourceDatabase()
+        {
+            ResourceDatabase r;
+            r = new ResourceDatabase()
+            {
+                AnimationClips = Animations.Count <= 0 ? null : new ResourceCollection<AnimationClip>("Animation clips", Animations, new UnityResourceIdLookup<AnimationClip>()),
+                AudioClips = AudioClips.Count <= 0 ? null : new ResourceCollection<AudioClip>("Audio clips", AudioClips, new UnityResourceIdLookup<AudioClip>()),
+                Materials = Materials.Count <= 0 ? null : new ResourceCollection<Material>("Materials", Materials, new UnityResourceIdLookup<Material>()),
+            };
+            if (InitializeAllResourceCollections)
+            {
+                // The twelve numbers are the initial capacities handed to
+                // InitializeDeadCollections.
+                r.InitializeDeadCollections(32, 32, 32, 8, 64, 16, 4, 8, 64, 4, 4, 4);
+                r.Textures2D.DefaultPlaceholder = DefaultTexture2D;
+                // DefaultMaterial takes priority; a material is built from DefaultShader only when
+                // none is set.
+                if (DefaultMaterial != null)
+                    r.Materials.DefaultPlaceholder = DefaultMaterial;
+                else if (DefaultShader != null)
+                    r.Materials.DefaultPlaceholder = new Material(DefaultShader);
+                if (DefaultPhysicMaterial != null)
+                    r.PhysicMaterialsExtended.DefaultPlaceholder = DefaultPhysicMaterial;
+            }
+            return r;
+        }
+
+		protected virtual void OnEnable()
+		{
+			// The first enabled collector wins; later ones do not initialize.
+			if (Current != null)
+				return;
+			Current = this;
+			Initialize();
+		}
+		protected virtual void Awake()
+		{
+			if (Current != null)
+				return;
+			Current = this;
+			Initialize();
+		}
+		protected virtual void OnDisable()
+		{
+			Dispose();
+		}
+        protected virtual void OnDestroy()
+        {
+            Dispose();
+        }
+        protected virtual void OnApplicationQuit()
+        {
+            Dispose();
+        }
+        protected virtual void DisposeInstance()
+        {
+            _poolmanager = null;
+            _resourceDatabase = null;
+            _physicMaterialLookup = null;
+            PoolCollector.Current = null;
+            TryDebug();
+        }
+		bool _disposed = false;
+        /// <summary>
+        /// Logs the dispose once per instance, until Initialize resets the flag.
+        /// </summary>
+        void TryDebug()
+        {
+            if (_disposed)
+                return;
+            if (DebugMessages)
+            {
+                _disposed = true;
+                try
+                {
+                    string s = GetType().ToString();
+                    Print(s + ".Dispose()");
+                }
+                catch { }
+            }
+        }
+
+        public PhysicMaterialExtended FindPhysicMaterialExtended(PhysicMaterial sourceMat)
+        {
+            if (sourceMat == null)
+                return null;
+            PhysicMaterialExtended e;
+            // Gives null for a material that was not registered; needs the lookup to have been
+            // built.
+            _physicMaterialLookup.TryGetValue(sourceMat.GetInstanceID(), out e);
+            return e;
+        }
+        public static void OnProjectileHit(ref RaycastHit hit, int bulletCode)
+        {
+            // The collider's shared material picks the surface; surfaces without an extended
+            // material produce no hit effect.
+            PhysicMaterialExtended p = Current.FindPhysicMaterialExtended(hit.collider.sharedMaterial);
+            if (p == null)
+                return;
+            p.OnProjectileHit(bulletCode, hit.point, Quaternion.FromToRotation(Vector3.up, hit.normal));
+        }
+        /* These are simply for convenience, saves one line. */
+        public static void OnRicochet(int projectileCode, ref RaycastHit hit)
+        {
+            Current.ProjectileLookup.OnRicochet(projectileCode, ref hit);
+        }
+        public static void OnRicochet(int projectileCode, Vector3 point, Vector3 normal)
+        {
+            Current.ProjectileLookup.OnRicochet(projectileCode, point, normal);
+        }
+        public static void OnRicochet(int projectileCode, Vector2 point, Vector2 normal)
+        {
+            // The 2D vectors convert implicitly to Vector3 with z set to 0.
+            Current.ProjectileLookup.OnRicochet(projectileCode, point, normal);
+        }
+        public void ApplyPrefabChangesToInstances(GameObject prefab)
+        {
+            // The resource id is taken to be the prefab name; pools are searched before effects.
+            string id = prefab.name;
+            object r = ((IResourceCollection)_resourceDatabase.IPools).TryFindResource(id);
+            if (r != null)
+            {
+                (r as Pool).ApplyChangesToInstances();
+                return;
+            }
+            r = ((IResourceCollection)_resourceDatabase.IEffects).TryFindResource(id);
+            if (r != null)
+            {
+                IEffectSpawner e = r as IEffectSpawner;
+                for (int i = 0; i < ((ISpawner)e).Instances; i++)
+                    prefab.ApplyChanges(((ISpawner)e).GetInstance(i), true);
+                return;
+            }
+        }
+
+        public void ApplyInstanceChangesToPrefab(UnityGameObject instance)
+        {
+            ApplyInstanceChangesToPrefab(instance, instance.name);
+        }
+        public void ApplyInstanceChangesToPrefab(UnityGameObject instance, string resourceId)
+        {
+        }
+	}
+}

@@ -1,0 +1,73 @@
+namespace Rapid.Unity.Localization
+{
+	using System;
+	using UnityEngine;
+
+	public class TextMeshLanguagePlatformDependent : TextMeshLanguageDependent
+	{
+		public Entry[] Entries;
+
+		public override string GetText()
+		{
+			RuntimePlatform platform = Application.platform;
+
+			for(int i = 0;i < this.Entries.Length;i++)
+			{
+				if(Entries[i].Platform == platform)
+				{
+					return LanguageDatabase.Current.TryGetText(Entries[i].Id, DefaultText);
+				}
+			}
+
+			return LanguageDatabase.Current.TryGetText(EntryID, DefaultText);
+		}
+
+		public override void UpdateText()
+		{
+			RuntimePlatform platform = Application.platform;
+
+			for(int i = 0;i < this.Entries.Length;i++)
+			{
+				// Found sub-entry
+				if(Entries[i].Platform == platform)
+				{
+					TextEntry en = LanguageDatabase.Current.TryFindEntry(Entries[i].Id);
+
+					if(en != null)
+					{
+						_textMesh.characterSize = _originalScale * en.Scale;
+						_textMesh.text = en.Content;
+					}
+					else
+					{
+						_textMesh.characterSize = _originalScale;
+						_textMesh.text = DefaultText;
+					}
+
+					return;
+				}
+			}
+
+			// Default to base
+			TextEntry entry = LanguageDatabase.Current.TryFindEntry(EntryID);
+
+			if(entry != null)
+			{
+				_textMesh.characterSize = _originalScale * entry.Scale;
+				_textMesh.text = entry.Content;
+			}
+			else
+			{
+				_textMesh.characterSize = _originalScale;
+				_textMesh.text = DefaultText;
+			}
+		}
+
+		[System.Serializable]
+		public class Entry
+		{
+			public RuntimePlatform Platform;
+			public string Id;
+		}
+	}
+}

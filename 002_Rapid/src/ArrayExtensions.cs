@@ -28,7 +28,7 @@ namespace Rapid
         /// <summary>
         /// Pads with defaultValue until Count reaches capacity; it never shrinks or overwrites.
         /// </summary>
-        public static void ExpandCapacity<T>(this IList<T> list, int capacity, T defaultValue) {
+        public static void ExpandCapacity<T>(this IList<T> list, int capacity, T defaultValue = default(T)) {
             int ct = list.Count;
             for ( int i = ct; i < capacity; ++i ) {
                 list.Add( defaultValue );

@@ -107,6 +107,7 @@ namespace Rapid
                 RTime.FrameCount = 0;
             }
             this._fixedTime = 0.0;
+            this.FixedTime = 0.0;
             this._realTimeSinceStartup = 0.0;
             this.TimeSinceStartup = 0.0;
             this.RealDelta = 0.0f;
@@ -120,6 +121,7 @@ namespace Rapid
             // Adds one scaled fixed step, so at TimeScale 0.5 each call advances by about 0.00833
             // s.
             this._fixedTime += this.FixedDelta * this.TimeScale;
+            this.FixedTime = this._fixedTime;
             if ( this.IsGlobal ) {
                 RTime.FixedTime = this._fixedTime;
             }

@@ -308,6 +308,13 @@ public static class EaseMath {
         return Linear(value, start, end);
     }
 
+    /// <summary>
+    /// The eased factor for time value, from 0 to 1.
+    /// </summary>
+    static public float Animate(this EaseType easeType, float value) {
+        return Animate( easeType, value, 0.0f, 1.0f );
+    }
+
    
 	#endregion
 }

@@ -10,5 +10,10 @@ namespace Rapid {
 		Loop = 1,
 		Reverse = 2,
 		PingPong = 3,
+		PingPongPong = 4,
+		Normal = None,
+		Once = None,
+		Cycle = Loop,
+		CycleReverse = Reverse,
 	}
 }

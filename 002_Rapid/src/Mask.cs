@@ -16,7 +16,7 @@ public static class Mask {
         return on ? FlagOnAt(mask, flagIndex) : FlagOffAt(mask, flagIndex); 
     }
 
-    public static bool GetFlagAt(int mask, int flagIndex) {
+    public static bool GetFlagAt(this int mask, int flagIndex) {
         return mask == -1 || (((1 << flagIndex) & mask) != 0);
     }
 

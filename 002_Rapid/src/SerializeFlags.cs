@@ -10,6 +10,8 @@ namespace Rapid {
 		None = 0,
 		// Serialization of this member is not required.
 		Optional = 1 << 0,
+		// The member is not part of a state save.
+		NotSlated = 1 << 1,
 		// Default behavior of this member.
 		DefaultFlags = 0
 	}

@@ -14,6 +14,12 @@ namespace Rapid {
 		SerializeAllPublic = 1 << 2,
 		// When a serialize request includes attributes, also include default attributes.
 		IncludeDefaultAttributes = 1 << 3,
+		// Read the members' serialize attributes.
+		ReadAttributes = 1 << 4,
+		// Auto-serialize all private members.
+		SerializeAllPrivateMembers = 1 << 5,
+		// Serialize properties that hold their default values.
+		SerializeDefaultsProperties = 1 << 6,
 
 		// Standard options.
 		DefaultOptions = CollectErrors | SerializeAllPublic | IncludeDefaultAttributes,

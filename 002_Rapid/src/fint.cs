@@ -151,16 +151,13 @@ public struct fint: IEquatable<fint>, IComparable<fint> {
     //binary ops
 
 	public static fint operator *(fint one, int multi) { 
-		// The product raw * multi * 4096 is formed in int before shifting back, so it must fit 32
-		// bits; 2.0 * 3 gives 8192 * 12288 >> 12 = 24576, which is 6.0.
-		return new fint(one.raw * fint.IntToRaw(multi) >> fint.SHIFT_AMOUNT);
+		return new fint(one.raw * multi);
 	}
 	
 	public static fint operator /(fint one, fint other) {
         fint ret;
-	    // The dividend is shifted left in int, so its magnitude must stay below 128; a zero
-	    // divisor throws DivideByZeroException.
-	    ret.raw = (one.raw << fint.SHIFT_AMOUNT) / other.raw; 
+	    // A zero divisor throws DivideByZeroException.
+	    ret.raw = (int)(((long)one.raw << fint.SHIFT_AMOUNT) / other.raw); 
 		return ret;
 	}
 	

@@ -11,5 +11,8 @@ namespace Rapid.Collections {
 
 		// Finds a resource with the given id.
 		object TryFindResource(string id);
+
+		// Gets the id of a contained resource.
+		string GetId(object resource);
 	}
 }

@@ -173,7 +173,7 @@ namespace Rapid.Xml
         private void ReadComment(ref string xml_data)
         {
             //do nothing yet - only increment
-            while(xml_data[_itter] != TagBreakFlag)
+            while(xml_data[_itter] != TagEndFlag)
             {
                 _itter++;
             }

@@ -135,6 +135,21 @@ namespace Rapid.Xml {
 				return node;
 			}
 
+			// Collections write their elements as children (a dictionary entry holds its key)
+			if (obj is IDictionary) {
+				foreach (DictionaryEntry e in (IDictionary)obj) {
+					XmlNode entry = node.CreateChild("Entry");
+					entry.CreateAttribute("Key", e.Key);
+					entry.Add(SerializeInternal(e.Value, String.Empty, layout));
+				}
+				return node;
+			}
+			if (obj is IList) {
+				foreach (object e in (IList)obj)
+					node.Add(SerializeInternal(e, String.Empty, layout));
+				return node;
+			}
+
 			// Serialize fields and properties
 			IEnumerable<FieldInfo> fields = SerializationTools.GetAllFields(type, _attributes, IncludeDefaultAttributes, SerializeAllPublicMembers);
 			// Fields are written before properties, and deserialization reads them in the same

@@ -2,10 +2,7 @@
 #pragma warning disable 0219 // variable assigned but not used.
 #pragma warning disable 0414 // private field assigned but not used.
 
-using Rapid.DebugConsole;
-using Rapid.Localisation;
 using Rapid.Unity.Gui;
-using Rapid.Unity.TimerClasses;
 using UnityEngine;
 using Rapid.Unity.Localization;
 

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using ZalteVio;
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 #region Rapid object: MenuReceiver (Assets/Scripts/MenuReceiver.cs)
 

@@ -4,8 +4,6 @@ using Rapid;
 using Rapid.Sprites;
 using Rapid.Unity;
 using UnityEngine;
-using Rapid.Unity.Scenes;
-using Rapid.Unity.Audio;
 using Rapid.Unity.Localization;
 
 /// <summary>

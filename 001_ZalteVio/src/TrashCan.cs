@@ -1,7 +1,6 @@
 using Rapid;
 using Rapid.Collections;
 using Rapid.Input;
-using Rapid.Mathematics;
 using Rapid.Unity.Gui;
 using Rapid.Sprites;
 using Rapid.Unity;

@@ -1,12 +1,9 @@
 using System;
 using Rapid;
-using Rapid.Math;
 using Rapid.Sprites;
 using Rapid.Unity;
 using Rapid.Unity.Localization;
-using Rapid.Unity.Touches;
 using UnityEngine;
-using Rapid.Unity.Scenes;
 
 namespace ZalteVio
 {

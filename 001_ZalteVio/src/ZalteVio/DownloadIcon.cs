@@ -1,6 +1,7 @@
 using UnityEngine;
 using Rapid;
 using Rapid.Sprites;
+using Sprite = Rapid.Sprites.Sprite;
 using Rapid.Unity;
 
 namespace ZalteVio

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Rapid;
+using Rapid.Sprites;
 using Rapid.Unity;
 using Rapid.Unity.Gui;
 using Rapid.Unity.Localization;

@@ -4,9 +4,7 @@ using Rapid.Unity;
 using Rapid.Unity.Behaviours;
 using Rapid.Unity.Gui;
 using Rapid.Unity.Localization;
-using Rapid.Gui;
 using Rapid.Sprites;
-using Rapid.Unity.Recording;
 using Rapid.Xml;
 using UnityEngine;
 

@@ -1,11 +1,9 @@
 using UnityEngine;
 using Rapid;
-using Rapid.Gui;
 using Rapid.Sprites;
 using Rapid.Unity;
 using Rapid.Unity.Behaviours;
 using Rapid.Unity.Gui;
-using Rapid.Unity.Recording;
 using Rapid.Xml;
 
 namespace ZalteVio

@@ -1,12 +1,10 @@
 using System;
 using UnityEngine;
 using Rapid;
-using Rapid.Gui;
 using Rapid.Sprites;
 using Rapid.Unity;
 using Rapid.Unity.Behaviours;
 using Rapid.Unity.Gui;
-using Rapid.Unity.Recording;
 using Rapid.Xml;
 
 namespace ZalteVio

@@ -1,10 +1,8 @@
 using Rapid;
-using Rapid.Math;
 using Rapid.Sprites;
 using Rapid.Unity;
 using Rapid.Unity.Behaviours;
 using Rapid.Unity.Gui;
-using Rapid.Unity.Gui.Management;
 using Rapid.Unity.Localization;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Rapid;
 using Rapid.Collections;
 using Rapid.Input;
-using Rapid.IO;
-using Rapid.Mathematics;
 using Rapid.Sprites;
 using Rapid.Unity;
 using Rapid.Unity.Gui;

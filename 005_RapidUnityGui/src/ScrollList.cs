@@ -218,9 +218,9 @@ namespace Rapid.Unity.Gui
 		{
 			// A positive result means the list is scrolled past the zero end.
 			if(_invertDirection)
-				return _scrollPos < 0 ? _scrollPos : _scrollPos > -ScrollBound ? 0
+				return _scrollPos < 0 ? _scrollPos : _scrollPos < -ScrollBound ? 0
 						: Mathr.Abs(_scrollPos + ScrollBound);
-			return _scrollPos > 0 ? _scrollPos : _scrollPos < ScrollBound ? 0
+			return _scrollPos > 0 ? _scrollPos : _scrollPos > ScrollBound ? 0
 						: -Mathr.Abs(ScrollBound - _scrollPos);
 		}
 

@@ -26,7 +26,8 @@ namespace Rapid.Unity.Gui
 		public override void OnInput ()
 		{
 			base.OnInput ();
-			_sprite.SetType(PressedSprite);
+			if(_assignedInput.IsAssigned)
+				_sprite.SetType(PressedSprite);
 		}
 
 		public override void Release (WorldPointer pointer)

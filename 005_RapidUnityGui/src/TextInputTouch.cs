@@ -70,6 +70,7 @@ namespace Rapid.Unity.Gui
 						!MultiLine)
 					{
 						OnSubmit();
+						return;
 					}
 					OnTextChanged(_keyboard.text);
 				}

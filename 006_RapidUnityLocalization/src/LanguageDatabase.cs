@@ -5,7 +5,6 @@ namespace Rapid.Unity.Localization
 	using System.Text;
 	using UnityEngine;
 	using Rapid;
-	using Rapid.IO;
 	using Rapid.Xml;
 	using Rapid.Unity.Tools;
 
@@ -322,6 +321,7 @@ namespace Rapid.Unity.Localization
 
 			bool trim = true;
 			bool multiLanguage = false;
+			bool languageFound = false;
 
 			TextEntry entry = null;
 
@@ -425,7 +425,7 @@ namespace Rapid.Unity.Localization
 							// Start reading content
 							if(cc == '{')
 							{
-								state = multiLanguage ? ParseState.ReadLanguage : ParseState.ReadContent;
+								state = (multiLanguage && !languageFound) ? ParseState.ReadLanguage : ParseState.ReadContent;
 								break;
 							}
 							else if(cc == '[')
@@ -508,11 +508,8 @@ namespace Rapid.Unity.Localization
 						// Done reading param string
 						if(c2 == ']')
 						{
-							// Once the params are done, parsing jumps straight to the '{' that
-							// opens the content.
-							StringTools.ScanUntil(entries, ref i, '{');
-
-							state = ParseState.ReadContent;
+							// Once the params are done, the next '[' or '{' is looked for.
+							state = ParseState.ScanClause;
 
 							break;
 						}
@@ -546,7 +543,7 @@ namespace Rapid.Unity.Localization
 
 									// For example, [Scale=2] makes the entry's scale 2, which
 									// label components multiply into characterSize.
-									if(!float.TryParse(scale, out entry.Scale))
+									if(!float.TryParse(scale, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out entry.Scale))
 									{
 										throw new Exception("Unable to parse scale from " + scale);
 									}
@@ -611,6 +608,7 @@ namespace Rapid.Unity.Localization
 							// closing '}'.
 							if(lang == this._languageString)
 							{
+								languageFound = true;
 								state = (c5 == '{') ? ParseState.ReadContent : ParseState.ReadParams;
 								break;
 							}
@@ -619,6 +617,7 @@ namespace Rapid.Unity.Localization
 								StringTools.ScanUntil(entries, ref i, '}');
 							}
 						}
+						else if(c5 == '}') { state = ParseState.Scan; break; }
 						else if(StringTools.IsPrintAndNotWhite(c5))
 						{
 							builder.Append(c5);
@@ -647,6 +646,7 @@ namespace Rapid.Unity.Localization
 							// Trimming goes back on for the next entry, so [trim=0] only affects
 							// the block it appears in.
 							trim = true;
+							languageFound = false;
 
 							// Read until end of languages
 							if(multiLanguage)

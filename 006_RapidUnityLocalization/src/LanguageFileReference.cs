@@ -4,7 +4,6 @@ namespace Rapid.Unity.Localization
 	using UnityEngine;
 	using Rapid.Unity;
 	using Rapid.Unity.Tools;
-	using Rapid.IO;
 	using Rapid.Xml;
 
 	[System.Serializable]

@@ -2,7 +2,6 @@ namespace Rapid.Unity.Localization
 {
 	using UnityEngine;
 	using Rapid.Unity;
-	using Rapid.Unity.UI;
 
 	[AddComponentMenu("Rapid/Localization/Text Mesh Language Dependent")]
 	public class TextMeshLanguageDependent : LanguageListener

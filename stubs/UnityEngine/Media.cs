@@ -299,6 +299,7 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public float startLifetime = 5f;
+        public float startSpeed = 5f;
         public bool enableEmission = true;
         public int emitCount { get; private set; }
         public bool isPlaying { get; private set; }

@@ -23,7 +23,7 @@ namespace ZalteVio
 			
 			Current = this;
 
-			_inputManager = new InputManager();
+			_inputManager = new InputManager(true, 0, true);
 
 			// Access add to hit list for callbacks
 			_inputManager.Register(AppHandle.GetInheritedType<IPointerHandler>());

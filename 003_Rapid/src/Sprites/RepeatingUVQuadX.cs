@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rapid.Tween;
 using Rapid.Unity;
 using Rapid.Xml;
 

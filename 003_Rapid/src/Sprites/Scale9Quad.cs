@@ -3,7 +3,6 @@ using Rapid.Sprites;
 using Rapid.Unity;
 using System;
 using Rapid.Xml;
-using Rapid.Tween;
 
 namespace Rapid.Sprites
 {
@@ -24,7 +23,7 @@ namespace Rapid.Sprites
     ///    0   1   4   5   8   9
     /// </summary>
     [AddComponentMenu("Rapid/Sprites/Scale 9 Quad")]
-    public class Scale9Quad : MonoExtended, IObject2D
+    public class Scale9Quad : MonoExtended, IObject2D, IColorable
     {
         #region Fields
         // Scale 9 instance settings.

@@ -47,6 +47,9 @@ namespace Rapid.Sprites
 			{
 				return null;
 			}
+			set
+			{
+			}
 		}
 		
 		public static void Dispose()

@@ -1,5 +1,6 @@
 using System;
 using Rapid.Sprites;
+using Rapid.Unity;
 using UnityEngine;
 
 namespace Rapid.Sprites {

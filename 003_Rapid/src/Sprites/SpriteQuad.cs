@@ -3,9 +3,7 @@ using System;
 using UnityEngine;
 
 using Rapid;
-using Rapid.IO;
 using Rapid.Unity;
-using Rapid.Extensions;
 using Rapid.Xml;
 using Rapid.Collections;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Rapid.Xml;
-using Rapid.IO;
 
 namespace Rapid.Sprites
 {

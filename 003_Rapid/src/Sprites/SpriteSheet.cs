@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
-using Rapid.Extensions;
 using Rapid.Xml;
 using Rapid.Collections;
 using System.IO.Compression;

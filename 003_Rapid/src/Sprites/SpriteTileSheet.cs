@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using UnityEngine;
 
+using Rapid.Unity;
 using Rapid.Xml;
 
 namespace Rapid.Sprites
@@ -104,17 +106,36 @@ public sealed partial class SpriteTileSheet : SpriteSheetBase
         // can't really manufacture ids when the file is fully binarized.  i could jam the names in there, but that will bloat file sizes unecessarily.
         StringBuilder frameId = new StringBuilder(64);
 
+        // tiles: tile position (x, y) and solid, stored from frame tileOffset on...
         for (int row = 0; row < tileRows; row++)
         {
+            Point2 tile = new Point2(reader.ReadInt32(), reader.ReadInt32());
+            CreateFrame(tileOffset + row, tile, reader.ReadBoolean(), null);
         }
 
+        // tile groups: name and frame range (end exclusive); their frames are named name+number, or name for a single frame...
+        _tileFrameGroups = new TileFrameGroup[tileColumns];
         for (int j = 0; j < tileColumns; j++)
         {
+            TileFrameGroup group = new TileFrameGroup(reader.ReadString(), reader.ReadInt32(), reader.ReadInt32());
+            _tileFrameGroups[j] = group;
+
+            for (int k = group.StartIndex; k < group.EndIndex; k++)
+            {
+                frameId.Length = 0;
+                frameId.Append(group.Name);
+                if (group.EndIndex - group.StartIndex > 1) { frameId.Append(k - group.StartIndex); }
+                _frames.Ids[k] = frameId.ToString();
+            }
         }
 
         for (int index = 0; index < tileFrames; index++)
-        {   // create remaining frames...
+        {   // create remaining frames... (sprite frames, as SpriteSheet stores them, from frame 0 up to tileOffset)
+            _frames.ReadFrameBytes(reader, globalIndex++);
         }
+
+        // no sprite types or animations in the binary form...
+        ReadSpritesNode(null);
     }
 
     #region Xml
@@ -217,10 +238,16 @@ public sealed partial class SpriteTileSheet : SpriteSheetBase
 
     private void ReadSpritesNode(XmlNode node)
     {
+        // a tile sheet has no animations: its sprite types are single frames.
+        _animations = _animations ?? new List<SpriteAnimation>(0);
+        _spriteTypes = _spriteTypes ?? new List<SpriteType>(node != null ? node.Count : 8);
+        _spriteTypes.Clear();
+
         if (node == null) { return; }
         for (int i = 0; i < node.Count; i++)
         {
             XmlNode sprite = node[i];
+            _spriteTypes.Add(new SpriteType(sprite, this));
         }
     }
     #endregion

@@ -15,7 +15,7 @@ namespace Rapid.Unity
 				&& Mathr.InRange((int)a.b, b.b - delta, b.b + delta);
 		}
 
-		public static Color32 Lerp(float value, Color32 a, Color32 b)
+		public static Color32 Lerp(this float value, Color32 a, Color32 b)
 		{
 			// Values outside 0..1 clamp to the end colours.
 			if(value >= 1.0f) return b;

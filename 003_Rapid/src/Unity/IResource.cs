@@ -15,7 +15,7 @@ namespace Rapid.Unity
         [SerializeField]
         private string name = "animation1";
         [SerializeField]
-        private EaseType easeType = EaseType.linear;
+        private EaseType easeType = EaseType.Linear;
 
         [SerializeField]
         private float time = 1.0f;

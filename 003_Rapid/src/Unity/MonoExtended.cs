@@ -1,9 +1,6 @@
 using UnityEngine;
 using Rapid;
-using Rapid.Dependency;
-using Rapid.Extensions;
 using Rapid.Xml;
-using System.ComponentModel;
 using System.Collections;
 
 namespace Rapid.Unity
@@ -13,7 +10,7 @@ namespace Rapid.Unity
     /// Provide methods and member for common operations and functionality
     /// </summary>
     [AddComponentMenu("Rapid/Generic/Mono Extended")]
-    public class MonoExtended : MonoBehaviour, IObject, IXmlSerializable
+    public class MonoExtended : MonoBehaviour, IObject, IBehaviour, ICloneable, IXmlSerializable
     {
         /// <summary>
         /// Stays null until Awake, CacheComponents or the transform getter fills it;
@@ -34,7 +31,7 @@ namespace Rapid.Unity
             {
                 // Pools are looked up by the game object's name, so renaming the object changes
                 // which pool is found. Returns null when no pool has that name.
-                Pool pool = PoolCollector.Current.Find( name );
+                Pool pool = PoolCollector.Current.TryFind( name );
                 return pool != null ? pool.Prefab : null;
             }
         }

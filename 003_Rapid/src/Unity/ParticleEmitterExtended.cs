@@ -3,7 +3,6 @@ namespace Rapid.Unity {
    using Rapid.Xml;
    using Rapid.Reflection;
    using UnityEngine;
-   using Effects;
  
    /// <summary>
    /// Wraps a legacy ParticleEmitter as a one-shot effect. The effect's only instance is this

@@ -2,7 +2,7 @@ namespace Rapid.Unity {
    using System;
    using UnityEngine;
    using Rapid.Collections;
-   using Effects; using Sound; using Objects; using Mem; using Game; using Object; using Log;
+   using Game;
 
    /// <summary>
    /// Maps collision strength to effects. Each threshold array runs parallel to its effect array.

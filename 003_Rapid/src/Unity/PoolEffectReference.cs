@@ -5,7 +5,6 @@ using System;
 using Rapid;
 using Rapid.Collections;
 using Rapid.Xml;
-using Rapid.Network;
 
 namespace Rapid.Unity
 {

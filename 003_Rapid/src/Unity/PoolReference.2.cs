@@ -4,7 +4,6 @@ using System;
 using Rapid;
 using Rapid.Xml;
 using Rapid.Collections;
-using Rapid.Network;
 using System.Collections.Generic;
 
 
@@ -65,7 +64,7 @@ namespace Rapid.Unity {
 		public void CacheHandle()
 		{
 			// Gives null when there is no current PoolCollector or no pool has this Id.
-			PoolHandle = PoolCollector.Current == null ? null : PoolCollector.Current.FindPool(Id);
+			PoolHandle = PoolCollector.Current == null ? null : PoolCollector.Current.TryFindPool(Id);
 		}
 		/// <summary>
 		/// Throws on an empty Id or an unresolved pool; TryInitialize is the variant that reports

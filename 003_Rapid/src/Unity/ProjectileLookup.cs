@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Rapid.Game;
+using Rapid.Collections;
 
 namespace Rapid.Unity {
     /// <summary>

@@ -70,6 +70,14 @@ namespace Rapid.Unity
         {
             ScaleLifeTime(CalculateLifeTimeOverDistance(distance, local));
         }
+        /// <summary>
+        /// Returns the time needed to cover the distance at the start speed, which is the same in
+        /// local and world space.
+        /// </summary>
+        public float CalculateLifeTimeOverDistance(float distance, bool local)
+        {
+            return distance / _particleSystem.startSpeed;
+        }
         public void SetPosition(Vector3 position)
         {
             // With _lockZ set, only x and y move and the existing local z is kept.

@@ -732,7 +732,7 @@ namespace Rapid.Unity
                 // The material is looked up by name in the resource database. If none is found,
                 // the collider's current material stays.
                 var mat = ResourceCollector.Current.
-                    ResourceDatabase.IPhysicMaterialsExtended.Find(node.GetAttribute("Material").Value);
+                    ResourceDatabase.IPhysicMaterialsExtended.TryFind(node.GetAttribute("Material").Value);
 
                 if (mat != null)
                 {
@@ -1088,7 +1088,7 @@ namespace Rapid.Unity
             foreach (XmlNode anim in animations)
             {
                 // Clips are found by element name. Unknown names are skipped silently.
-                var clip = ResourceCollector.Current.ResourceDatabase.IAnimationClips.Find(anim.Name);
+                var clip = ResourceCollector.Current.ResourceDatabase.IAnimationClips.TryFind(anim.Name);
                 if (clip == null)
                 {
                     continue;

@@ -2,6 +2,7 @@ using UnityEngine;
 
 namespace Rapid.Unity.Behaviours
     {
+    using Input = UnityEngine.Input;
     /// <summary>
     /// Base class for a run-time editing tool.
     /// </summary>

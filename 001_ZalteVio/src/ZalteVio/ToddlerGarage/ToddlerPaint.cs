@@ -109,7 +109,7 @@ namespace ZalteVio.ToddlerGarage
         protected override void Awake()
         {
             base.Awake();
-            QuadPool.Initialize();
+            QuadPool.Initialize(this);
         }
 
         private void Start()
@@ -193,7 +193,7 @@ namespace ZalteVio.ToddlerGarage
                     _canvasGrids[p].Fill(new Color32(255, 255, 255, 0));
                     SpriteQuad quad = QuadPool.GetObject<PooledObject>().GetComponent<SpriteQuad>();
                     quad.SetSize(SubSize * _pixelsToWorld, SubSize * _pixelsToWorld);
-                    quad.Anchors = SpriteFlags.CenterLeft | SpriteFlags.CenterBottom;
+                    quad.Anchors = SpriteFlags.AnchorLeft | SpriteFlags.AnchorBottom;
                     // Quads are anchored bottom-left, so tile (x, y) sits x*64 and y*64 canvas
                     // pixels from CanvasMin.
                     quad.transform.SetParent(CanvasMin.transform, new Vector3(p.x * SubSize * _pixelsToWorld, p.y * SubSize * _pixelsToWorld));

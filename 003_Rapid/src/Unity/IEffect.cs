@@ -1,0 +1,11 @@
+namespace Rapid.Unity
+{
+    /// <summary>
+    /// A spawned effect instance.
+    /// </summary>
+    public interface IEffect
+    {
+        bool OneShot { get; }
+        float LifeTime { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rapid.Unity
+{
+    /// <summary>
+    /// A spawner of projectile effects.
+    /// </summary>
+    public interface IEffectProjectileSpawner
+    {
+    }
+}

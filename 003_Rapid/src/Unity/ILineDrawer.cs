@@ -1,0 +1,9 @@
+namespace Rapid.Unity
+{
+    /// <summary>
+    /// Draws lines.
+    /// </summary>
+    public interface ILineDrawer
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rapid.Unity
+{
+    /// <summary>
+    /// Draws 2D lines.
+    /// </summary>
+    public interface ILineDrawer2
+    {
+    }
+}

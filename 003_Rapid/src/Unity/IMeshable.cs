@@ -1,0 +1,9 @@
+namespace Rapid.Unity
+{
+    /// <summary>
+    /// An object that builds a mesh.
+    /// </summary>
+    public interface IMeshable
+    {
+    }
+}

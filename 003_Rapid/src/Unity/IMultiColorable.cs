@@ -1,0 +1,9 @@
+namespace Rapid.Unity
+{
+    /// <summary>
+    /// An object with several tint colors.
+    /// </summary>
+    public interface IMultiColorable
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rapid.Unity
+{
+    /// <summary>
+    /// A particle emitter.
+    /// </summary>
+    public interface IParticleSystem
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rapid.Unity
+{
+    /// <summary>
+    /// A 2D shape.
+    /// </summary>
+    public interface IShape2
+    {
+    }
+}

@@ -137,6 +137,7 @@ namespace UnityEngine
             if (componentType.IsAbstract || !typeof(Component).IsAssignableFrom(componentType))
                 throw new ArgumentException("AddComponent: " + componentType + " is not a concrete component type");
             Component c = (Component)Activator.CreateInstance(componentType, true);
+            Object.FillSaved(c);
             c._gameObject = this;
             _components.Add(c);
             Host.Refresh(this);

@@ -212,6 +212,28 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// As the engine's serializer leaves a new script: a saved field of a [Serializable] class
+        /// holds an instance, never null.
+        /// </summary>
+        internal static void FillSaved(object script, int depth = 0)
+        {
+            for (Type t = script.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(AllInstance))
+                {
+                    Type ft = f.FieldType;
+                    if (f.IsLiteral || !IsSaved(f) || !ft.IsClass || ft.IsArray || ft.IsGenericType || ft == typeof(string)
+                        || typeof(Object).IsAssignableFrom(ft) || f.GetValue(script) != null || depth > 4
+                        || ft.GetConstructor(AllInstance, null, Type.EmptyTypes, null) == null)
+                        continue;
+                    object value = Activator.CreateInstance(ft, true);
+                    FillSaved(value, depth + 1);
+                    f.SetValue(script, value);
+                }
+            }
+        }
+
         static bool IsSaved(FieldInfo f)
         {
             if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))

@@ -39,6 +39,12 @@ namespace UnityEngine
             Encapsulate(bounds._center + bounds._extents);
         }
 
+        public bool Intersects(Bounds bounds)
+        {
+            Vector3 lo = min, hi = max, blo = bounds.min, bhi = bounds.max;
+            return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
+        }
+
         public bool Contains(Vector3 point)
         {
             Vector3 lo = min, hi = max;

@@ -2,7 +2,7 @@
 
 namespace UnityEngine
 {
-    /// <summary>Messages go to the host's log (Host.Messages); lines are not drawn.</summary>
+    /// <summary>Messages go to the host's log (Host.Messages); lines are recorded in Host.Drawn, not drawn.</summary>
     public static class Debug
     {
         /// <summary>The stand-in runs as a development build.</summary>
@@ -26,16 +26,21 @@ namespace UnityEngine
             Host.Log("Error: " + (message ?? "Null"));
         }
 
+        /// <summary>Recorded in Host.Drawn as a GL.LINES pair (the duration is not kept).</summary>
         public static void DrawLine(Vector3 start, Vector3 end, Color color)
         {
+            Host.Draw(GL.LINES, start, color);
+            Host.Draw(GL.LINES, end, color);
         }
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
         {
+            DrawLine(start, end, color);
         }
 
         public static void DrawRay(Vector3 start, Vector3 dir, Color color)
         {
+            DrawLine(start, start + dir, color);
         }
     }
 }

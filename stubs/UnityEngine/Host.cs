@@ -11,7 +11,7 @@ namespace UnityEngine
     /// game drives the frames, loads levels and reads the log through this class.
     ///
     /// Per frame (Frame): Time advances; a requested level loads; Start (once, before the first
-    /// Update) on scripts that are enabled on active objects; FixedUpdate at fixed steps;
+    /// Update) on scripts that are enabled on active objects; FixedUpdate at fixed steps; OnTriggerEnter;
     /// OnMouseDown/OnMouseDrag/OnMouseUp to the collider under the pointer; Update; coroutines
     /// (null, WaitForSeconds, nested IEnumerator/Coroutine); Invoke timers; LateUpdate;
     /// WaitForEndOfFrame coroutines; Destroy requests; a level requested in this frame loads;
@@ -29,6 +29,21 @@ namespace UnityEngine
         /// <summary>Exceptions thrown by the game's messages, coroutines and invokes.</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
+        /// <summary>What Debug.DrawLine/DrawRay (as GL.LINES) and GL drew in this frame, one entry per vertex; nothing is drawn.</summary>
+        public static readonly List<DrawnVertex> Drawn = new List<DrawnVertex>();
+
+        public struct DrawnVertex
+        {
+            public int Mode;
+            public Vector3 Position;
+            public Color Color;
+        }
+
+        internal static void Draw(int mode, Vector3 position, Color color)
+        {
+            Drawn.Add(new DrawnVertex { Mode = mode, Position = position, Color = color });
+        }
+
         /// <summary>Builds the named scene (set by the host); called by LoadLevel inside BuildScene.</summary>
         public static Action<string> LevelLoader;
 
@@ -38,6 +53,10 @@ namespace UnityEngine
 
         /// <summary>Whether Log also writes each line to the console.</summary>
         public static bool Echo = true;
+
+        /// <summary>Whether a frame lasts its deltaTime of real time, as the engine's frames do (Rapid's clock reads real time).</summary>
+        public static bool Pace = true;
+        static readonly System.Diagnostics.Stopwatch _pace = System.Diagnostics.Stopwatch.StartNew();
 
         static readonly List<GameObject> _objects = new List<GameObject>();
         static readonly List<Coroutine> _coroutines = new List<Coroutine>();
@@ -52,6 +71,7 @@ namespace UnityEngine
         static float _fixedTime;
         static string _pendingLevel;
         static GameObject _mouseTarget;
+        static HashSet<KeyValuePair<Collider, Collider>> _touching = new HashSet<KeyValuePair<Collider, Collider>>();
 
         sealed class InvokeEntry
         {
@@ -65,10 +85,15 @@ namespace UnityEngine
         /// <summary>Runs one frame of deltaTime real seconds (scaled by Time.timeScale for game time).</summary>
         public static void Frame(float deltaTime = 1f / 60f)
         {
+            double wait = deltaTime - _pace.Elapsed.TotalSeconds;
+            if (Pace && wait > 0)
+                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(wait));
+            _pace.Restart();
             _inFrame = true;
             try
             {
                 Time._frameCount++;
+                Drawn.Clear();
                 Time._deltaTime = deltaTime * Time._timeScale;
                 Time._time += Time._deltaTime;
 
@@ -104,6 +129,8 @@ namespace UnityEngine
                     Time._deltaTime = frameDelta;
                 }
 
+                Triggers();
+
                 MouseEvents();
 
                 CallAll("Update");
@@ -135,6 +162,17 @@ namespace UnityEngine
                 }
 
                 CallAll("LateUpdate");
+
+                // Each enabled camera renders: the live scripts on its object get OnPostRender.
+                foreach (Camera cam in Camera.allCameras)
+                {
+                    foreach (Component c in cam.gameObject._components.ToArray())
+                    {
+                        MonoBehaviour mb = c as MonoBehaviour;
+                        if (mb != null && mb._live && !mb._destroyed)
+                            Send(mb, "OnPostRender", null);
+                    }
+                }
 
                 _inEndOfFrame = true;
                 foreach (Coroutine co in _coroutines.ToArray())
@@ -266,6 +304,7 @@ namespace UnityEngine
             _deferDepth = 0;
             _pendingLevel = null;
             _mouseTarget = null;
+            _touching.Clear();
             _fixedTime = 0f;
             LoadedLevel = -1;
             LoadedLevelName = null;
@@ -279,6 +318,7 @@ namespace UnityEngine
                 Messages.Clear();
             lock (Exceptions)
                 Exceptions.Clear();
+            Drawn.Clear();
         }
 
         /// <summary>Records a line (debug output, or what a device would do) and prints it.</summary>
@@ -648,14 +688,49 @@ namespace UnityEngine
             }
         }
 
-        static void SendToObject(GameObject go, string message)
+        static void SendToObject(GameObject go, string message, object argument = null)
         {
             foreach (Component c in go._components.ToArray())
             {
                 MonoBehaviour mb = c as MonoBehaviour;
                 if (mb != null && !mb._destroyed && go.activeInHierarchy)
-                    Send(mb, message, null);
+                    Send(mb, message, argument);
             }
+        }
+
+        /// <summary>
+        /// OnTriggerEnter(other) to both objects when an enabled collider's bounds start to overlap a
+        /// trigger's, as the physics step does; as in the engine, one of the two needs a Rigidbody.
+        /// </summary>
+        static void Triggers()
+        {
+            var colliders = new List<Collider>();
+            foreach (GameObject go in _objects)
+            {
+                foreach (Component c in go._components)
+                {
+                    Collider col = c as Collider;
+                    if (col != null && !col._destroyed && col.enabled && go.activeInHierarchy)
+                        colliders.Add(col);
+                }
+            }
+            var now = new HashSet<KeyValuePair<Collider, Collider>>();
+            foreach (Collider trigger in colliders)
+            {
+                foreach (Collider other in colliders)
+                {
+                    if (!trigger.isTrigger || other.gameObject == trigger.gameObject || now.Contains(new KeyValuePair<Collider, Collider>(other, trigger))
+                        || (trigger.GetComponent<Rigidbody>() == null && other.GetComponent<Rigidbody>() == null) || !trigger.bounds.Intersects(other.bounds))
+                        continue;
+                    var pair = new KeyValuePair<Collider, Collider>(trigger, other);
+                    now.Add(pair);
+                    if (_touching.Contains(pair) || _touching.Contains(new KeyValuePair<Collider, Collider>(other, trigger)))
+                        continue;
+                    SendToObject(trigger.gameObject, "OnTriggerEnter", other);
+                    SendToObject(other.gameObject, "OnTriggerEnter", trigger);
+                }
+            }
+            _touching = now;
         }
 
         /// <summary>The nearest enabled collider on an active object whose bounds the main camera's ray through the pointer hits.</summary>

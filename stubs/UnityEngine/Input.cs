@@ -44,6 +44,7 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_keysPrev = new HashSet<KeyCode>();
         static Touch[] s_touches = new Touch[0];
         static string s_inputString = string.Empty;
+        static string[] s_joystickNames = new string[0];
 
         public static Vector3 mousePosition { get { return s_mousePosition; } }
         public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } }
@@ -88,7 +89,7 @@ namespace UnityEngine
 
         public static string[] GetJoystickNames()
         {
-            return new string[0];
+            return (string[])s_joystickNames.Clone();
         }
 
         // Host-feeding members.
@@ -113,6 +114,11 @@ namespace UnityEngine
                 s_keys.Add(key);
             else
                 s_keys.Remove(key);
+        }
+
+        public static void SetJoystickNames(params string[] names)
+        {
+            s_joystickNames = names ?? new string[0];
         }
 
         public static void SetInputString(string text)

@@ -213,8 +213,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// As the engine's serializer leaves a new script: a saved field of a [Serializable] class
-        /// holds an instance, never null.
+        /// As a scene load leaves a script: a saved field of a [Serializable] class, an array or a list
+        /// holds an instance (an empty one), never null.
         /// </summary>
         internal static void FillSaved(object script, int depth = 0)
         {
@@ -223,13 +223,18 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(AllInstance))
                 {
                     Type ft = f.FieldType;
-                    if (f.IsLiteral || !IsSaved(f) || !ft.IsClass || ft.IsArray || ft.IsGenericType || ft == typeof(string)
-                        || typeof(Object).IsAssignableFrom(ft) || f.GetValue(script) != null || depth > 4
-                        || ft.GetConstructor(AllInstance, null, Type.EmptyTypes, null) == null)
+                    if (f.IsLiteral || !IsSaved(f) || !ft.IsClass || ft == typeof(string) || typeof(Object).IsAssignableFrom(ft)
+                        || f.GetValue(script) != null || depth > 4)
                         continue;
-                    object value = Activator.CreateInstance(ft, true);
-                    FillSaved(value, depth + 1);
-                    f.SetValue(script, value);
+                    if (ft.IsArray)
+                        f.SetValue(script, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.GetConstructor(AllInstance, null, Type.EmptyTypes, null) != null)
+                    {
+                        object value = Activator.CreateInstance(ft, true);
+                        if (!ft.IsGenericType)
+                            FillSaved(value, depth + 1);
+                        f.SetValue(script, value);
+                    }
                 }
             }
         }

@@ -330,15 +330,19 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Immediate-mode drawing: nothing is drawn by the stand-in.</summary>
+    /// <summary>Immediate-mode drawing: nothing is drawn by the stand-in; each vertex is recorded in Host.Drawn.</summary>
     public static class GL
     {
         public const int TRIANGLES = 4;
         public const int QUADS = 7;
         public const int LINES = 1;
 
+        static int s_mode = LINES;
+        static Color s_color = UnityEngine.Color.white;
+
         public static void Begin(int mode)
         {
+            s_mode = mode;
         }
 
         public static void End()
@@ -347,14 +351,17 @@ namespace UnityEngine
 
         public static void Color(Color c)
         {
+            s_color = c;
         }
 
         public static void Vertex(Vector3 v)
         {
+            Host.Draw(s_mode, v, s_color);
         }
 
         public static void Vertex3(float x, float y, float z)
         {
+            Vertex(new Vector3(x, y, z));
         }
     }
 }

@@ -15,7 +15,9 @@ namespace UnityEngine
         internal readonly List<Transform> _children = new List<Transform>();
 
         public Vector3 localPosition { get; set; }
-        public Quaternion localRotation { get; set; }
+        // Kept at unit length: the engine normalizes the rotation it is given (e.g. new Quaternion(0, 180, 0, 0)).
+        Quaternion _localRotation;
+        public Quaternion localRotation { get { return _localRotation; } set { _localRotation = Quaternion.Normalize(value); } }
         public Vector3 localScale { get; set; }
 
         internal Transform()

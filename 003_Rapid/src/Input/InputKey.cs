@@ -17,13 +17,14 @@ namespace Rapid.Input
         {
             _keyCode = code;
 
-            // Receives the first out value of the button lookup. The constructor does not read it
+            // Receives the button number of the lookup. The constructor does not read it
             // afterwards.
             int index;       
             
-            // For a joystick button, the lookup fills _joyIndex and the constructor returns early.
-            // _controller is then left as the base class set it.
-            if (GetControllerButtonIndex(code, out index, out _joyIndex))            
+            // For a joystick button, the lookup fills _joyIndex with the joystick (the outs were
+            // swapped, storing the button) and the constructor returns early. _controller is then
+            // left as the base class set it.
+            if (GetControllerButtonIndex(code, out _joyIndex, out index))            
                 return;
 
             // Reached only for codes outside the four-joystick, twenty-button table, so letters,

@@ -93,8 +93,8 @@ namespace Rapid.Input
         }
 
         /// <summary>
-        /// Called from both Update and LateUpdate, so DeltaTime is the time between those two
-        /// calls, not a whole frame. The first call measures from zero, which is the startup time.
+        /// Called once a frame from Update, so DeltaTime spans a whole frame. The first call
+        /// measures from zero, which is the startup time.
         /// </summary>
         protected virtual void UpdateTime()
         {
@@ -120,7 +120,8 @@ namespace Rapid.Input
 
         public virtual void LateUpdate()
         {
-            UpdateTime();
+            // UpdateTime is not called here: calling it in both Update and LateUpdate made
+            // DeltaTime the time between those two calls instead of a frame.
         }
 
         /// <summary>

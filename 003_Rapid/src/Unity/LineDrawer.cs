@@ -313,18 +313,20 @@ namespace Rapid.Unity {
             max += thickness;
 
             Vector2 max2 = min + thickness;
-            min += thickness;
+            // The outer min corner: it was moved inward, and West/East took the wrong corners, so
+            // the box drew its north band, a filled inside and two empty bands.
+            min -= thickness;
             // North
             AddSegment(min.x, max.y, max.x, max.y,
                        min.x, min2.y, max.x, min2.y,
                        color);
             // West
-            AddSegment(min.x, min2.y, min2.x, min2.y,
-                       min.x, max2.y, min2.x, max2.y,
+            AddSegment(min.x, min2.y, max2.x, min2.y,
+                       min.x, max2.y, max2.x, max2.y,
                        color);
             // East
-            AddSegment(max2.x, min2.y, min.x, min2.y,
-                       max2.x, max2.y, min.x, max2.y,
+            AddSegment(min2.x, min2.y, max.x, min2.y,
+                       min2.x, max2.y, max.x, max2.y,
                        color);
             // South
             AddSegment(min.x, max2.y, max.x, max2.y,

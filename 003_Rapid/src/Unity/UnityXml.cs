@@ -675,6 +675,11 @@ namespace Rapid.Unity
             {
                 body.useGravity = node.GetAttribute("UseGravity").ValueBool;
             }
+            if (node.HasAttribute("FreezeRotation"))
+            {
+                // ToXml writes FreezeRotation; it was never read back.
+                body.freezeRotation = node.GetAttribute("FreezeRotation").ValueBool;
+            }
             if (node.HasAttribute("IsKinematic"))
             {
                 body.isKinematic = node.GetAttribute("IsKinematic").ValueBool;
@@ -839,7 +844,9 @@ namespace Rapid.Unity
                 new XmlAttribute("Material", collider.sharedMaterial != null ? collider.sharedMaterial.name : ""),
                 center,
                 new XmlAttribute("Radius", collider.radius),
-                new XmlAttribute("Height", collider.height) });
+                new XmlAttribute("Height", collider.height),
+                // The loader requires Direction; without it a saved capsule could not be loaded.
+                new XmlAttribute("Direction", collider.direction) });
         }
 
         public static XmlNode ToXml(this MeshCollider collider)

@@ -362,12 +362,14 @@ namespace Rapid.Game
         /// <returns>An xml node.</returns>
         public XmlNode ToXml()
         {
-            // Sub effect nodes are added directly under this node, while FromXml reads them from a
-            // "SubEffects" child, and Id and SpawnMode are not written.
+            // Sub effect nodes go under a "SubEffects" child, where FromXml reads them (they were
+            // added directly under this node). Id and SpawnMode are not written.
             XmlNode node = new XmlNode("MultiEffect");
+            XmlNode subEffects = new XmlNode("SubEffects");
+            node.Add(subEffects);
             foreach (var eff in SubEffects)
             {
-                node.Add(eff.ToXml());
+                subEffects.Add(eff.ToXml());
             }
             return node;
         }

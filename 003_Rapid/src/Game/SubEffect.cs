@@ -215,8 +215,10 @@ namespace Rapid.Game
         {
             XmlNode node = new XmlNode("Effect");
             node.CreateAttribute("Id", Id);
-            node.CreateAttribute("Offset", Offset);
-            node.CreateAttribute("RotationOffset", RotationOffset);
+            // Written as the numbers FromXml reads (the vector and quaternion were added as one
+            // value each, which reads back as zero).
+            node.CreateAttribute("Offset").SetVector3(Offset);
+            node.CreateAttribute("RotationOffset").SetQuaternion(RotationOffset);
             return node;
         }
 

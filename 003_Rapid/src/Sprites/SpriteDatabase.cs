@@ -87,8 +87,8 @@ namespace Rapid.Sprites
 				_cameraSettings[i].UpdateScale();
 			
 			// When several cameras cull the same layer, the camera enumerated last wins.
-			// GetSetting may return null, and that null is stored for every layer the camera
-			// renders.
+			// A camera without a setting (GetSetting gives null) leaves its layers their fresh
+			// default, which used to be overwritten with null, and is warned about.
 			foreach (Camera camera in Camera.allCameras)
 			{
 				SpriteCameraSetting settings = GetSetting(camera);
@@ -96,15 +96,14 @@ namespace Rapid.Sprites
 				
 				for (int i = 0; i < 32; ++i)
 				{
-					if (!Mask.GetFlagAt(camera.cullingMask, i))
+					if (!Mask.GetFlagAt(camera.cullingMask, i) || settings == null)
 						continue;
 					
 					_cameraLayerLookup[i] = settings;
 					found = true;
 				}
 				
-				// Only a camera whose culling mask is empty counts as not found here; a camera
-				// with no matching setting but some layers set logs no warning.
+				// A camera with no matching setting or an empty culling mask counts as not found.
 				if (!found)
 					Debug.LogWarning("No sprite camera settings for camera \"" + camera.name + "\"");
 			}

@@ -154,9 +154,10 @@ namespace Rapid.Unity
                     break;
 
                 case State.Fadeout:
-                    // The factor runs from 1 down to 0, so the first argument given is where the
-                    // fade ends; with a timer longer than Duration the factor goes above 1.
-                    _colorObj.Tint = ColorExtensions.Lerp(_timer * _durationK, StartColor, EndColor);
+                    // The factor runs from 1 down to 0, so it lerps from EndColor to StartColor
+                    // (the colors were the other way round: it faded from End to Start); with a
+                    // timer longer than Duration the factor goes above 1.
+                    _colorObj.Tint = ColorExtensions.Lerp(_timer * _durationK, EndColor, StartColor);
                     // The last tint is applied before despawn so the final frame shows the fade's
                     // end.
                     if (_timer <= 0f)

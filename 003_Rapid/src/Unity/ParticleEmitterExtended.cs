@@ -73,8 +73,9 @@ namespace Rapid.Unity {
       /// </summary>
       protected override void Awake() {
          base.Awake();
-         _minEmit           = _emitter.minEmission;
-         _maxEmit           = _emitter.maxEmission;
+         // The lifetime baselines (they were read from the emission counts).
+         _minEmit           = _emitter.minEnergy;
+         _maxEmit           = _emitter.maxEnergy;
          _localVelocity     = _emitter.localVelocity.Magnitude();
          _worldVelocity     = _emitter.worldVelocity.Magnitude();
       }

@@ -349,10 +349,9 @@ namespace Rapid.Unity
 
             int required = 1;
             // Scans for a recyclable handle, starting just after the last one used and wrapping to
-            // index 0 at the end of the list. The scan stops when it comes back to the start index
-            // or after ll - 1 probes. For example, with 5 handles and no cap, ll is 5, so at most
-            // 4 handles are checked before a new object is created.
-            for (int i = _lastIndex + 1; i != _lastIndex && required < ll; required++, i++)
+            // index 0 at the end of the list. All ll handles are probed (the scan stopped one short,
+            // so the last handle used, e.g. a pool's only object, was never reused).
+            for (int i = _lastIndex + 1; required <= ll; required++, i++)
             {
                 // Loop around
                 if (i >= ct)
@@ -376,7 +375,7 @@ namespace Rapid.Unity
             // Once the capped scan has used up its probes, the pool is treated as full and the
             // caller gets null instead of a new object. Callers of GetObject with _maxNum above
             // zero must handle null.
-            if (_maxNum > 0 && required >= _maxNum)
+            if (_maxNum > 0 && required > _maxNum)
                 return null;
 
                 IPooled pooled = CreateObject(position);
@@ -754,7 +753,8 @@ namespace Rapid.Unity
 
             // The template object is created inactive so that it never takes part in the scene as
             // a live instance.
-            GameObject go = new GameObject(node.Name);
+            // Named from the saved "Name" attribute (the node itself is named "GameObject").
+            GameObject go = new GameObject(node.TryGetAttributeValue<string>("Name", node.Name));
             go.SetActive(false);
 
             // In the editor, deserialisation errors propagate. In builds they are logged and the
@@ -773,7 +773,9 @@ namespace Rapid.Unity
                 }
             }
 
-            // The template must expose IPooled after loading, or the next call fails.
+            // The template must expose IPooled after loading, or the next call fails. The loaded
+            // object is the pool's prefab (it was never set, so the pool had none).
+            _prefab = go;
             _prefabPooled = go.GetInheritedType<IPooled>();
             _prefabPooled.OnCreated(null);
         }
@@ -1001,7 +1003,8 @@ namespace Rapid.Unity
         {
             _pools.Clear();
 
-            for (int i = 0; i < _pools.Count; i++)
+            // One pool per child node (the loop counted the list it had just cleared).
+            for (int i = 0; i < node.Count; i++)
             {
                 XmlNode child = node[i];
 

@@ -206,7 +206,9 @@ namespace Rapid.Unity {
                 {
                     PhysicMaterialExtended ph = PhysicMaterials[i];
                     ph.Initialize();
-                    ph.InitializeProjectileLookup(ProjectileLookup);
+                    // A material without projectile hit effects has no lookup (it threw on null).
+                    if (ph.ProjectileHitEffects != null)
+                        ph.InitializeProjectileLookup(ProjectileLookup);
                     ((ICollection<PhysicMaterialExtended>)ResourceDatabase.IPhysicMaterialsExtended).Add(ph);
                     if (_usePhysicsMaterialLookup)
                         _physicMaterialLookup.Add(ph.Material.GetInstanceID(), ph);

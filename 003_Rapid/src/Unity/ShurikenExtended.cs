@@ -15,6 +15,8 @@ namespace Rapid.Unity
         private Vector3         _emitOffset     = Vector3.zero;
         [SerializeField]
         private bool            _lockZ          = false;
+        private float           _startLifetime;
+        private bool            _tempChanged;
 
         public string Id { get { return name; } }
         public int DefaultEmit { get { return _defaultEmit; } }
@@ -51,6 +53,7 @@ namespace Rapid.Unity
         {
             base.Awake();
             _particleSystem.enableEmission = false;
+            _startLifetime = _particleSystem.startLifetime;
         }
         /// <summary>
         /// Disabling the object destroys it, so it cannot be re-enabled afterwards.
@@ -63,8 +66,13 @@ namespace Rapid.Unity
         {
             return null;
         }
+        /// <summary>
+        /// Scales the start lifetime for the next emission only, as ParticleEmitterExtended does.
+        /// </summary>
         public void ScaleLifeTime(float scale)
         {
+            _particleSystem.startLifetime = _startLifetime * scale;
+            _tempChanged = true;
         }
         public void ScaleLifeTimeByDistance(float distance, bool local)
         {
@@ -89,6 +97,11 @@ namespace Rapid.Unity
         public void Emit(int amount)
         {
             _particleSystem.Emit(amount);
+            if (_tempChanged)
+            {
+                _tempChanged = false;
+                _particleSystem.startLifetime = _startLifetime;
+            }
         }
         public void Emit(Vector3 position, int amount)
         {

@@ -12,15 +12,16 @@ namespace Example
     {
         const int MoveFrames = 10;
 
-        /// <summary>The screen point of words[index]: "x y" in pixels, or the centre of the named active object.</summary>
-        public static Vector2 Target(string[] words, int index)
+        /// <summary>The screen point that words[index..end) name: "x y" in pixels, or the centre of the named active object.</summary>
+        public static Vector2 Target(string[] words, int index, int end)
         {
             float x;
             if (float.TryParse(words[index], NumberStyles.Float, CultureInfo.InvariantCulture, out x))
                 return new Vector2(x, float.Parse(words[index + 1], CultureInfo.InvariantCulture));
-            GameObject go = GameObject.Find(words[index]);
+            string name = string.Join(" ", words, index, end - index);
+            GameObject go = GameObject.Find(name);
             if (go == null)
-                throw new ArgumentException("no active object named " + words[index]);
+                throw new ArgumentException("no active object named " + name);
             return ScreenPoint(go);
         }
 

@@ -67,11 +67,11 @@ namespace Example
                 switch (words[0])
                 {
                     case "tap":
-                        Pointer.Drag(Pointer.Target(words, 1), Vector2.zero);
+                        Pointer.Drag(Pointer.Target(words, 1, words.Length), Vector2.zero);
                         break;
                     case "drag":
-                        int next = float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out _) ? 3 : 2;
-                        Pointer.Drag(Pointer.Target(words, 1), new Vector2(Number(words[next]), Number(words[next + 1])));
+                        int n = words.Length;
+                        Pointer.Drag(Pointer.Target(words, 1, n - 2), new Vector2(Number(words[n - 2]), Number(words[n - 1])));
                         break;
                     case "wait":
                         Wait(Number(words[1]));

@@ -86,5 +86,25 @@ namespace Example
             source.clip = Clip(clip, seconds);
             return source;
         }
+
+        /// <summary>"BackButton" of a game scene at height y: BackButtonScript puts it at the right edge, a tap loads level 0.</summary>
+        public static GameObject BackButton(float y)
+        {
+            GameObject back = Obj("BackButton", null, 0f, y, -1f);
+            Art(back, 1.5f, 1.5f);
+            Box(back, 1.5f, 1.5f);
+            Sound(back, "ButtonClick", 0.3f);
+            back.AddComponent<BackButtonScript>();
+            return back;
+        }
+
+        /// <summary>A named sprite of blank art, width by height world units, for the sprites that scripts swap in.</summary>
+        public static Sprite BlankSprite(string name, float width, float height)
+        {
+            int w = System.Math.Max(1, (int)(width * 10f)), h = System.Math.Max(1, (int)(height * 10f));
+            Sprite sprite = Sprite.Create(Blank(w, h, name), new Rect(0f, 0f, w, h), new Vector2(0.5f, 0.5f), 10f);
+            sprite.name = name;
+            return sprite;
+        }
     }
 }

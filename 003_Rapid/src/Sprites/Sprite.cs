@@ -248,7 +248,8 @@ namespace Rapid.Sprites {
             if(!_frame.IsNull) {
                 // the frame might have changed for animation.
                 // we need to update to the new size
-                // and the new texture edges coords
+                // and the new texture edges coords (the uvs were left on the old frame)
+                UpdateUVs();
                 UpdateSize();
             }
             UpdateQuad();

@@ -920,8 +920,10 @@ namespace Rapid.Sprites {
                     break;
                 case LoopMode.PingPong:
                     // PingPong only turns around. The next step moves from the edge frame in the
-                    // new direction.
+                    // new direction, so the index comes back onto it (it stayed one past the
+                    // edge and the next frame length read out of range).
                     _animationDirection = !_animationDirection;
+                    _currentFrameIndex = _currentAnim.ClampFrame(_currentFrameIndex);
                     break;
                 default:
                     // For other modes the index stays on the last frame, and the listener is not

@@ -66,6 +66,9 @@ namespace Rapid.Sprites {
                 // anchors might have changed, so update
                 UpdateQuad();
             }
+            // SetType leaves the component disabled, and the engine calls Start only on an
+            // enabled one, so an auto play never started.
+            if(_autoPlay >= 0) enabled = true;
         }
         
         private void Start() {
@@ -164,8 +167,8 @@ namespace Rapid.Sprites {
         
         public override void FromXml(XmlNode node) {
             base.FromXml(node);
-            // Reads the AutoPlay attribute, although ToXml writes PlayOnAwake.
-            _autoPlay = node.TryGetAttributeValue("AutoPlay", -1);
+            // Reads the PlayOnAwake attribute that ToXml writes (it read AutoPlay).
+            _autoPlay = node.TryGetAttributeValue("PlayOnAwake", -1);
         }
     }
 }

@@ -130,14 +130,15 @@ namespace Rapid.Sprites
         }
 
         /// <summary>
-        /// Counts instances whose IsVisible is true; this is what sizes the vertex buffers.
+        /// Counts shown instances (RenderEnabled); this is what sizes the vertex buffers. It counted
+        /// IsVisible, the shared renderer's state, so all or none and never any while empty.
         /// </summary>
         int CountVisible()
         {
             int visibleCount = 0;
             foreach (var instance in _instances)
             {
-                if (instance.IsVisible) visibleCount++;
+                if (instance.RenderEnabled) visibleCount++;
             }
             return visibleCount;
         }
@@ -213,9 +214,9 @@ namespace Rapid.Sprites
             var go = new GameObject(gameObject.name + "_" + index);
 
             var instance = go.AddComponent<SpriteMultiInstance>();
-            // The frame is set before SetParent while the renderer is still unset.
-            instance.Frame = _spriteType.StaticFrame;
+            // SetParent comes first: the Frame setter flags the renderer (it threw while unset).
             instance.SetParent(this);
+            instance.Frame = _spriteType.StaticFrame;
             return instance;
         }
 
@@ -260,9 +261,10 @@ namespace Rapid.Sprites
             Vector2 frameUvSize = default(Vector2);
             int vertIndex = 0;
             int triIndex = 0;
-            // Walks only the first _visibleCount instances and skips hidden ones. Buffer slots are
-            // packed by rendered quad, four vertices and six indices each.
-            for (int i = 0; i < visibleCount; i++)
+            // Walks the instances until _visibleCount shown ones are packed (it stopped after the
+            // first _visibleCount instances, hidden ones included). Buffer slots are packed by
+            // rendered quad, four vertices and six indices each.
+            for (int i = 0; i < _instances.Length && vertIndex < visibleCount * 4; i++)
             {
                 instance = _instances[i];
                 if (!instance.RenderEnabled) continue;
@@ -330,7 +332,7 @@ namespace Rapid.Sprites
             int i = 0;
 
             int vertIndex = 0;
-            for (i = 0; i < visibleCount; i++)
+            for (i = 0; i < _instances.Length && vertIndex < visibleCount * 4; i++)
             {
                 instance = _instances[i];
                 if (!instance.RenderEnabled) continue;
@@ -384,10 +386,11 @@ namespace Rapid.Sprites
                     colors[index] = Color.white;
 
                     boneWeights[index] = default(BoneWeight);
-                    // Each vertex is bound entirely to one bone.
+                    // Each vertex is bound entirely to one bone: its slot in bones (was the
+                    // instance index).
                     boneWeights[index].weight0 = 1f;
 
-                    boneWeights[index].boneIndex0 = i;
+                    boneWeights[index].boneIndex0 = visCount;
                 }
 
                 for (int j = 0; j < 6; j++)

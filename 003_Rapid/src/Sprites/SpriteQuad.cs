@@ -414,6 +414,9 @@ public class SpriteQuad : SpriteBase, ISpriteQuad
     public override void FromXml(XmlNode node)
     {
         base.FromXml(node);
+        // The loaded flags are written straight into the field, so the triangles must follow
+        // their winding here (they kept the old winding).
+        UpdateWinding();
         XmlAttribute att = node.TryGetAttribute("Material");
         if (att != null)
         {

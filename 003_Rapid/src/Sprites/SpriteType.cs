@@ -168,7 +168,8 @@ public sealed class SpriteType : IEnumerable<SpriteAnimation>, IResource
         }
         if (!_singleFrame.IsNull)
         {
-            XmlNode frameNode = node.CreateChild("FrameReference");
+            // Named "Frame", the child ReadAnimations reads (it was "FrameReference", lost on load).
+            XmlNode frameNode = node.CreateChild("Frame");
             frameNode.CreateAttribute("Frame", _singleFrame.Id);
         }
 

@@ -15,7 +15,8 @@ namespace ZalteVio.ToddlerGarage
     /// Painting screen: keeps a full-size colour grid plus a grid of 64x64 textured quads, and only
     /// re-uploads the tiles touched since the last upload.
     /// </summary>
-    public class ToddlerPaint : MonoExtended, IGuiEventReciever
+    // Declares IPointerHandler (its three members were here): InputHub registers the handler it finds on AppHandle.
+    public class ToddlerPaint : MonoExtended, IGuiEventReciever, IPointerHandler
     {
         private int CanvasWidth = 1024;
         private int CanvasHeight = 1024;
@@ -162,7 +163,8 @@ namespace ZalteVio.ToddlerGarage
             _canvasSize = _canvasBounds.Size;
             // Width is capped at 2048 and rounded up to a power of two, e.g. 1500 px becomes 2048.
             // Height stays at the value set in Start.
-            CanvasWidth = Mathr.Min(Mathr.RoundInt(_canvasSize.x * _pixelsToWorld), 2048);
+            // World size over world-per-pixel scale gives pixels (it multiplied, unlike the other lines).
+            CanvasWidth = Mathr.Min(Mathr.RoundInt(_canvasSize.x / _pixelsToWorld), 2048);
             CanvasWidth = Mathr.IsPowerOfTwo(CanvasWidth) ? CanvasWidth : Mathr.NextPowerOfTwo(CanvasWidth);
             // Sector counts use integer division, so a canvas side that is not a multiple of 64
             // loses its last partial tile.
@@ -265,6 +267,8 @@ namespace ZalteVio.ToddlerGarage
             for (int i = 0; i < _canvas.Capacity; i++)
             {
                 _canvas[i].Clear(color);
+                // The cleared tile is uploaded, so the screen shows it cleared.
+                _canvas[i].Apply(false);
                 _canvasGrids[i].Fill(color);
             }
             // After a clear the grid no longer holds the opaque white set in LoadGame.

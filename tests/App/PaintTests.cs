@@ -88,6 +88,7 @@ namespace Game.Tests
             Assert.Equal(left, tiles.Min(t => t.Bounds2.Min.x));
 
             Vector2 start = new Vector2(300f, 384f), end = new Vector2(700f, 384f);
+            UnityEngine.Random.seed = 1;
             Pointer.Drag(start, end - start);
 
             // One palette colour at full strength, the brush's soft edge blended, along the whole path

@@ -68,40 +68,6 @@ namespace UnityEngine
             return _pixels[Index(x, y)];
         }
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < _width && y < _height)
-                _pixels[y * _width + x] = color;
-        }
-
-        public Color[] GetPixels()
-        {
-            return GetPixels(0, 0, _width, _height);
-        }
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    result[j * blockWidth + i] = _pixels[(y + j) * _width + x + i];
-            return result;
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            SetPixels(0, 0, _width, _height, colors);
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            if (colors.Length < blockWidth * blockHeight)
-                throw new ArgumentException("Array size must be at least width*height");
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    _pixels[(y + j) * _width + x + i] = colors[j * blockWidth + i];
-        }
-
         public Color32[] GetPixels32()
         {
             return (Color32[])_pixels.Clone();
@@ -117,13 +83,6 @@ namespace UnityEngine
         /// <summary>Nothing to upload in the stand-in.</summary>
         public void Apply(bool updateMipmaps = true)
         {
-        }
-
-        /// <summary>New size; the pixels are cleared, as the engine leaves them undefined.</summary>
-        public bool Resize(int width, int height)
-        {
-            Allocate(width, height);
-            return true;
         }
 
         /// <summary>
@@ -200,7 +159,6 @@ namespace UnityEngine
         public int fontSize;
         public float characterSize = 1f;
         public TextAnchor anchor = TextAnchor.UpperLeft;
-        public TextAlignment alignment = TextAlignment.Left;
         public Color color = Color.white;
 
         /// <summary>

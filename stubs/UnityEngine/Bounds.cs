@@ -33,28 +33,10 @@ namespace UnityEngine
                 new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z)));
         }
 
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds._center - bounds._extents);
-            Encapsulate(bounds._center + bounds._extents);
-        }
-
         public bool Intersects(Bounds bounds)
         {
             Vector3 lo = min, hi = max, blo = bounds.min, bhi = bounds.max;
             return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
         }
 
         // Slab test; distance is how far along the ray it enters the box (negative when the ray
@@ -90,9 +72,6 @@ namespace UnityEngine
             distance = tMin;
             return true;
         }
-
-        public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs._center == rhs._center && lhs._extents == rhs._extents; }
-        public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
 
         public override bool Equals(object other)
         {

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     /// <summary>
     /// Projections computed from the transform (position and right/up/forward axes, scale ignored as
     /// the engine does), orthographicSize or fieldOfView, the aspect of pixelRect and the screen size.
@@ -18,11 +16,8 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public float depth = 0f;
         public int cullingMask = -1;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         /// <summary>Normalized viewport rectangle on the screen.</summary>
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
@@ -71,7 +66,6 @@ namespace UnityEngine
             }
         }
 
-        public float pixelWidth { get { return pixelRect.width; } }
         public float pixelHeight { get { return pixelRect.height; } }
 
         /// <summary>Width over height of pixelRect unless set.</summary>
@@ -85,11 +79,6 @@ namespace UnityEngine
                 return r.height > 0f ? r.width / r.height : 1f;
             }
             set { _aspect = value; }
-        }
-
-        public void ResetAspect()
-        {
-            _aspect = -1f;
         }
 
         // Half extents of the view at distance z along forward.
@@ -160,11 +149,6 @@ namespace UnityEngine
             if (orthographic)
                 return new Ray(origin, transform.forward);
             return new Ray(origin, origin - transform.position);
-        }
-
-        /// <summary>Nothing is drawn by the stand-in.</summary>
-        public void Render()
-        {
         }
     }
 }

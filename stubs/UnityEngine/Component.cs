@@ -18,12 +18,6 @@ namespace UnityEngine
             get { return _gameObject != null ? _gameObject.transform : null; }
         }
 
-        public string tag
-        {
-            get { return _gameObject.tag; }
-            set { _gameObject.tag = value; }
-        }
-
         public T GetComponent<T>() where T : Component
         {
             return _gameObject.GetComponent<T>();
@@ -34,19 +28,9 @@ namespace UnityEngine
             return _gameObject.GetComponent(type);
         }
 
-        public Component GetComponent(string type)
-        {
-            return _gameObject.GetComponent(type);
-        }
-
         public Component[] GetComponents(Type type)
         {
             return _gameObject.GetComponents(type);
-        }
-
-        public T[] GetComponents<T>() where T : Component
-        {
-            return _gameObject.GetComponents<T>();
         }
 
         // ---- shortcuts of Unity 4 ----
@@ -54,9 +38,6 @@ namespace UnityEngine
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Collider collider { get { return GetComponent<Collider>(); } }
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
-        public Animation animation { get { return GetComponent<Animation>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
     }
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net.Http;
 using System.Text;
 
 namespace UnityEngine
@@ -138,9 +137,18 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static Dictionary<string, string> s_values;
+        static string s_folder;
 
-        /// <summary>Folder of the prefs file; Application.StorageRoot unless set.</summary>
-        public static string Folder;
+        /// <summary>Folder of the prefs file; Application.StorageRoot unless set. Setting it reads that folder's file.</summary>
+        public static string Folder
+        {
+            get { return s_folder; }
+            set
+            {
+                s_folder = value;
+                s_values = null;
+            }
+        }
 
         static string FilePath
         {
@@ -327,25 +335,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A download: the GET runs when constructed.</summary>
+    /// <summary>A finished download: its bytes.</summary>
     public class WWW
     {
-        static readonly HttpClient s_client = new HttpClient();
-
         public byte[] bytes { get; private set; } = new byte[0];
-        public string error { get; private set; }
-        public bool isDone { get { return true; } }
-
-        public WWW(string url)
-        {
-            try
-            {
-                bytes = s_client.GetByteArrayAsync(url).GetAwaiter().GetResult();
-            }
-            catch (Exception e)
-            {
-                error = e.Message;
-            }
-        }
     }
 }

@@ -18,10 +18,6 @@ namespace UnityEngine
 
         public int layer;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, null)
         {
         }
@@ -79,13 +75,6 @@ namespace UnityEngine
                 }
                 return true;
             }
-        }
-
-        /// <summary>Unity 4's older flag: reads activeInHierarchy, sets like SetActive.</summary>
-        public bool active
-        {
-            get { return activeInHierarchy; }
-            set { SetActive(value); }
         }
 
         /// <summary>OnEnable/OnDisable (and Awake on first activation) follow in the subtree.</summary>
@@ -181,25 +170,11 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T[] GetComponents<T>() where T : Component
-        {
-            var list = new List<T>();
-            foreach (Component c in _components)
-            {
-                T tc = c as T;
-                if (tc != null && !c._destroyed)
-                    list.Add(tc);
-            }
-            return list.ToArray();
-        }
-
         // ---- shortcuts of Unity 4 ----
 
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Collider collider { get { return GetComponent<Collider>(); } }
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 

@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1024;
         public static int height { get; set; } = 768;
-        public static float dpi { get; set; } = 132f;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
 
@@ -17,7 +16,6 @@ namespace UnityEngine
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
         public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
 
@@ -80,11 +78,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key)
         {
             return s_keys.Contains(key) && !s_keysPrev.Contains(key);
-        }
-
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return !s_keys.Contains(key) && s_keysPrev.Contains(key);
         }
 
         public static string[] GetJoystickNames()

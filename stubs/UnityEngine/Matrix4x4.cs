@@ -70,16 +70,6 @@ namespace UnityEngine
 
         public static Matrix4x4 zero { get { return new Matrix4x4(); } }
 
-        public static Matrix4x4 identity
-        {
-            get
-            {
-                Matrix4x4 m = new Matrix4x4();
-                m.m00 = m.m11 = m.m22 = m.m33 = 1f;
-                return m;
-            }
-        }
-
         // Translation * rotation * scale.
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
@@ -109,39 +99,6 @@ namespace UnityEngine
                 }
             }
             return r;
-        }
-
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 v)
-        {
-            return new Vector4(
-                lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
-                lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
-                lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
-                lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-        }
-
-        // Full projective transform of a point (divides by w).
-        public Vector3 MultiplyPoint(Vector3 v)
-        {
-            Vector4 r = this * new Vector4(v.x, v.y, v.z, 1f);
-            float w = 1f / r.w;
-            return new Vector3(r.x * w, r.y * w, r.z * w);
-        }
-
-        public Vector3 MultiplyPoint3x4(Vector3 v)
-        {
-            return new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z + m03,
-                m10 * v.x + m11 * v.y + m12 * v.z + m13,
-                m20 * v.x + m21 * v.y + m22 * v.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 v)
-        {
-            return new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z,
-                m10 * v.x + m11 * v.y + m12 * v.z,
-                m20 * v.x + m21 * v.y + m22 * v.z);
         }
 
         // General 4x4 inverse (Gauss-Jordan with partial pivoting); zero when singular, as Unity.

@@ -138,7 +138,6 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
-        public float length;
     }
 
     /// <summary>Holds clips by name; Play records which one plays. Nothing is animated.</summary>
@@ -153,11 +152,6 @@ namespace UnityEngine
         public AnimationCullingType cullingType;
 
         public bool isPlaying { get { return _playing != null; } }
-
-        public bool IsPlaying(string name)
-        {
-            return _playing == name;
-        }
 
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -175,25 +169,12 @@ namespace UnityEngine
             return _clips.TryGetValue(name, out c) ? c : null;
         }
 
-        public bool Play()
-        {
-            if (clip == null)
-                return false;
-            _playing = clip.name;
-            return true;
-        }
-
         public bool Play(string animation)
         {
             if (!_clips.ContainsKey(animation))
                 return false;
             _playing = animation;
             return true;
-        }
-
-        public void Stop()
-        {
-            _playing = null;
         }
     }
 
@@ -220,30 +201,12 @@ namespace UnityEngine
         public float value;
         public float inTangent;
         public float outTangent;
-
-        public Keyframe(float time, float value)
-            : this(time, value, 0f, 0f)
-        {
-        }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time;
-            this.value = value;
-            this.inTangent = inTangent;
-            this.outTangent = outTangent;
-        }
     }
 
     /// <summary>Hermite curve through its keys, clamped at both ends.</summary>
     public class AnimationCurve
     {
         public Keyframe[] keys;
-
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            this.keys = keys ?? new Keyframe[0];
-        }
 
         public float Evaluate(float time)
         {
@@ -270,7 +233,6 @@ namespace UnityEngine
     /// <summary>Legacy particles: settings are held, Emit is recorded in emitCount, nothing is simulated.</summary>
     public class ParticleEmitter : Component
     {
-        public bool emit = true;
         public float minEnergy = 3f;
         public float maxEnergy = 3f;
         public float minEmission = 50f;

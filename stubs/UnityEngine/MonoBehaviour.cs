@@ -46,7 +46,6 @@ namespace UnityEngine
         internal MonoBehaviour _owner;
         internal IEnumerator _routine;
         internal Coroutine _waitingFor;
-        internal Coroutine _parent;
         internal float _resumeTime;
         internal int _resumeFrame;
         internal bool _endOfFrame;

@@ -10,10 +10,6 @@ namespace UnityEngine
     public enum HideFlags
     {
         None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSave = 4,
-        NotEditable = 8,
     }
 
     /// <summary>
@@ -214,7 +210,7 @@ namespace UnityEngine
 
         /// <summary>
         /// As a scene load leaves a script: a saved field of a [Serializable] class, an array or a list
-        /// holds an instance (an empty one), never null.
+        /// holds an instance (an empty one), never null; a saved string is empty, never null.
         /// </summary>
         internal static void FillSaved(object script, int depth = 0)
         {
@@ -223,6 +219,8 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(AllInstance))
                 {
                     Type ft = f.FieldType;
+                    if (ft == typeof(string) && !f.IsLiteral && IsSaved(f) && f.GetValue(script) == null)
+                        f.SetValue(script, string.Empty);
                     if (f.IsLiteral || !IsSaved(f) || !ft.IsClass || ft == typeof(string) || typeof(Object).IsAssignableFrom(ft)
                         || f.GetValue(script) != null || depth > 4)
                         continue;
@@ -317,11 +315,6 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             Host.QueueDestroy(obj, 0f);
-        }
-
-        public static void Destroy(Object obj, float t)
-        {
-            Host.QueueDestroy(obj, t);
         }
 
         public static void DestroyImmediate(Object obj)

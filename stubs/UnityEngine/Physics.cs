@@ -106,31 +106,14 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>2D shape (Unity 4.3): world bounds of its box, for picking under the pointer.</summary>
+    /// <summary>2D shape (Unity 4.3): holds its size; nothing picks or simulates it.</summary>
     public class Collider2D : Behaviour
     {
-        public bool isTrigger;
-
-        public Bounds bounds
-        {
-            get { return Renderer.WorldBounds(transform, LocalBounds()); }
-        }
-
-        internal virtual Bounds LocalBounds()
-        {
-            return new Bounds(Vector3.zero, Vector3.zero);
-        }
     }
 
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 center;
         public Vector2 size = Vector2.one;
-
-        internal override Bounds LocalBounds()
-        {
-            return new Bounds(center, size);
-        }
     }
 
     /// <summary>Holds the settings; there is no simulation.</summary>
@@ -195,7 +178,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.GetComponent<Rigidbody>() : null; } }
     }
 
     public struct ContactPoint

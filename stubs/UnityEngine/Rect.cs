@@ -18,14 +18,6 @@ namespace UnityEngine
             _height = height;
         }
 
-        public Rect(Rect source)
-        {
-            _x = source._x;
-            _y = source._y;
-            _width = source._width;
-            _height = source._height;
-        }
-
         public static Rect MinMaxRect(float left, float top, float right, float bottom)
         {
             return new Rect(left, top, right - left, bottom - top);
@@ -36,38 +28,11 @@ namespace UnityEngine
         public float width { get { return _width; } set { _width = value; } }
         public float height { get { return _height; } set { _height = value; } }
 
-        public Vector2 center
-        {
-            get { return new Vector2(_x + _width / 2f, _y + _height / 2f); }
-            set
-            {
-                _x = value.x - _width / 2f;
-                _y = value.y - _height / 2f;
-            }
-        }
-
         // Setting a min keeps the opposite edge in place; setting a max keeps the position.
         public float xMin { get { return _x; } set { float oldMax = xMax; _x = value; _width = oldMax - _x; } }
         public float yMin { get { return _y; } set { float oldMax = yMax; _y = value; _height = oldMax - _y; } }
         public float xMax { get { return _width + _x; } set { _width = value - _x; } }
         public float yMax { get { return _height + _y; } set { _height = value - _y; } }
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public static bool operator ==(Rect lhs, Rect rhs)
-        {
-            return lhs._x == rhs._x && lhs._y == rhs._y && lhs._width == rhs._width && lhs._height == rhs._height;
-        }
-
-        public static bool operator !=(Rect lhs, Rect rhs) { return !(lhs == rhs); }
 
         public override bool Equals(object other)
         {

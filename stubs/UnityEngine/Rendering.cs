@@ -180,8 +180,8 @@ namespace UnityEngine
 
     public struct BoneWeight
     {
-        public float weight0, weight1, weight2, weight3;
-        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
+        public float weight0;
+        public int boneIndex0;
     }
 
     /// <summary>Vertex data held as given; bounds recalculated from the vertices.</summary>

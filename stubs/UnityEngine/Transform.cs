@@ -222,11 +222,6 @@ namespace UnityEngine
             rotation = FromAxes(r, u, f);
         }
 
-        public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, Vector3.up);
-        }
-
         /// <summary>The rotation whose columns are the orthonormal axes x, y, z.</summary>
         static Quaternion FromAxes(Vector3 x, Vector3 y, Vector3 z)
         {

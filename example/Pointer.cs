@@ -15,11 +15,22 @@ namespace Example
         /// <summary>The screen point that words[index..end) name: "x y" in pixels, or the centre of the named active object.</summary>
         public static Vector2 Target(string[] words, int index, int end)
         {
-            float x;
-            if (float.TryParse(words[index], NumberStyles.Float, CultureInfo.InvariantCulture, out x))
-                return new Vector2(x, float.Parse(words[index + 1], CultureInfo.InvariantCulture));
+            float x, y;
+            // Two numbers are a point; an object may be named as a number (the digit keys).
+            if (end > index + 1 && float.TryParse(words[index], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                && float.TryParse(words[index + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                return new Vector2(x, y);
             string name = string.Join(" ", words, index, end - index);
             GameObject go = GameObject.Find(name);
+            // Find reads '/' as a path: a name holding one (a "link:" address) is looked up as it is.
+            if (go == null)
+            {
+                foreach (UnityEngine.Object each in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)))
+                {
+                    if (go == null && each.name == name)
+                        go = (GameObject)each;
+                }
+            }
             if (go == null)
                 throw new ArgumentException("no active object named " + name);
             return ScreenPoint(go);
@@ -47,6 +58,7 @@ namespace Example
         /// <summary>Press at start, move by delta over a few frames (none for a tap), release.</summary>
         public static void Drag(Vector2 start, Vector2 delta)
         {
+            _level = Host.LoadedLevelName;
             Feed(start, TouchPhase.Began, true);
             Feed(start, TouchPhase.Stationary, true);
             Vector2 position = start;
@@ -59,14 +71,26 @@ namespace Example
                 }
             }
             Feed(position, TouchPhase.Ended, false);
+            // The finger is off the screen: no touches from here on.
+            Input.SetTouches();
             Host.Frame();
         }
 
+        static Vector2 _last;
+        static string _level;
+
         static void Feed(Vector2 position, TouchPhase phase, bool held)
         {
+            // A level load outlasts a tap: a level that loaded during the gesture sees the finger lifted.
+            bool lifted = Host.LoadedLevelName != _level;
             Input.SetMousePosition(position);
-            Input.SetMouseButton(0, held);
-            Input.SetTouches(new Touch(0, position, phase));
+            Input.SetMouseButton(0, held && !lifted);
+            // A device reports how far the touch moved since the last frame.
+            if (lifted)
+                Input.SetTouches();
+            else
+                Input.SetTouches(new Touch(0, position, phase) { deltaPosition = phase == TouchPhase.Began ? Vector2.zero : position - _last });
+            _last = position;
             Host.Frame();
         }
     }

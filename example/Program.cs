@@ -48,11 +48,14 @@ namespace Example
             Host.Frame();
         }
 
-        static string RepositoryFolder()
+        static string RepositoryFolder([System.Runtime.CompilerServices.CallerFilePath] string source = "")
         {
             string dir = AppContext.BaseDirectory;
             while (dir != null && !Directory.Exists(Path.Combine(dir, "001_ZalteVio")))
                 dir = Path.GetDirectoryName(dir);
+            // Built elsewhere (another artifacts path): the repository this file was compiled from.
+            if (dir == null && File.Exists(source))
+                dir = Path.GetDirectoryName(Path.GetDirectoryName(source));
             return dir ?? Directory.GetCurrentDirectory();
         }
 

@@ -791,6 +791,8 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                     LevelName = "TalkingTom";
                     LoadLevel = true;
                     Button.Play();
+                    // The press animation, as for the other games (it was missing here).
+                    ClickObject = this.transform.FindChild(sender.Name).gameObject;
                     break;
                 }
 
@@ -852,7 +854,9 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                     else if (targetName.StartsWithAnyCase("movie:"))
                     {
                         ClickObject = this.transform.FindChild(sender.Name).gameObject;
-                        LevelName = sender.Name.Replace("Movie:", string.Empty);
+                        // The prefix is cut by length: it matches in any case, which a
+                        // case-sensitive Replace("Movie:") left in place.
+                        LevelName = sender.Name.Substring("movie:".Length);
 
                         bool download = false;
                         if (download)
@@ -862,7 +866,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                         }
                         else
                         {
-                            MoviePlayer.PlayMovie(sender.Name.Replace("Movie:", string.Empty));
+                            MoviePlayer.PlayMovie(LevelName);
                         }
                     }
                     else

@@ -109,8 +109,10 @@ public class MovieLinker : MonoExtended
 	/// makes earlier downloads no longer found.
 	/// </summary>
 	public string GetMoviePath(string source){ return source+"_"+LanguageDatabase.CurrentLanguage +"_"+_resolution+'.'+VideoFormat; }
-	public string GetServerUrl(string source) { return ServerUrl+'/'+GetServerLocalUrl(source); }
-	public string GetServerLocalUrl(string source) { return ServerMoviePath+'/'+GetMovieToken(GetMoviePath(source)); }
+	// ServerMoviePath starts with '/' (it is the path of the GET) and the token starts with '/', so
+	// no '/' is put between them (that made "//" in every URL).
+	public string GetServerUrl(string source) { return ServerUrl+GetServerLocalUrl(source); }
+	public string GetServerLocalUrl(string source) { return ServerMoviePath+GetMovieToken(GetMoviePath(source)); }
 	
 	public void StreamMovie(string source, bool local)
 	{

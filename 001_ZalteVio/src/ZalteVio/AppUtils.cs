@@ -10,8 +10,9 @@ namespace ZalteVio
     public static class AppUtils
     {
         /// <summary>
-        /// Both branches load with TextAssetType. A failed load only logs a warning and then throws
-        /// on the null that follows.
+        /// The bytes branch loads a TextAsset, the texture branch a Texture2D (it loaded a TextAsset,
+        /// so the texture was always null). A failed load only logs a warning and then throws on the
+        /// null that follows.
         /// </summary>
         public static void LoadTexture(Material material, string resourcesPath, bool asBytes = false)
         {
@@ -32,7 +33,7 @@ namespace ZalteVio
             }
             else
             {
-                UnityEngine.Object resource = Resources.Load( resourcesPath, ResourceDatabase.TextAssetType );
+                UnityEngine.Object resource = Resources.Load( resourcesPath, ResourceDatabase.Texture2DType );
                 if( resource == null ){
                     Debug.LogWarning( "Unable to load " + resourcesPath );
                 }

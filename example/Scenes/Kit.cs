@@ -7,6 +7,22 @@ namespace Example
     /// </summary>
     public static class Kit
     {
+        /// <summary>Sets a saved field as a scene file does, private ones included.</summary>
+        public static void Set(object target, string field, object value)
+        {
+            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+                    | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    f.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new System.ArgumentException(target.GetType().Name + " has no field " + field);
+        }
+
         /// <summary>A scene object at a local position under parent (or at the root).</summary>
         public static GameObject Obj(string name, Transform parent = null, float x = 0f, float y = 0f, float z = 0f)
         {

@@ -273,7 +273,7 @@ namespace Example
             GameObject panel = Kit.Obj("Panel", root.transform);
             Art(panel, 900f, 680f);
             EaseAnimator2 panelAnim = Pop(panel, 0.8f, 0.25f);
-            Set(panelAnim, "_autoPlay", false);
+            Kit.Set(panelAnim, "_autoPlay", false);
 
             SimpleButton(root.transform, "btn_info_close", 360f, 250f, 60f, 60f, root);
             TextMesh infoTab = Label(SimpleButton(root.transform, "App-info text", -150f, 280f, 220f, 60f, root).transform, "Label", "AppInfoTab", 0f, 0f, 7.5f);
@@ -556,8 +556,8 @@ namespace Example
         static Scale9Quad Quad(GameObject go, float width, float height, Color32 tint)
         {
             Scale9Quad quad = go.AddComponent<Scale9Quad>();
-            Set(quad, "_size", new Vector2(width, height));
-            Set(quad, "_tint", tint);
+            Kit.Set(quad, "_size", new Vector2(width, height));
+            Kit.Set(quad, "_tint", tint);
             return quad;
         }
 
@@ -580,13 +580,13 @@ namespace Example
             animator.UsePosition = false;
             animator.UseRotation = false;
             var clip = new EaseAnimation2();
-            Set(clip, "name", "Pop");
-            Set(clip, "startKey", new EaseAnimationKeyframe2 { Scale = Vector2.one * fromScale });
-            Set(clip, "endKey", new EaseAnimationKeyframe2());
-            Set(clip, "time", seconds);
+            Kit.Set(clip, "name", "Pop");
+            Kit.Set(clip, "startKey", new EaseAnimationKeyframe2 { Scale = Vector2.one * fromScale });
+            Kit.Set(clip, "endKey", new EaseAnimationKeyframe2());
+            Kit.Set(clip, "time", seconds);
             EaseAnimationCollection2 clips = ScriptableObject.CreateInstance<EaseAnimationCollection2>();
             clips.Animations = new List<EaseAnimation2> { clip };
-            Set(animator, "_animations", clips);
+            Kit.Set(animator, "_animations", clips);
             return animator;
         }
 
@@ -594,23 +594,9 @@ namespace Example
         static AudioCollection SoundCollection(string id)
         {
             var variation = new AudioVariation();
-            Set(variation, "_clip", Kit.Clip(id, 0.5f));
+            Kit.Set(variation, "_clip", Kit.Clip(id, 0.5f));
             return new AudioCollection { Id = id, Variations = new List<AudioVariation> { variation } };
         }
 
-        /// <summary>Sets a serialized field as the scene file does, private ones included.</summary>
-        static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException(target.GetType().Name + " has no field " + field);
-        }
     }
 }

@@ -91,7 +91,7 @@ namespace Example
             foreach (GameObject prefab in prefabs)
             {
                 var pool = new Pool();
-                typeof(Pool).GetField("_prefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pool, prefab);
+                Kit.Set(pool, "_prefab", prefab);
                 collector.Pools.Add(pool);
             }
             collector.Animations = new List<AnimationClip>();

@@ -7,6 +7,7 @@ using Rapid.Unity;
 using Rapid.Unity.Behaviours;
 using Rapid.Xml;
 using UnityEngine;
+using Example;
 using Xunit;
 using ZalteVio;
 
@@ -42,26 +43,12 @@ namespace Game.Tests
 
         // ---------------- helpers: a scene's serialized values ----------------
 
-        static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException(field);
-        }
-
         static Pool MakePool(GameObject prefab, int allocate, int max = 0)
         {
             var pool = new Pool();
-            Set(pool, "_prefab", prefab);
-            Set(pool, "_allocateNum", allocate);
-            Set(pool, "_maxNum", max);
+            Kit.Set(pool, "_prefab", prefab);
+            Kit.Set(pool, "_allocateNum", allocate);
+            Kit.Set(pool, "_maxNum", max);
             return pool;
         }
 
@@ -77,7 +64,7 @@ namespace Game.Tests
         {
             var prefab = Host.CreatePrefab(name);
             prefab.AddComponent<ParticleSystem>();
-            Set(prefab.AddComponent<ShurikenExtended>(), "_defaultEmit", 3);
+            Kit.Set(prefab.AddComponent<ShurikenExtended>(), "_defaultEmit", 3);
             return prefab;
         }
 
@@ -97,7 +84,7 @@ namespace Game.Tests
         static AudioCollection Sound(string id, float seconds, Action<AudioVariation> setup = null)
         {
             var v = new AudioVariation();
-            Set(v, "_clip", AudioClip.Create(id, (int)(44100 * seconds), 1, 44100, false, false));
+            Kit.Set(v, "_clip", AudioClip.Create(id, (int)(44100 * seconds), 1, 44100, false, false));
             if (setup != null)
                 setup(v);
             return new AudioCollection { Id = id, Variations = new List<AudioVariation> { v } };
@@ -330,15 +317,15 @@ namespace Game.Tests
                 r.Effects.Add(SparkPrefab("Spark"));
                 r.Pools.Add(MakePool(particle, 0));
                 emitter = new GameObject("Emitter").AddComponent<EffectEmitter2>();
-                Set(emitter, "_effectIds", new[] { "Spark" });
-                Set(emitter, "_effectIntervals", new List<float> { 0.2f });
-                Set(emitter, "_subEffectParticlePoolId", "Particle");
-                Set(emitter, "_minRandomLifetime", 1f);
-                Set(emitter, "_maxRandomLifetime", 1f);
-                Set(emitter, "_minRandomSpeed", 4f);
-                Set(emitter, "_maxRandomSpeed", 4f);
-                Set(emitter, "_maxRandomDirection", 0f);
-                Set(emitter, "_gravityMultiplier", 0f);
+                Kit.Set(emitter, "_effectIds", new[] { "Spark" });
+                Kit.Set(emitter, "_effectIntervals", new List<float> { 0.2f });
+                Kit.Set(emitter, "_subEffectParticlePoolId", "Particle");
+                Kit.Set(emitter, "_minRandomLifetime", 1f);
+                Kit.Set(emitter, "_maxRandomLifetime", 1f);
+                Kit.Set(emitter, "_minRandomSpeed", 4f);
+                Kit.Set(emitter, "_maxRandomSpeed", 4f);
+                Kit.Set(emitter, "_maxRandomDirection", 0f);
+                Kit.Set(emitter, "_gravityMultiplier", 0f);
             });
             IEffectSpawner spark = rc.ResourceDatabase.TryFindResource<IEffectSpawner>("Spark");
 
@@ -459,10 +446,10 @@ namespace Game.Tests
         {
             Scene(r => { }, Sound("click", 1f, v =>
             {
-                Set(v, "_allocate", 2);
-                Set(v, "_overwriteFirstPlayed", false);
-                Set(v, "_randomPitchMin", 0.8f);
-                Set(v, "_randomPitchMax", 1.2f);
+                Kit.Set(v, "_allocate", 2);
+                Kit.Set(v, "_overwriteFirstPlayed", false);
+                Kit.Set(v, "_randomPitchMin", 0.8f);
+                Kit.Set(v, "_randomPitchMax", 1.2f);
             }));
             var click = new AudioReference { Id = "click" };
 
@@ -485,7 +472,7 @@ namespace Game.Tests
         [Fact]
         public void AudioVariationSkipsPlaysWithinTheMinimumGap()
         {
-            AudioCollection beep = Sound("beep", 1f, v => Set(v, "_minTimeBetween", 0.5f));
+            AudioCollection beep = Sound("beep", 1f, v => Kit.Set(v, "_minTimeBetween", 0.5f));
             Scene(r => { }, beep);
             new Clock(true, true);
 
@@ -545,10 +532,10 @@ namespace Game.Tests
         static EaseAnimation2 Animation(string name, Vector2 from, Vector2 to, float rotation, float scale)
         {
             var a = new EaseAnimation2();
-            Set(a, "name", name);
-            Set(a, "startKey", new EaseAnimationKeyframe2 { Position = from });
-            Set(a, "endKey", new EaseAnimationKeyframe2 { Position = to, Rotation = rotation, Scale = new Vector2(scale, scale) });
-            Set(a, "time", 1f);
+            Kit.Set(a, "name", name);
+            Kit.Set(a, "startKey", new EaseAnimationKeyframe2 { Position = from });
+            Kit.Set(a, "endKey", new EaseAnimationKeyframe2 { Position = to, Rotation = rotation, Scale = new Vector2(scale, scale) });
+            Kit.Set(a, "time", 1f);
             return a;
         }
 
@@ -565,8 +552,8 @@ namespace Game.Tests
             Host.BuildScene(() =>
             {
                 anim = new GameObject("Popup").AddComponent<EaseAnimator2>();
-                Set(anim, "_animations", animations);
-                Set(anim, "_autoPlay", false);
+                Kit.Set(anim, "_animations", animations);
+                Kit.Set(anim, "_autoPlay", false);
             });
 
             anim.Play(0, false, 0.5f);

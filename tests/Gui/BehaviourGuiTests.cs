@@ -7,6 +7,7 @@ using Rapid.Unity;
 using Rapid.Unity.Behaviours;
 using Rapid.Unity.Gui;
 using UnityEngine;
+using Example;
 using Xunit;
 using Input = UnityEngine.Input;
 
@@ -60,21 +61,6 @@ namespace Game.Tests
         }
 
         // ---------------- helpers: a scene's serialized values, the camera, the pointer ----------------
-
-        /// <summary>Sets a serialized field as a scene does, private and protected ones included.</summary>
-        static void SetField(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException(field);
-        }
 
         static T GetField<T>(object target, string field)
         {
@@ -264,13 +250,13 @@ namespace Game.Tests
                 var a = new GameObject("OnGrid");
                 a.transform.position = new Vector3(2.7f, -1.2f, 1f);
                 grid = a.AddComponent<GridSnap2>();
-                SetField(grid, "X", 3);
-                SetField(grid, "Y", -2);
+                Kit.Set(grid, "X", 3);
+                Kit.Set(grid, "Y", -2);
 
                 var b = new GameObject("Free");
                 b.transform.position = new Vector3(2.7f, -1.2f, 1f);
                 free = b.AddComponent<GridSnap2>();
-                SetField(free, "ForceToGrid", false);
+                Kit.Set(free, "ForceToGrid", false);
             });
             Host.Frame();
 
@@ -330,10 +316,10 @@ namespace Game.Tests
                 var go = new GameObject("Layer");
                 go.transform.localPosition = new Vector3(7f, 8f, 9f);
                 layer = go.AddComponent<ParallaxScroll2D>();
-                SetField(layer, "followTarget", target);
-                SetField(layer, "scale", new Vector2(0.5f, 0.25f));
-                SetField(layer, "clampMin", new Vector2(-1f, -3f));
-                SetField(layer, "clampMax", new Vector2(1f, 3f));
+                Kit.Set(layer, "followTarget", target);
+                Kit.Set(layer, "scale", new Vector2(0.5f, 0.25f));
+                Kit.Set(layer, "clampMin", new Vector2(-1f, -3f));
+                Kit.Set(layer, "clampMax", new Vector2(1f, 3f));
                 layer.FollowX = true;
             });
 
@@ -363,7 +349,7 @@ namespace Game.Tests
                 var go = new GameObject("Word");
                 go.AddComponent<MeshFilter>().sharedMesh = mesh;
                 colors = go.AddComponent<VertexColors>();
-                SetField(colors, "tint", new Color32(255, 0, 0, 255));
+                Kit.Set(colors, "tint", new Color32(255, 0, 0, 255));
             });
             Host.Frame();
 
@@ -388,8 +374,8 @@ namespace Game.Tests
                 var go = new GameObject("Title");
                 go.AddComponent<MeshFilter>().sharedMesh = mesh;
                 gradient = go.AddComponent<VertexColorsGradient>();
-                SetField(gradient, "startColor", new Color32(0, 0, 0, 255));
-                SetField(gradient, "endColor", new Color32(200, 100, 40, 255));
+                Kit.Set(gradient, "startColor", new Color32(0, 0, 0, 255));
+                Kit.Set(gradient, "endColor", new Color32(200, 100, 40, 255));
             });
             Host.Frame();
 
@@ -583,13 +569,13 @@ namespace Game.Tests
             {
                 list = new GameObject("List").AddComponent<ScrollList>();
                 list.ScrollBack = 2f;
-                SetField(list, "_min", new Vector2(-1f, -1.5f));
-                SetField(list, "_max", new Vector2(1f, 1.5f));
-                SetField(list, "_elementSize", Vector2.one);
+                Kit.Set(list, "_min", new Vector2(-1f, -1.5f));
+                Kit.Set(list, "_max", new Vector2(1f, 1.5f));
+                Kit.Set(list, "_elementSize", Vector2.one);
                 var items = new List<Control>();
                 for (int i = 0; i < count; i++)
                     items.Add(new GameObject("Item" + i).AddComponent<Control>());
-                SetField(list, "_containedControls", items);
+                Kit.Set(list, "_containedControls", items);
             });
             Host.Frame();
             return list;
@@ -633,7 +619,7 @@ namespace Game.Tests
         {
             MakeCamera();
             ScrollList list = MakeScrollList(5);
-            SetField(list, "_invertDirection", true);
+            Kit.Set(list, "_invertDirection", true);
             Frames(10);
             Assert.False(list.IsOutOfBounds);
             Assert.Equal(0f, list.transform.localPosition.y, 4);
@@ -657,7 +643,7 @@ namespace Game.Tests
             {
                 drag = AddControl<Dragable>("Drag", new Vector3(-2f, 0f, 0f), new Vector3(2f, 2f, 1f));
                 limited = AddControl<Dragable>("Slider", new Vector3(2f, 0f, 0f), new Vector3(2f, 2f, 1f));
-                SetField(limited, "_dragDirectionLimitDegrees", 30f);
+                Kit.Set(limited, "_dragDirectionLimitDegrees", 30f);
             });
             Host.Frame();
 

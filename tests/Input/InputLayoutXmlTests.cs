@@ -9,6 +9,7 @@ using Rapid.Sprites;
 using Rapid.Unity;
 using Rapid.Xml;
 using UnityEngine;
+using Example;
 using Xunit;
 using ZalteVio;
 using Input = UnityEngine.Input;
@@ -63,35 +64,6 @@ namespace Game.Tests
                     return (T)f.GetValue(target);
             }
             throw new ArgumentException(name);
-        }
-
-        static void SetField(object target, string name, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException(name);
-        }
-
-        /// <summary>As a scene's saved values: public lists and [Serializable] classes are empty instances, never null.</summary>
-        static void SerializedDefaults(object target)
-        {
-            foreach (FieldInfo f in target.GetType().GetFields())
-            {
-                Type t = f.FieldType;
-                if (typeof(UnityEngine.Object).IsAssignableFrom(t) || !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) || t.IsSerializable && t.IsClass && t != typeof(string)))
-                    continue;
-                if (f.GetValue(target) == null)
-                    f.SetValue(target, Activator.CreateInstance(t));
-                if (!t.IsGenericType)
-                    SerializedDefaults(f.GetValue(target));
-            }
         }
 
         static void Near(Vector3 expected, Vector3 actual)
@@ -281,16 +253,16 @@ namespace Game.Tests
                 var go = new GameObject("Panel");
                 go.transform.position = new Vector3(0, 0, 3);
                 var position = new PixelPosition();
-                SetField(position, "position", new Vector2(100, -50));
-                SetField(position, "xMode", PixelSizeMode.AbsolutePixels);
-                SetField(position, "yMode", PixelSizeMode.AbsolutePixels);
-                SetField(position, "anchor", TextAnchor.UpperLeft);
+                Kit.Set(position, "position", new Vector2(100, -50));
+                Kit.Set(position, "xMode", PixelSizeMode.AbsolutePixels);
+                Kit.Set(position, "yMode", PixelSizeMode.AbsolutePixels);
+                Kit.Set(position, "anchor", TextAnchor.UpperLeft);
                 place = go.AddComponent<PixelPlace>();
-                SetField(place, "parameters", position);
+                Kit.Set(place, "parameters", position);
                 panel = go.AddComponent<Scale9Quad>();
                 var size = go.AddComponent<PixelSize>();
-                SetField(size, "widthMode", PixelSizeMode.ScreenPercent);
-                SetField(size, "size", new Vector2(0.5f, 0));
+                Kit.Set(size, "widthMode", PixelSizeMode.ScreenPercent);
+                Kit.Set(size, "size", new Vector2(0.5f, 0));
             });
             Host.Frame();
 
@@ -342,7 +314,6 @@ namespace Game.Tests
             {
                 // Collider materials are looked up in the scene's ResourceCollector; a scene holds its lists empty, not null.
                 var resources = new GameObject("Resources").AddComponent<ResourceCollector>();
-                SerializedDefaults(resources);
             });
             var source = new GameObject("Crate");
             source.layer = 4;

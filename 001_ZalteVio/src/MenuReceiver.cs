@@ -199,7 +199,9 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
 
     private void Update()
     {
-        if (FileStreamer.Instance.enabled)
+        // Also the frame after the queue had items (DownloadSize is last frame's count), so the
+        // icons go out once it empties, finished or cancelled (they stayed lit).
+        if (FileStreamer.Instance.enabled || DownloadSize > 0)
         {
             // All download icons are cleared each frame and then re-lit from the current queue, so
             // removed items disappear at once.

@@ -207,6 +207,8 @@ public class MovieLinker : MonoExtended
 			}
 			
 			_downloadId = video.Id;
+			// A new batch: the percent counts over this batch only (the last one's size stayed).
+			DownlaodSize = 0;
 			DownloadScreen.Instance.Show(video.Icon);
 		}
 		else
@@ -222,12 +224,16 @@ public class MovieLinker : MonoExtended
 	{
 		string failedMessage;
 		int fileSize;
+		// ServerUrl is "host" or "host:port" (streaming puts it in the URL whole); the socket takes
+		// the host and the port apart (it connected to "host:port" on port 80).
+		string[] server = ServerUrl.Split(':');
 		if (!FileStreamer.Instance.StartDownload(
-				ServerUrl,
+				server[0],
 				GetServerLocalUrl(video.Id),
 				GetMoviePath(video.Id),
 				out failedMessage,
-				out fileSize
+				out fileSize,
+				server.Length > 1 ? int.Parse(server[1]) : 80
 			))
 		{
 			FailedSound.Play();
@@ -284,6 +290,8 @@ public class MovieLinker : MonoExtended
 				{
 					downloadedVideo.Downloading = false;
 					_downloadQueue.RemoveAt(0);
+					// Its icon goes too, and the screen closes when none is left (it stayed open).
+					DownloadScreen.Instance.Dequeue();
 					
 					if (_downloadQueue.Count <= 0)
 					{
@@ -296,7 +304,8 @@ public class MovieLinker : MonoExtended
 				}
 			}
 		}
-		else
+		// A cancel empties the queue and zeroes DownlaodSize: no percent then (0/0 made it NaN).
+		else if (_downloadQueue.Count != 0)
 		{
 			// Overall progress over the batch, e.g. DownlaodSize 4, 3 left, streamer at 0.5: 1/4 +
 			// 0.5/4 = 0.375.

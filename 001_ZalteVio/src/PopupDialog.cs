@@ -36,6 +36,7 @@ public class PopupDialog : MonoExtended
     /// <param name="duration">The duration of the popup in seconds.</param>
     public static void ShowPopup(string text, float duration, bool error = false)
     {
+        ( error ? ErrorInstance : Instance ).Show( text, duration );
     }
 
     /// <summary>

@@ -10,8 +10,8 @@ using Rapid.Xml;
 
 
 /// <summary>
-/// Yes/no confirmation popup; the prompt and button labels are always set from the current
-/// language, so the text, yes and no arguments passed to Show are not displayed.
+/// Yes/no confirmation popup showing the caller's text; the button labels are always set from the
+/// current language, so the yes and no arguments passed to Show are not displayed.
 /// </summary>
 public class PopupDialogYesNo : MonoExtended, IGuiEventReciever
 {
@@ -74,6 +74,8 @@ public class PopupDialogYesNo : MonoExtended, IGuiEventReciever
 			}else{
 		Text.text = "delete movie?";
 			}
+		// The caller's question (e.g. "DeleteMovie" with the title) in place of the fixed one.
+		Text.text = text;
 		Transform animatorTransform = Animator.transform;
 		Vector3 position = transform.localPosition;
 		// The popup is moved far off screen while activating, then moved back, so it is not drawn
@@ -112,6 +114,8 @@ public class PopupDialogYesNo : MonoExtended, IGuiEventReciever
 	{
 		// Plays the animation in reverse; Update then deactivates the popup when it ends.
 		Animator.Play(0, true, 0.0f);
+		// Update deactivates the popup once the animation ends (Show disabled it).
+		enabled = true;
 		// -1 sets every bit, so all layers are clickable again.
 		Control.HitMask = -1;
 		

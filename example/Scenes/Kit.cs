@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Rapid.Unity;
 using UnityEngine;
 
 namespace Example
@@ -34,6 +36,34 @@ namespace Example
             }
             go.transform.localPosition = new Vector3(x, y, z);
             return go;
+        }
+
+        /// <summary>
+        /// The scene's ResourceCollector with a pool of each prefab (the pool's prefab is a saved private
+        /// field, set as the scene file sets it); a PoolReference finds its pool by the prefab's name.
+        /// A scene holds one collector: a later call while the scene builds adds its pools to it.
+        /// </summary>
+        public static ResourceCollector ScenePools(params GameObject[] prefabs)
+        {
+            GameObject found = GameObject.Find("[Resources]");
+            ResourceCollector collector = found != null ? found.GetComponent<ResourceCollector>() : null;
+            if (collector == null)
+            {
+                collector = Obj("[Resources]").AddComponent<ResourceCollector>();
+                collector.Pools = new List<Pool>();
+                collector.Animations = new List<AnimationClip>();
+                collector.AudioClips = new List<AudioClip>();
+                collector.Materials = new List<Material>();
+                collector.PhysicMaterials = new List<PhysicMaterialExtended>();
+                collector.ProjectileLookup = new ProjectileLookup { Ids = new List<string>(), Codes = new List<int>() };
+            }
+            foreach (GameObject prefab in prefabs)
+            {
+                var pool = new Pool();
+                Set(pool, "_prefab", prefab);
+                collector.Pools.Add(pool);
+            }
+            return collector;
         }
 
         /// <summary>An orthographic camera looking down +z at the layers of mask.</summary>

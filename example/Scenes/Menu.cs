@@ -32,7 +32,7 @@ namespace Example
     /// the download manager and the download screen. Menu buttons are on layer "Gui", popups and
     /// panels on "GuiLayer2" (drawn by a second camera, the one AppScript switches on).
     /// </summary>
-    static class MenuScene
+    static partial class MenuScene
     {
         const int GuiLayer = 8;
         const int PopupLayer = 9;
@@ -62,6 +62,7 @@ namespace Example
                 new SpriteAtlas
                 {
                     Textures = new List<TextureReference> { new TextureReference { Texture = Kit.Blank(64, 64, "MenuAtlas") } },
+                    Materials = new List<Material> { new Material((Shader)null) { name = "MenuAtlas" } },
                     DefinitionFile = (TextAsset)Resources.Load("Sprites/MenuAtlas", typeof(TextAsset)),
                 },
             };
@@ -115,6 +116,7 @@ namespace Example
             BuildMovieManager(receiver, movies);
             BuildDownloadScreen(receiver);
             LanguageButtons(receiver);
+            BuildScreens(menu, sounds);
         }
 
         // ---------------- the menu ----------------
@@ -363,8 +365,10 @@ namespace Example
             PopupDialogYesNo popup = root.AddComponent<PopupDialogYesNo>();
             GameObject scale = Kit.Obj("Scale", root.transform);
             popup.Animator = Pop(scale, 0.5f, 0.2f);
-            popup.Fade = Fade(Kit.Obj("Fade", root.transform, 0f, 0f, 0.5f), new Color32(0, 0, 0, 0), new Color32(0, 0, 0, 120), 0.2f, true, false);
-            Quad(popup.Fade.gameObject, 1024f, 768f, new Color32(0, 0, 0, 0));
+            // The quad before its tweener (as on the manager's backdrop): the tween colours it on enable.
+            GameObject fade = Kit.Obj("Fade", root.transform, 0f, 0f, 0.5f);
+            Quad(fade, 1024f, 768f, new Color32(0, 0, 0, 0));
+            popup.Fade = Fade(fade, new Color32(0, 0, 0, 0), new Color32(0, 0, 0, 120), 0.2f, true, false);
             popup.Text = Text(scale.transform, "Text", string.Empty, 0f, 40f, 6f);
             GameObject yes = Kit.Obj("YesQuad", scale.transform, -120f, 0f);
             popup.YesQuad = Quad(yes, 160f, 60f, new Color32(200, 255, 200, 255));
@@ -400,17 +404,24 @@ namespace Example
             root.layer = PopupLayer;
             MovieManagerScreen manager = root.AddComponent<MovieManagerScreen>();
             manager.Movies = movies;
-            manager.Spacing = new Vector2(30f, 30f);
             GameObject backdrop = Kit.Obj("Backdrop", root.transform, 0f, 0f, 0.5f);
             Quad(backdrop, 1024f, 768f, new Color32(0, 0, 0, 0));
             receiver.MovieManagerFade = Fade(backdrop, new Color32(0, 0, 0, 0), new Color32(0, 0, 0, 150), 0.3f, true, false);
             GameObject window = Kit.Obj("Window", root.transform);
             Art(window, 800f, 560f);
-            manager.Animator = Pop(window, 0.6f, 0.25f);
+            // Its window keeps its scale (the backdrop fades in): OnEnable lays the grids out from the
+            // icons' world size, which a window scaled by the animation would shrink.
+            manager.Animator = Pop(window, 1f, 0.25f);
             receiver.MovieManagerScreenAnim = manager.Animator;
             Label(window.transform, "Title", "MovieManagerTitle", 0f, 240f, 8f);
-            manager.Anchor1 = Kit.Obj("Anchor1", window.transform, -300f, 120f, -0.5f).transform;
-            manager.Anchor2 = Kit.Obj("Anchor2", window.transform, -300f, -120f, -0.5f).transform;
+            // The grids count in 1/80 of a world unit (the code scales icon widths by 80, the scene's
+            // pixels per unit), so the anchors sit under a grid object of that scale: icons 150 apart.
+            Transform grid = Kit.Obj("Grid", window.transform).transform;
+            grid.localScale = new Vector3(1f / 80f, 1f / 80f, 1f);
+            manager.Spacing = new Vector2(30f * 80f, 30f * 80f);
+            manager.Anchor1 = Kit.Obj("Anchor1", grid, -300f * 80f, 120f * 80f, -0.5f).transform;
+            manager.Anchor2 = Kit.Obj("Anchor2", grid, -300f * 80f, -100f * 80f, -0.5f).transform;
+            manager.Anchor1.localScale = manager.Anchor2.localScale = Vector3.one;
             manager.IconList = new GameObject[3];
             for (int i = 0; i < 3; i++)
                 manager.IconList[i] = GuiButton(window.transform, "Movie:Toddler0" + (i + 1), 0f, 0f, 120f, 120f, root, -0.5f).gameObject;
@@ -424,6 +435,9 @@ namespace Example
             GameObject root = Kit.Obj("DownloadScreen", null, 0f, 0f, -7f);
             root.layer = PopupLayer;
             DownloadScreen screen = root.AddComponent<DownloadScreen>();
+            // Saved disabled: its Start (hiding the screen) then waits for Dequeue to enable it as the
+            // screen closes, not for the first Show.
+            screen.enabled = false;
             GameObject window = Kit.Obj("Window", root.transform);
             Art(window, 640f, 360f);
             screen.Animator = Pop(window, 0.6f, 0.25f);
@@ -433,6 +447,16 @@ namespace Example
             screen.MinSize = 20f;
             screen.PercentText = Text(window.transform, "Percent", "0%", 0f, 40f, 6.7f);
             screen.IconRoot = Kit.Obj("Icons", window.transform, -200f, -30f, -0.1f).transform;
+            screen.IconSpacing = 60f;
+            screen.IconPool = new PoolReference { Id = "DownloadIcon" };
+            GameObject icon = Host.CreatePrefab("DownloadIcon");
+            icon.layer = PopupLayer;
+            icon.AddComponent<MeshFilter>();
+            icon.AddComponent<MeshRenderer>();
+            // A 50-unit icon of the 16-pixel atlas frame (0.5 units at scale 1).
+            Kit.Set(icon.AddComponent<Rapid.Sprites.Sprite>(), "_scale", new Vector2(100f, 100f));
+            icon.AddComponent<DownloadIcon>();
+            Kit.ScenePools(icon);
             Label(window.transform, "DownloadInfo", "DownloadInfo", 0f, -70f, 4.7f);
             Button cancel = GuiButton(window.transform, "btn_CancellDownload", 0f, -140f, 200f, 60f, receiver.gameObject, -0.5f);
             Text(cancel.transform, "CancelSV", "Avbryt", 0f, 0f, 6f);

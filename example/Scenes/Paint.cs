@@ -34,7 +34,7 @@ namespace Example
                 new SpriteCameraSetting(main) { PixelsPerUnit = 1f },
                 new SpriteCameraSetting(gui) { PixelsPerUnit = 1f },
             };
-            ScenePools(QuadPrefab());
+            Kit.ScenePools(QuadPrefab());
 
             GameObject paintObject = Kit.Obj("Paint");
             Kit.Obj("InputHub").AddComponent<InputHub>().AppHandle = paintObject;
@@ -78,28 +78,6 @@ namespace Example
             paint.StarTransform = stars.transform;
             paint.StarParticles = stars.AddComponent<ParticleEmitter>();
             paint.StarParticlesAnim = stars.AddComponent<ParticleAnimator>();
-        }
-
-        /// <summary>
-        /// The scene's ResourceCollector with a pool of each prefab (the pool's prefab is a saved private
-        /// field, set as the scene file sets it); a PoolReference finds its pool by the prefab's name.
-        /// </summary>
-        static ResourceCollector ScenePools(params GameObject[] prefabs)
-        {
-            ResourceCollector collector = Kit.Obj("[Resources]").AddComponent<ResourceCollector>();
-            collector.Pools = new List<Pool>();
-            foreach (GameObject prefab in prefabs)
-            {
-                var pool = new Pool();
-                Kit.Set(pool, "_prefab", prefab);
-                collector.Pools.Add(pool);
-            }
-            collector.Animations = new List<AnimationClip>();
-            collector.AudioClips = new List<AudioClip>();
-            collector.Materials = new List<Material>();
-            collector.PhysicMaterials = new List<PhysicMaterialExtended>();
-            collector.ProjectileLookup = new ProjectileLookup { Ids = new List<string>(), Codes = new List<int>() };
-            return collector;
         }
 
         /// <summary>A canvas tile: a pooled sprite quad whose material gets the tile's texture.</summary>

@@ -67,6 +67,10 @@ namespace ZalteVio
 		
 		public void Show(SpriteType icon)
 		{
+			// A new batch: icons of a cancelled one (the menu only deactivates the screen) or still
+			// fading out when the screen closed go back to the pool.
+			foreach (Transform left in IconRoot) left.gameObject.SetActive(false);
+			_downloadQueue.Clear();
 			Queue(icon);
 			
 			if (!Active)
@@ -81,10 +85,20 @@ namespace ZalteVio
 		
 		public void Queue(SpriteType icon)
 		{
+			// The icons line up from IconRoot, IconSpacing apart, in the order of the downloads.
+			DownloadIcon downloadIcon = (DownloadIcon)IconPool.SpawnGet();
+			downloadIcon.transform.parent = IconRoot;
+			downloadIcon.transform.localPosition = new Vector3(_downloadQueue.Count * IconSpacing, 0f, 0f);
+			downloadIcon.Show(icon, true);
+			_downloadQueue.Add(downloadIcon);
 		}
 		
 		public void Dequeue()
 		{
+			// The finished download's icon fades out (back to the pool); the others move up.
+			_downloadQueue[0].FadeOut();
+			_downloadQueue.RemoveAt(0);
+			
 			// Refreshes the manager grid so a finished movie moves to the local list.
 			if (MovieManagerScreen.Instance != null && MovieManagerScreen.Instance.Active)
 			{

@@ -109,6 +109,11 @@ namespace ZalteVio.Movies
 
         private MovieInfo _queuedMovie;
 
+        /// <summary>
+        /// Icons and lock icons of the current page layout.
+        /// </summary>
+        private List<IPooled> _pageIcons = new List<IPooled>();
+
         protected override void Awake()
         {
             base.Awake();
@@ -437,8 +442,48 @@ namespace ZalteVio.Movies
             Debug.Log("Stopped playback");
         }
 
+        /// <summary>
+        /// Refreshes each movie's state (nothing else initializes these movies) and lays out an
+        /// icon per shown movie, PageRows x PageColumns a page, centred on the page plus
+        /// PageCenterOffset; a locked movie gets a lock icon on top. Both carry the MovieInfo that
+        /// OnClick reads. (It was empty, so no icon was placed and every MovieTag.Data was null.)
+        /// </summary>
         private void UpdatePages()
         {
+            // Icons of the previous layout go back to their pools.
+            foreach (IPooled old in _pageIcons)
+                old.DeSpawn();
+            _pageIcons.Clear();
+
+            int perPage = PageRows * PageColumns;
+            int n = 0;
+            foreach (MovieInfo movie in Movies)
+            {
+                movie.Initialize();
+                movie.UpdateState();
+                if (movie.Hidden)
+                    continue;
+
+                Transform page = Pages[n / perPage];
+                int cell = n++ % perPage;
+                Sprite icon = SpawnPageIcon(MovieIconPool, movie, page).GetComponent<Sprite>();
+                icon.SetType(movie.Icon);
+                Vector2 size = icon.Size2;
+                icon.transform.localPosition = new Vector3(PageCenterOffset.x + (cell % PageColumns - (PageColumns - 1) * 0.5f) * size.x,
+                    PageCenterOffset.y + ((PageRows - 1) * 0.5f - cell / PageColumns) * size.y, 0f);
+                if (movie.Locked)
+                    SpawnPageIcon(LockIconPool, movie, page).transform.localPosition = icon.transform.localPosition - Vector3.forward;
+            }
+        }
+
+        private IPooled SpawnPageIcon(PoolReference pool, MovieInfo movie, Transform page)
+        {
+            IPooled icon = pool.SpawnGet();
+            icon.transform.parent = page;
+            icon.GetComponent<MovieTag>().Data = movie;
+            icon.GetComponent<Control>().ReciverObject = gameObject;
+            _pageIcons.Add(icon);
+            return icon;
         }
 
         /// <summary>

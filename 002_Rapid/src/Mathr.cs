@@ -48,10 +48,6 @@ namespace Rapid
             return log;
         }
 
-        public static int Abs( int value ) {
-            return value < 0 ? -value : value;
-        }
-
         public static float Abs( float value ) {
             return value < 0.0f ? -value : value;
         }

@@ -183,6 +183,9 @@ namespace Game.Tests
             var pool = MakePool(PooledPrefab("Bullet"), 2);
             Scene(r => r.Pools.Add(pool));
             var bullets = new PoolReference { Id = "Bullet" };
+            var heard = new Heard();
+            pool.AddListener(heard);
+            bullets.AddListener(heard);
 
             IPooled a = bullets.SpawnGet(new Vector3(1f, 2f, 0f));
             IPooled b = bullets.SpawnGet(new Vector3(3f, 0f, 0f));
@@ -196,6 +199,11 @@ namespace Game.Tests
             Assert.Same(b, bullets.SpawnGet(Vector3.one));
             Assert.Equal(3, pool.Instances);
 
+            // The pool tells of the object it had to create and of every spawn, the reference of its spawns.
+            Assert.Equal(new[] { "create Bullet(Clone)" }, heard.Events.FindAll(e => e.StartsWith("create")));
+            Assert.Equal(4, heard.Events.FindAll(e => e == "spawn " + pool.GetType().Name).Count);
+            Assert.Equal(4, heard.Events.FindAll(e => e == "spawn " + bullets.GetType().Name).Count);
+
             pool.DisableAll();
             Assert.False(a.gameObject.activeSelf || b.gameObject.activeSelf || c.gameObject.activeSelf);
             Assert.Same(pool, PoolCollector.Current.Find("Bullet"));
@@ -203,6 +211,15 @@ namespace Game.Tests
             Assert.False(new PoolReference { Id = "Shell" }.TryInitialize(null));
             Assert.Throws<Exception>(() => new PoolReference { Id = "Shell" }.Initialize(null));
             AssertNoExceptions();
+        }
+
+        /// <summary>A spawn listener as a game would add one.</summary>
+        class Heard : ISpawnerListener<IPooled>
+        {
+            public List<string> Events = new List<string>();
+            public void OnCreateObject(ISpawner<IPooled> spawner, IPooled obj) { Events.Add("create " + obj.gameObject.name); }
+            public void OnSpawnObject(ISpawner<IPooled> spawner, IPooled obj) { Events.Add("spawn " + spawner.GetType().Name); }
+            public void OnDestroyObject(ISpawner<IPooled> spawner, IPooled obj) { Events.Add("destroy"); }
         }
 
         [Fact]

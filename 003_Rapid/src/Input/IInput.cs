@@ -12,9 +12,6 @@ namespace Rapid.Input
     /// </summary>
     public enum ButtonState
     {
-        Released,
-        Pushed,
-        Holding
     }
 
     /// <summary>

@@ -91,6 +91,8 @@ namespace Rapid.Unity
         /// </summary>
         List<ISpawnerListener<IPooled>> _listeners = new List<ISpawnerListener<IPooled>>(2);
 
+        public void AddListener(ISpawnerListener<IPooled> listener) { _listeners.Add(listener); }
+
         #region Constructors
 
         public Pool() : base() 

@@ -95,6 +95,7 @@ namespace Rapid.Unity {
 		/// </summary>
 		internal T _temp = null;
         List<ISpawnerListener<T>> _listeners = new List<ISpawnerListener<T>>(2);
+        public void AddListener(ISpawnerListener<T> listener) { _listeners.Add(listener); }
         private void OnSpawn(T obj)
         {
             for (int i = 0; i < _listeners.Count; i++)

@@ -204,11 +204,6 @@ namespace Rapid
         #endregion
 
         #region Vectors
-        public static float Magnitude(this Vector2 v)
-        {
-            return Mathr.Sqrt(v.x * v.x + v.y * v.y);
-        }
-
         public static float Magnitude(this Vector3 v)
         {
             return Mathr.Sqrt(v.x * v.x + v.y * v.y + v.z * v.z);
@@ -222,11 +217,6 @@ namespace Rapid
         public static float SqrMagnitude(this Vector3 v)
         {
             return v.x * v.x + v.y * v.y + v.z * v.z;
-        }
-
-        public static float Dot(this Vector2 a, Vector2 b)
-        {
-            return a.x * b.x + a.y * b.y;
         }
 
         public static float Dot(this Vector3 a, Vector3 b)

@@ -19,33 +19,26 @@ namespace Game.Tests
     /// free loopback port, serving bytes the test makes): the download manager, the download screen,
     /// the yes/no dialogs and the timed messages.
     /// </summary>
-    public class DownloadTests : IDisposable
+    public class DownloadTests : AppTest
     {
-        readonly string _root = Path.Combine(Path.GetTempPath(), "download-tests-" + Guid.NewGuid().ToString("N"));
         readonly string _server = Program.Server;
         readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
         readonly List<string> _requests = new List<string>();
 
-        public DownloadTests()
+        public DownloadTests() : base(true)
         {
-            Host.Echo = false;
-            Host.Reset();
-            Application.StorageRoot = _root;
             _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
             Program.Server = "127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port;
             Program.Setup();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            Host.Reset();
             _listener.Stop();
             Program.Server = _server;
-            if (Directory.Exists(_root))
-                Directory.Delete(_root, true);
-            PlayerPrefs.Folder = null;
+            base.Dispose();
         }
 
         // ---------------- the movie server ----------------
@@ -118,7 +111,7 @@ namespace Game.Tests
 
         string MoviePath(string id, string folder = "persistent")
         {
-            return Path.Combine(_root, folder) + "/" + id + "_English_720P.mp4";
+            return Path.Combine(Root, folder) + "/" + id + "_English_720P.mp4";
         }
 
         static bool WaitFor(Func<bool> condition, float seconds = 5f)
@@ -285,7 +278,7 @@ namespace Game.Tests
         public void ManagerListsBothGridsDownloadsAndDeletesOnYes()
         {
             Serves("Toddler01", 20000);
-            Directory.CreateDirectory(Path.Combine(_root, "persistent"));
+            Directory.CreateDirectory(Path.Combine(Root, "persistent"));
             File.WriteAllBytes(MoviePath("Toddler01"), new byte[100]);
             File.WriteAllBytes(MoviePath("Toddler02"), new byte[300]);
             PlayerPrefs.SetInt("Toddler01_size", 20000);

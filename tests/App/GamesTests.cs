@@ -8,27 +8,12 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The balloon and shape games, as the example builds their scenes, driven by taps and drags.</summary>
-    public class GamesTests : IDisposable
+    public class GamesTests : AppTest
     {
-        readonly string _root = Path.Combine(Path.GetTempPath(), "games-tests-" + Guid.NewGuid().ToString("N"));
-
-        public GamesTests()
+        public GamesTests() : base(false)
         {
-            Host.Echo = false;
-            // The games read Time only: frames need not last their real time.
-            Host.Pace = false;
-            Host.Reset();
-            Application.StorageRoot = _root;
             StarCheck.AddStar = false;
             Program.Setup();
-        }
-
-        public void Dispose()
-        {
-            Host.Reset();
-            Host.Pace = true;
-            if (Directory.Exists(_root))
-                Directory.Delete(_root, true);
         }
 
         static T[] All<T>() where T : UnityEngine.Object

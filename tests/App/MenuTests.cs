@@ -17,26 +17,13 @@ namespace Game.Tests
     /// the app info panel, languages, links, music and the scene helpers. Frames last their real time
     /// (the Rapid clock behind the menu's fades and timers reads real time).
     /// </summary>
-    public class MenuTests : IDisposable
+    public class MenuTests : AppTest
     {
         static readonly string[] Words = { "zero", "one", "two", "three", "four", "five", "six", "seven", "eight", "nine" };
 
-        readonly string _root = Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
-
-        public MenuTests()
+        public MenuTests() : base(true)
         {
-            Host.Echo = false;
-            Host.Reset();
-            Application.StorageRoot = _root;
             Program.Setup();
-        }
-
-        public void Dispose()
-        {
-            Host.Reset();
-            if (Directory.Exists(_root))
-                Directory.Delete(_root, true);
-            PlayerPrefs.Folder = null;
         }
 
         // ---------------- helpers ----------------
@@ -99,7 +86,7 @@ namespace Game.Tests
 
         string MoviePath(string id, string language = "English")
         {
-            return Path.Combine(_root, "persistent") + "/" + id + "_" + language + "_720P.mp4";
+            return Path.Combine(Root, "persistent") + "/" + id + "_" + language + "_720P.mp4";
         }
 
         // ---------------- 1. games ----------------

@@ -17,24 +17,11 @@ namespace Game.Tests
     /// The movies screen and the language picker that the menu scene holds hidden (no level opens
     /// them), shown as the app would and driven by taps.
     /// </summary>
-    public class MoviesScreenTests : IDisposable
+    public class MoviesScreenTests : AppTest
     {
-        readonly string _root = Path.Combine(Path.GetTempPath(), "movies-screen-tests-" + Guid.NewGuid().ToString("N"));
-
-        public MoviesScreenTests()
+        public MoviesScreenTests() : base(true)
         {
-            Host.Echo = false;
-            Host.Reset();
-            Application.StorageRoot = _root;
             Program.Setup();
-        }
-
-        public void Dispose()
-        {
-            Host.Reset();
-            if (Directory.Exists(_root))
-                Directory.Delete(_root, true);
-            PlayerPrefs.Folder = null;
         }
 
         static bool WaitFor(Func<bool> condition, float seconds = 3f)

@@ -8,26 +8,11 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The music panel and Fiona's scene (TalkingTom), as the example builds them, driven by taps and drags.</summary>
-    public class MusicPanelTests : IDisposable
+    public class MusicPanelTests : AppTest
     {
-        readonly string _root = Path.Combine(Path.GetTempPath(), "music-tests-" + Guid.NewGuid().ToString("N"));
-
-        public MusicPanelTests()
+        public MusicPanelTests() : base(false)
         {
-            Host.Echo = false;
-            // The scenes read Time only: frames need not last their real time.
-            Host.Pace = false;
-            Host.Reset();
-            Application.StorageRoot = _root;
             Program.Setup();
-        }
-
-        public void Dispose()
-        {
-            Host.Reset();
-            Host.Pace = true;
-            if (Directory.Exists(_root))
-                Directory.Delete(_root, true);
         }
 
         static MusicMesageReceiver LoadPanel()

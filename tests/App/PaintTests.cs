@@ -10,29 +10,16 @@ using ZalteVio.ToddlerGarage;
 namespace Game.Tests
 {
     /// <summary>The paint game, as the example builds its scene, driven by touches.</summary>
-    public class PaintTests : IDisposable
+    public class PaintTests : AppTest
     {
-        readonly string _root = Path.Combine(Path.GetTempPath(), "paint-tests-" + Guid.NewGuid().ToString("N"));
         readonly ToddlerPaint _paint;
 
-        public PaintTests()
+        public PaintTests() : base(false)
         {
-            Host.Echo = false;
-            Host.Pace = false;
-            Host.Reset();
-            Application.StorageRoot = _root;
             Program.Setup();
             Host.LoadLevel("Paint");
             Host.Frame();
             _paint = (ToddlerPaint)UnityEngine.Object.FindObjectOfType(typeof(ToddlerPaint));
-        }
-
-        public void Dispose()
-        {
-            Host.Reset();
-            Host.Pace = true;
-            if (Directory.Exists(_root))
-                Directory.Delete(_root, true);
         }
 
         /// <summary>The canvas tiles on screen.</summary>

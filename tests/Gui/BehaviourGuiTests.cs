@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Rapid;
 using Rapid.Input;
 using Rapid.Unity;
@@ -61,17 +60,6 @@ namespace Game.Tests
         }
 
         // ---------------- helpers: a scene's serialized values, the camera, the pointer ----------------
-
-        static T GetField<T>(object target, string field)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                    return (T)f.GetValue(target);
-            }
-            throw new ArgumentException(field);
-        }
 
         Camera MakeCamera()
         {
@@ -607,10 +595,10 @@ namespace Game.Tests
             // The throw carries it past the far end (-3), from where it is pulled back inside.
             Frames(5);
             Assert.True(list.IsOutOfBounds);
-            Assert.True(GetField<float>(list, "_scrollPos") < -3f);
+            Assert.True(Saved.Get<float>(list, "_scrollPos") < -3f);
             Frames(300);
             Assert.False(list.IsOutOfBounds);
-            Assert.Equal(-3f, GetField<float>(list, "_scrollPos"), 1);
+            Assert.Equal(-3f, Saved.Get<float>(list, "_scrollPos"), 1);
             AssertNoExceptions();
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Rapid;
 using Rapid.Input;
@@ -53,17 +52,6 @@ namespace Game.Tests
                 Input.SetMouseButton(i, false);
             Input.SetTouches();
             Input.SetMousePosition(Vector3.zero);
-        }
-
-        static T Field<T>(object target, string name)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                    return (T)f.GetValue(target);
-            }
-            throw new ArgumentException(name);
         }
 
         static void Near(Vector3 expected, Vector3 actual)
@@ -208,26 +196,26 @@ namespace Game.Tests
         {
             Input.SetJoystickNames("Pad A", "Pad B");
             var manager = new InputManager(true, 2, true);
-            List<InputDevice> devices = Field<List<InputDevice>>(manager, "_devices");
+            List<InputDevice> devices = Saved.Get<List<InputDevice>>(manager, "_devices");
 
             Assert.Equal(new[] { ControllerId.One, ControllerId.Two }, new[] { devices[0].Controller, devices[1].Controller });
             Assert.Null(devices[2]);
             InputDevice keyboard = devices[(int)ControllerId.KeyboardMouse];
             Assert.Equal(22, keyboard.Keys.Count);
-            Assert.Equal(3, Field<List<InputAxis>>(keyboard, "_axes").Count);
-            Assert.All(keyboard.Keys, k => Assert.Equal((ControllerId.KeyboardMouse, -1), (Field<ControllerId>(k, "_controller"), Field<int>(k, "_joyIndex"))));
+            Assert.Equal(3, Saved.Get<List<InputAxis>>(keyboard, "_axes").Count);
+            Assert.All(keyboard.Keys, k => Assert.Equal((ControllerId.KeyboardMouse, -1), (Saved.Get<ControllerId>(k, "_controller"), Saved.Get<int>(k, "_joyIndex"))));
 
             InputDevice pad = devices[1];
-            Assert.Equal((true, "Pad B"), (Field<bool>(pad, "_connected"), Field<string>(pad, "_deviceName")));
+            Assert.Equal((true, "Pad B"), (Saved.Get<bool>(pad, "_connected"), Saved.Get<string>(pad, "_deviceName")));
             Assert.Equal(20, pad.Keys.Count);
-            Assert.Equal("Button20", Field<string>(pad.Keys[19], "_name"));
-            Assert.Equal(KeyCode.Joystick2Button19, Field<KeyCode>(pad.Keys[19], "_keyCode"));
-            Assert.All(pad.Keys, k => Assert.Equal(1, Field<int>(k, "_joyIndex"))); // the joystick, not the button
-            List<InputAxis> axes = Field<List<InputAxis>>(pad, "_axes");
-            Assert.Equal(("Gamepad2Axis10", "Axis10", 9), (Field<string>(axes[9], "_id"), Field<string>(axes[9], "_name"), Field<int>(axes[9], "_axisIndex")));
+            Assert.Equal("Button20", Saved.Get<string>(pad.Keys[19], "_name"));
+            Assert.Equal(KeyCode.Joystick2Button19, Saved.Get<KeyCode>(pad.Keys[19], "_keyCode"));
+            Assert.All(pad.Keys, k => Assert.Equal(1, Saved.Get<int>(k, "_joyIndex"))); // the joystick, not the button
+            List<InputAxis> axes = Saved.Get<List<InputAxis>>(pad, "_axes");
+            Assert.Equal(("Gamepad2Axis10", "Axis10", 9), (Saved.Get<string>(axes[9], "_id"), Saved.Get<string>(axes[9], "_name"), Saved.Get<int>(axes[9], "_axisIndex")));
 
             var absent = new InputDevice(ControllerId.Three);
-            Assert.Equal((false, "Unknown device"), (Field<bool>(absent, "_connected"), Field<string>(absent, "_deviceName")));
+            Assert.Equal((false, "Unknown device"), (Saved.Get<bool>(absent, "_connected"), Saved.Get<string>(absent, "_deviceName")));
             Assert.Throws<Exception>(() => manager.InitializeGamePads(0));
             Assert.Throws<Exception>(() => manager.InitializeGamePads(InputDevice.SupportedGamepads + 1));
         }

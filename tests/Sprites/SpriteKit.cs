@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Rapid;
 using Rapid.Sprites;
 using Rapid.Unity;
+using Example;
 using UnityEngine;
 
 namespace Game.Tests
@@ -169,32 +169,6 @@ namespace Game.Tests
                 collector.Atlases = new List<SpriteAtlas>(atlases);
             });
             return collector;
-        }
-
-        /// <summary>Sets a serialized field as the scene holds it.</summary>
-        public static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException("No field " + field);
-        }
-
-        public static T Get<T>(object target, string field)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                    return (T)f.GetValue(target);
-            }
-            throw new ArgumentException("No field " + field);
         }
     }
 }

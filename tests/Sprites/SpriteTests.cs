@@ -7,6 +7,7 @@ using Rapid.Sprites;
 using Rapid.Unity;
 using Rapid.Xml;
 using UnityEngine;
+using Example;
 using Xunit;
 using Sprite = Rapid.Sprites.Sprite;
 
@@ -180,8 +181,8 @@ namespace Game.Tests
         {
             var quad = Add<SpriteQuadEdit>("panel", q =>
             {
-                SpriteKit.Set(q, "Size", new Vector2(4, 2));
-                SpriteKit.Set(q, "color", new Color32(255, 0, 0, 255));
+                Kit.Set(q, "Size", new Vector2(4, 2));
+                Kit.Set(q, "color", new Color32(255, 0, 0, 255));
             });
             Host.Frame();
             Assert.Equal(Corners(-2, -1, 2, 1), quad.Mesh.vertices);
@@ -362,7 +363,7 @@ namespace Game.Tests
                 body.SpriteTypeId = "hero";
             });
             Host.Frame();
-            SpriteKit.Set(body, "_animatorFrame", 2.5f);
+            Kit.Set(body, "_animatorFrame", 2.5f);
             Host.Frame();
             Assert.Equal("hero0", body.Frame.Id);
             animator.animation.Play("run");
@@ -385,9 +386,9 @@ namespace Game.Tests
             grid.Borders = Rect.MinMaxRect(8, 4, 16, 12);
             var panel = Add<Scale9Quad>("panel", p =>
             {
-                SpriteKit.Set(p, "_grid", grid);
-                SpriteKit.Set(p, "_size", new Vector2(4, 2));
-                SpriteKit.Set(p, "_anchor", RectangleAnchor2.Left);
+                Kit.Set(p, "_grid", grid);
+                Kit.Set(p, "_size", new Vector2(4, 2));
+                Kit.Set(p, "_anchor", RectangleAnchor2.Left);
             });
             Host.Frame();
             Mesh mesh = panel.GetComponent<MeshFilter>().mesh;
@@ -430,7 +431,7 @@ namespace Game.Tests
                 var go = new GameObject(typeof(T).Name);
                 go.AddComponent<MeshRenderer>().sharedMaterial = material;
                 quad = go.AddComponent<T>();
-                SpriteKit.Set(quad, "Size", size);
+                Kit.Set(quad, "Size", size);
             });
             return quad;
         }
@@ -477,7 +478,7 @@ namespace Game.Tests
             HeroScene();
             var many = Add<SpriteMultiRenderer>("coins", m =>
             {
-                SpriteKit.Set(m, "spriteTypeID", "coin");
+                Kit.Set(m, "spriteTypeID", "coin");
                 m.defaultInstances = 3;
             });
             Host.Frame();
@@ -521,16 +522,16 @@ namespace Game.Tests
 
         static void Emitter(SpriteParticleEmitter e, string sprite, float lifetime, int perEmit)
         {
-            SpriteKit.Set(e, "_spriteIds", new[] { sprite });
-            SpriteKit.Set(e, "_particlePoolId", "spark");
-            SpriteKit.Set(e, "_subEmitterIntervals", new List<float>());
-            SpriteKit.Set(e, "_minRandomLifetime", lifetime);
-            SpriteKit.Set(e, "_maxRandomLifetime", lifetime);
-            SpriteKit.Set(e, "_minRandomSpeed", 2f);
-            SpriteKit.Set(e, "_maxRandomSpeed", 2f);
-            SpriteKit.Set(e, "_maxRandomDirection", 0f);
-            SpriteKit.Set(e, "_gravityMultiplier", 0f);
-            SpriteKit.Set(e, "_defaultEmit", perEmit);
+            Kit.Set(e, "_spriteIds", new[] { sprite });
+            Kit.Set(e, "_particlePoolId", "spark");
+            Kit.Set(e, "_subEmitterIntervals", new List<float>());
+            Kit.Set(e, "_minRandomLifetime", lifetime);
+            Kit.Set(e, "_maxRandomLifetime", lifetime);
+            Kit.Set(e, "_minRandomSpeed", 2f);
+            Kit.Set(e, "_maxRandomSpeed", 2f);
+            Kit.Set(e, "_maxRandomDirection", 0f);
+            Kit.Set(e, "_gravityMultiplier", 0f);
+            Kit.Set(e, "_defaultEmit", perEmit);
         }
 
         static SpriteParticle[] Live(Transform parent)
@@ -548,12 +549,12 @@ namespace Game.Tests
             GameObject spark = Host.CreatePrefab("spark");
             spark.AddComponent<SpriteParticle>();
             var pool = new Pool();
-            SpriteKit.Set(pool, "_prefab", spark);
+            Kit.Set(pool, "_prefab", spark);
             GameObject smokePrefab = Host.CreatePrefab("smoke");
             var smokeSettings = smokePrefab.AddComponent<SpriteParticleEmitter>();
             Emitter(smokeSettings, "coin", 0.2f, 1);
-            SpriteKit.Set(smokeSettings, "_simulationSpace", Space.World);
-            SpriteKit.Set(smokeSettings, "_maxRandomSpeed", 0f);
+            Kit.Set(smokeSettings, "_simulationSpace", Space.World);
+            Kit.Set(smokeSettings, "_maxRandomSpeed", 0f);
             SpriteParticleEmitter fire = null;
             Host.BuildScene(() =>
             {
@@ -567,7 +568,7 @@ namespace Game.Tests
                 resources.ProjectileLookup = new ProjectileLookup { Ids = new List<string>(), Codes = new List<int>() };
                 fire = new GameObject("fire").AddComponent<SpriteParticleEmitter>();
                 Emitter(fire, "coin", 0.5f, 2);
-                SpriteKit.Set(fire, "_subEmittersIds", new[] { "smoke" });
+                Kit.Set(fire, "_subEmittersIds", new[] { "smoke" });
             });
             Host.Frame();
 
@@ -603,7 +604,7 @@ namespace Game.Tests
             SpriteKit.Scene(SpriteKit.Atlas("tiles", SpriteKit.TileXml, tileSheet: true),
                 SpriteKit.Atlas("tilesBin", bytes: SpriteKit.TileBytes("tilesBin"), tileSheet: true));
             Assert.Contains(Host.Messages, m => m.Contains("Tile Sheet \"tiles\"") && m.Contains("Tile Sheet \"tilesBin\""));
-            var sheets = SpriteKit.Get<List<SpriteTileSheet>>(SpriteDatabase.Current, "_tileMaps");
+            var sheets = Saved.Get<List<SpriteTileSheet>>(SpriteDatabase.Current, "_tileMaps");
             SpriteTileSheet xml = sheets[0], bin = sheets[1];
 
             // Tile (2, 1) of 32 pixels inset by 1 pixel of padding, on a 256x128 texture.
@@ -622,7 +623,7 @@ namespace Game.Tests
             Assert.Empty(bin.SpriteTypes);
 
             // Written back as XML and read again.
-            var again = new SpriteTileSheet(SpriteKit.Get<List<SpriteAtlas>>(SpriteDatabase.Current, "_spriteAtlases")[0]);
+            var again = new SpriteTileSheet(Saved.Get<List<SpriteAtlas>>(SpriteDatabase.Current, "_spriteAtlases")[0]);
             again.FromXml(Parse(xml.ToXml().ToString()), "again");
             Assert.Equal(xml.Frames.Ids, again.Frames.Ids);
             Assert.Equal(xml.Frames.PixelRects, again.Frames.PixelRects);

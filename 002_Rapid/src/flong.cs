@@ -84,8 +84,8 @@ public struct flong: IEquatable<flong>, IComparable<flong> {
         }
     }
 
-    public static int IntToRaw(int number) {
-        return number << SHIFT_AMOUNT;
+    public static long IntToRaw(int number) {
+        return (long)number << SHIFT_AMOUNT;
     }
 
     /// <summary>
@@ -126,7 +126,7 @@ public struct flong: IEquatable<flong>, IComparable<flong> {
 
     public static flong FromWholeNumber(int number) {
         flong ret; 
-        ret.raw = number << SHIFT_AMOUNT;
+        ret.raw = (long)number << SHIFT_AMOUNT;
         return ret;
     }
 

@@ -404,7 +404,9 @@ namespace Rapid.Unity.Localization
 							{
 								readKey = true;
 								state = ParseState.ReadKey;
-								builder.Append(c1);
+								// A '[' is left for ReadKey (the loop's i++ comes back to it), which
+								// rejects params with no key name before them.
+								if(c1 == '[') { i--; } else { builder.Append(c1); }
 								break;
 							}
 						}

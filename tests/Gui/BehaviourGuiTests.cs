@@ -226,6 +226,20 @@ namespace Game.Tests
             Assert.False(shaker.IsShaking);
             Assert.False(shaker.enabled);
             Assert.Equal(Vector3.zero, view.localPosition);
+
+            // RotateZ alternates the turn's sign too, and ends level.
+            shaker.Mode = CameraShakeFlash.ShakeMode.RotateZ;
+            RTime.SmoothDelta = 0.125f;
+            shaker.Shake(0.5f, 0.8f);
+            var turns = new List<float>();
+            for (int i = 0; i < 4; i++)
+            {
+                Host.Frame();
+                float z = view.localEulerAngles.z;
+                turns.Add((float)Math.Round(z > 180 ? z - 360 : z, 3));
+            }
+            Assert.Equal(new[] { 0.8f, -0.6f, 0.4f, 0f }, turns);
+            Assert.Equal(Quaternion.identity, view.localRotation);
             AssertNoExceptions();
         }
 

@@ -403,6 +403,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnEntryWithoutAKeyNameFailsTheLoad()
+        {
+            LanguageDatabase db = Empty(SystemLanguage.English);
+
+            var error = Assert.Throws<Exception>(() => db.LoadText("Languages=1\nHello{ Hi }\n[Scale=2] {English \"Hello\"}\n"));
+
+            Assert.Equal("Missing key name at [line 3, column 1]", error.Message);
+        }
+
+        [Fact]
         public void ScaleReadsTheSameInEveryCulture()
         {
             LanguageDatabase db = Empty(SystemLanguage.English);

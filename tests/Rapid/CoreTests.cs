@@ -80,6 +80,12 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FlongWholeNumbersAndProductsPastTheIntRange() {
+            Assert.Equal(1000000.0, flong.FromWholeNumber(1000000).DoubleValue);
+            Assert.Equal(5000000.0, (flong.FromWholeNumber(5) * 1000000).DoubleValue);
+        }
+
+        [Fact]
         public void FixedPointDivisionByZeroAndNegativeRootThrow() {
             Assert.Throws<DivideByZeroException>(() => fint.One / fint.Zero);
             Assert.Throws<ArithmeticException>(() => flong.Sqrt(flong.OneMinus));

@@ -329,6 +329,13 @@ namespace Game.Tests
             Assert.Equal("hero0", hero.Frame.Id);
             Assert.False(hero.IsAnimating);
 
+            // Backwards, the first frame shown lasts its own time: jump's hero0 (0.25 s) four frames.
+            hero.PlayAnim(1, 1f, -1, LoopMode.CycleReverse, false);
+            Frames(3);
+            Assert.Equal("hero0", hero.Frame.Id);
+            Host.Frame();
+            Assert.Equal("hero2", hero.Frame.Id);
+
             // Switching to an animation the type lacks stops playback.
             hero.PlayAnim(1);
             events.Events.Clear();

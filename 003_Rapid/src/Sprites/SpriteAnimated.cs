@@ -406,7 +406,8 @@ namespace Rapid.Sprites {
             _timer = _animationDirection ? 0 : (has ? _currentAnim.GetTotalTime() : 0);
             _currentFrameIndex = _animationDirection ? 0 : (has ? EndFrameIndex : 0);
             if(has) {
-                UpdateAnimFrame();
+                // SetFrame also loads this frame's length, which the first step waits for.
+                SetFrame(_currentFrameIndex);
             }
         }
         

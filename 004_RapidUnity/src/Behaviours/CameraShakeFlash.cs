@@ -68,7 +68,8 @@ namespace Rapid.Unity.Behaviours
             // amount 0.5 and 0.1 left, it is 0.1 × 5 × 0.5 = 0.25.
             var shake = Mathr.Clamp(_timer * _durationInverse * _shakeAmount, MinShake, _shakeAmount);
             _timer -= RTime.SmoothDelta;
-            // Reset puts the target back at the local origin before the component switches off.
+            // Reset puts the target back at the local origin (and level, for RotateZ) before the
+            // component switches off.
             if( _timer <= 0 )
                 {
                 Reset();
@@ -130,8 +131,9 @@ namespace Rapid.Unity.Behaviours
                     case ShakeMode.RotateZ:
                     {
                     float rot = ShakeTransform.localEulerAngles.z;
-                    // This replaces the whole local rotation, clearing any X and Y rotation.
-                    ShakeTransform.localRotation = Quaternion.Euler(0, 0, rot > 0 ? -shake : shake);
+                    // This replaces the whole local rotation, clearing any X and Y rotation. The
+                    // angle reads 0..360, so a negative turn is above 180 and the sign alternates.
+                    ShakeTransform.localRotation = Quaternion.Euler(0, 0, rot > 0 && rot < 180 ? -shake : shake);
                     break;
                     }
                 }
@@ -144,6 +146,8 @@ namespace Rapid.Unity.Behaviours
             _shakeAmount = DefaultShakeAmount;
             _durationInverse = 1.0f/DefaultDuration;
             ShakeTransform.localPosition = Vector3.zero;
+            if( Mode == ShakeMode.RotateZ )
+                ShakeTransform.localRotation = Quaternion.identity;
             }
         /// <summary>
         /// Begin shaking with default duration and shake values.  Also play the screen flash

@@ -190,8 +190,7 @@ public class AppScript : MonoBehaviour
             {
                 this.Slider.localPosition = new Vector3(this.Slider.localPosition.x, ((float)this.AppList.Length - 3f - (float)this.CurrentId) / (float)(this.AppList.Length - 3) * 3f - 1.5f, -0.01f);
             }
-            // Panels follow the slider as the drag and the scroll bar place them (every panel got the
-            // same y before).
+            // Panels follow the slider as the drag and the scroll bar place them, each at its own y.
             for (int i = 0; i < this.AppInfo.Length; i++)
             {
                 this.AppInfo[i].transform.localPosition = new Vector3(this.AppInfo[i].transform.localPosition.x, 2.75f + (3f - (this.Slider.localPosition.y + 1.5f)) * 1.3f - 3.875f * (float)i, this.AppInfo[i].transform.localPosition.z);

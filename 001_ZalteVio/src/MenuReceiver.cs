@@ -200,7 +200,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
     private void Update()
     {
         // Also the frame after the queue had items (DownloadSize is last frame's count), so the
-        // icons go out once it empties, finished or cancelled (they stayed lit).
+        // icons go out once it empties, finished or cancelled.
         if (FileStreamer.Instance.enabled || DownloadSize > 0)
         {
             // All download icons are cleared each frame and then re-lit from the current queue, so
@@ -793,7 +793,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                     LevelName = "TalkingTom";
                     LoadLevel = true;
                     Button.Play();
-                    // The press animation, as for the other games (it was missing here).
+                    // The press animation, as for the other games.
                     ClickObject = this.transform.FindChild(sender.Name).gameObject;
                     break;
                 }
@@ -856,8 +856,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                     else if (targetName.StartsWithAnyCase("movie:"))
                     {
                         ClickObject = this.transform.FindChild(sender.Name).gameObject;
-                        // The prefix is cut by length: it matches in any case, which a
-                        // case-sensitive Replace("Movie:") left in place.
+                        // The prefix is cut by length, since it matches in any case.
                         LevelName = sender.Name.Substring("movie:".Length);
 
                         bool download = false;

@@ -110,7 +110,7 @@ public class MovieLinker : MonoExtended
 	/// </summary>
 	public string GetMoviePath(string source){ return source+"_"+LanguageDatabase.CurrentLanguage +"_"+_resolution+'.'+VideoFormat; }
 	// ServerMoviePath starts with '/' (it is the path of the GET) and the token starts with '/', so
-	// no '/' is put between them (that made "//" in every URL).
+	// no '/' is put between them.
 	public string GetServerUrl(string source) { return ServerUrl+GetServerLocalUrl(source); }
 	public string GetServerLocalUrl(string source) { return ServerMoviePath+GetMovieToken(GetMoviePath(source)); }
 	
@@ -207,7 +207,7 @@ public class MovieLinker : MonoExtended
 			}
 			
 			_downloadId = video.Id;
-			// A new batch: the percent counts over this batch only (the last one's size stayed).
+			// A new batch: the percent counts over this batch only.
 			DownlaodSize = 0;
 			DownloadScreen.Instance.Show(video.Icon);
 		}
@@ -225,7 +225,7 @@ public class MovieLinker : MonoExtended
 		string failedMessage;
 		int fileSize;
 		// ServerUrl is "host" or "host:port" (streaming puts it in the URL whole); the socket takes
-		// the host and the port apart (it connected to "host:port" on port 80).
+		// the host and the port apart.
 		string[] server = ServerUrl.Split(':');
 		if (!FileStreamer.Instance.StartDownload(
 				server[0],
@@ -290,7 +290,7 @@ public class MovieLinker : MonoExtended
 				{
 					downloadedVideo.Downloading = false;
 					_downloadQueue.RemoveAt(0);
-					// Its icon goes too, and the screen closes when none is left (it stayed open).
+					// Its icon goes too, and the screen closes when none is left.
 					DownloadScreen.Instance.Dequeue();
 					
 					if (_downloadQueue.Count <= 0)
@@ -304,7 +304,7 @@ public class MovieLinker : MonoExtended
 				}
 			}
 		}
-		// A cancel empties the queue and zeroes DownlaodSize: no percent then (0/0 made it NaN).
+		// A cancel empties the queue and zeroes DownlaodSize: no percent then (it would be 0/0).
 		else if (_downloadQueue.Count != 0)
 		{
 			// Overall progress over the batch, e.g. DownlaodSize 4, 3 left, streamer at 0.5: 1/4 +

@@ -264,7 +264,7 @@ namespace Game.Tests
             Host.Frame();
             Assert.Equal(new[] { false, false, false }, Lit);
 
-            // The next batch, of one, counts from its own start (the last batch's size stayed).
+            // The next batch, of one, counts from its own start.
             MovieLinker.Instance.Download(Movies[0]);
             Program.Wait(0.1f);
             Assert.InRange(int.Parse(Percent.TrimEnd('%')), 1, 49);

@@ -10,9 +10,8 @@ namespace ZalteVio
     public static class AppUtils
     {
         /// <summary>
-        /// The bytes branch loads a TextAsset, the texture branch a Texture2D (it loaded a TextAsset,
-        /// so the texture was always null). A failed load only logs a warning and then throws on the
-        /// null that follows.
+        /// The bytes branch loads a TextAsset, the texture branch a Texture2D. A failed load only logs
+        /// a warning and then throws on the null that follows.
         /// </summary>
         public static void LoadTexture(Material material, string resourcesPath, bool asBytes = false)
         {

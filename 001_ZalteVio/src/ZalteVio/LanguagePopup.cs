@@ -51,7 +51,7 @@ namespace ZalteVio
             Fade.DisableWhenDone = true;
             Fade.Out();
             Animator.Play(0, true, 0);
-            // Update (off since Show) hides the popup once the animation ends; nothing turned it back on.
+            // Update (off since Show) hides the popup once the animation ends.
             enabled = true;
             Control.HitMask = _prevMask;
             _prevMask = -1;

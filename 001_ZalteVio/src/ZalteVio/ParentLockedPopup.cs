@@ -82,7 +82,7 @@ namespace ZalteVio
             for (int i = 0; i < CodeNameFields.Length; i++)
             {
                 // The int overload of Random.Range excludes its upper bound, so each digit is 0 to
-                // 9 (the bound was 9, so 9 never came up).
+                // 9.
                 _codes[i] = UnityEngine.Random.Range(0, 10);
                 CodeNameFields[i].text = LanguageDatabase.GetText(_codes[i].ToString());
                 CodeFields[i].text = string.Empty;

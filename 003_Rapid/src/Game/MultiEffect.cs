@@ -362,8 +362,8 @@ namespace Rapid.Game
         /// <returns>An xml node.</returns>
         public XmlNode ToXml()
         {
-            // Sub effect nodes go under a "SubEffects" child, where FromXml reads them (they were
-            // added directly under this node). Id and SpawnMode are not written.
+            // Sub effect nodes go under a "SubEffects" child, where FromXml reads them. Id and
+            // SpawnMode are not written.
             XmlNode node = new XmlNode("MultiEffect");
             XmlNode subEffects = new XmlNode("SubEffects");
             node.Add(subEffects);

@@ -215,8 +215,7 @@ namespace Rapid.Game
         {
             XmlNode node = new XmlNode("Effect");
             node.CreateAttribute("Id", Id);
-            // Written as the numbers FromXml reads (the vector and quaternion were added as one
-            // value each, which reads back as zero).
+            // Written as the numbers FromXml reads, one value a component.
             node.CreateAttribute("Offset").SetVector3(Offset);
             node.CreateAttribute("RotationOffset").SetQuaternion(RotationOffset);
             return node;

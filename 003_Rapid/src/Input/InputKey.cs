@@ -21,9 +21,8 @@ namespace Rapid.Input
             // afterwards.
             int index;       
             
-            // For a joystick button, the lookup fills _joyIndex with the joystick (the outs were
-            // swapped, storing the button) and the constructor returns early. _controller is then
-            // left as the base class set it.
+            // For a joystick button, the lookup fills _joyIndex with the joystick and the
+            // constructor returns early. _controller is then left as the base class set it.
             if (GetControllerButtonIndex(code, out _joyIndex, out index))            
                 return;
 

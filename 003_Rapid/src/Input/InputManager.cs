@@ -120,8 +120,8 @@ namespace Rapid.Input
 
         public virtual void LateUpdate()
         {
-            // UpdateTime is not called here: calling it in both Update and LateUpdate made
-            // DeltaTime the time between those two calls instead of a frame.
+            // UpdateTime is not called here, so DeltaTime spans a frame rather than the time
+            // between Update and LateUpdate.
         }
 
         /// <summary>

@@ -248,7 +248,7 @@ namespace Rapid.Sprites {
             if(!_frame.IsNull) {
                 // the frame might have changed for animation.
                 // we need to update to the new size
-                // and the new texture edges coords (the uvs were left on the old frame)
+                // and the new texture edges coords
                 UpdateUVs();
                 UpdateSize();
             }

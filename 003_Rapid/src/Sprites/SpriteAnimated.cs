@@ -921,8 +921,8 @@ namespace Rapid.Sprites {
                     break;
                 case LoopMode.PingPong:
                     // PingPong only turns around. The next step moves from the edge frame in the
-                    // new direction, so the index comes back onto it (it stayed one past the
-                    // edge and the next frame length read out of range).
+                    // new direction, so the index comes back onto it and the next frame length is
+                    // read in range.
                     _animationDirection = !_animationDirection;
                     _currentFrameIndex = _currentAnim.ClampFrame(_currentFrameIndex);
                     break;

@@ -67,7 +67,7 @@ namespace Rapid.Sprites {
                 UpdateQuad();
             }
             // SetType leaves the component disabled, and the engine calls Start only on an
-            // enabled one, so an auto play never started.
+            // enabled one, so an auto play enables it.
             if(_autoPlay >= 0) enabled = true;
         }
         
@@ -167,7 +167,7 @@ namespace Rapid.Sprites {
         
         public override void FromXml(XmlNode node) {
             base.FromXml(node);
-            // Reads the PlayOnAwake attribute that ToXml writes (it read AutoPlay).
+            // Reads the PlayOnAwake attribute that ToXml writes.
             _autoPlay = node.TryGetAttributeValue("PlayOnAwake", -1);
         }
     }

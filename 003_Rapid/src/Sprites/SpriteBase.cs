@@ -755,7 +755,7 @@ namespace Rapid.Sprites
 			XmlAttribute sf = node.TryGetAttribute("Flags");
 			// Missing flags fall back to DefaultFlags. Setup runs after flags and offset are
 			// loaded but before size and tint are applied. Saved flags ("A, B") come back from
-			// text as several values, so all of them are parsed (the first alone failed).
+			// text as several values, so all of them are parsed.
 			_flags = (sf == null) ? DefaultFlags : Enum<SpriteFlags>.Parse(sf.CombinedValues());
 			sf = node.TryGetAttribute("Offset");
 			if (sf != null) {

@@ -88,7 +88,7 @@ namespace Rapid.Sprites
 			
 			// When several cameras cull the same layer, the camera enumerated last wins.
 			// A camera without a setting (GetSetting gives null) leaves its layers their fresh
-			// default, which used to be overwritten with null, and is warned about.
+			// default, and is warned about.
 			foreach (Camera camera in Camera.allCameras)
 			{
 				SpriteCameraSetting settings = GetSetting(camera);

@@ -130,8 +130,8 @@ namespace Rapid.Sprites
         }
 
         /// <summary>
-        /// Counts shown instances (RenderEnabled); this is what sizes the vertex buffers. It counted
-        /// IsVisible, the shared renderer's state, so all or none and never any while empty.
+        /// Counts shown instances (RenderEnabled); this is what sizes the vertex buffers. IsVisible
+        /// is the shared renderer's state, so it would count all or none.
         /// </summary>
         int CountVisible()
         {
@@ -214,7 +214,7 @@ namespace Rapid.Sprites
             var go = new GameObject(gameObject.name + "_" + index);
 
             var instance = go.AddComponent<SpriteMultiInstance>();
-            // SetParent comes first: the Frame setter flags the renderer (it threw while unset).
+            // SetParent comes first: the Frame setter flags the renderer, which must be set.
             instance.SetParent(this);
             instance.Frame = _spriteType.StaticFrame;
             return instance;
@@ -261,9 +261,8 @@ namespace Rapid.Sprites
             Vector2 frameUvSize = default(Vector2);
             int vertIndex = 0;
             int triIndex = 0;
-            // Walks the instances until _visibleCount shown ones are packed (it stopped after the
-            // first _visibleCount instances, hidden ones included). Buffer slots are packed by
-            // rendered quad, four vertices and six indices each.
+            // Walks the instances until _visibleCount shown ones are packed, hidden ones skipped.
+            // Buffer slots are packed by rendered quad, four vertices and six indices each.
             for (int i = 0; i < _instances.Length && vertIndex < visibleCount * 4; i++)
             {
                 instance = _instances[i];
@@ -386,8 +385,7 @@ namespace Rapid.Sprites
                     colors[index] = Color.white;
 
                     boneWeights[index] = default(BoneWeight);
-                    // Each vertex is bound entirely to one bone: its slot in bones (was the
-                    // instance index).
+                    // Each vertex is bound entirely to one bone: its slot in bones.
                     boneWeights[index].weight0 = 1f;
 
                     boneWeights[index].boneIndex0 = visCount;

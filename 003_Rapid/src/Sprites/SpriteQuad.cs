@@ -415,7 +415,7 @@ public class SpriteQuad : SpriteBase, ISpriteQuad
     {
         base.FromXml(node);
         // The loaded flags are written straight into the field, so the triangles must follow
-        // their winding here (they kept the old winding).
+        // their winding here.
         UpdateWinding();
         XmlAttribute att = node.TryGetAttribute("Material");
         if (att != null)

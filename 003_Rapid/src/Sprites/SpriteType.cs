@@ -168,7 +168,7 @@ public sealed class SpriteType : IEnumerable<SpriteAnimation>, IResource
         }
         if (!_singleFrame.IsNull)
         {
-            // Named "Frame", the child ReadAnimations reads (it was "FrameReference", lost on load).
+            // Named "Frame", the child ReadAnimations reads.
             XmlNode frameNode = node.CreateChild("Frame");
             frameNode.CreateAttribute("Frame", _singleFrame.Id);
         }

@@ -154,9 +154,9 @@ namespace Rapid.Unity
                     break;
 
                 case State.Fadeout:
-                    // The factor runs from 1 down to 0, so it lerps from EndColor to StartColor
-                    // (the colors were the other way round: it faded from End to Start); with a
-                    // timer longer than Duration the factor goes above 1.
+                    // The factor runs from 1 down to 0, so with EndColor first the tint goes
+                    // from StartColor to EndColor; with a timer longer than Duration the factor
+                    // goes above 1.
                     _colorObj.Tint = ColorExtensions.Lerp(_timer * _durationK, EndColor, StartColor);
                     // The last tint is applied before despawn so the final frame shows the fade's
                     // end.

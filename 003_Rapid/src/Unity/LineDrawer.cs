@@ -313,8 +313,7 @@ namespace Rapid.Unity {
             max += thickness;
 
             Vector2 max2 = min + thickness;
-            // The outer min corner: it was moved inward, and West/East took the wrong corners, so
-            // the box drew its north band, a filled inside and two empty bands.
+            // The outer min corner, unmoved; each band below takes its own side's corners.
             min -= thickness;
             // North
             AddSegment(min.x, max.y, max.x, max.y,

@@ -73,7 +73,7 @@ namespace Rapid.Unity {
       /// </summary>
       protected override void Awake() {
          base.Awake();
-         // The lifetime baselines (they were read from the emission counts).
+         // The lifetime baselines, from the emitter's energies.
          _minEmit           = _emitter.minEnergy;
          _maxEmit           = _emitter.maxEnergy;
          _localVelocity     = _emitter.localVelocity.Magnitude();

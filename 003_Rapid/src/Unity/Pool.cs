@@ -351,8 +351,8 @@ namespace Rapid.Unity
 
             int required = 1;
             // Scans for a recyclable handle, starting just after the last one used and wrapping to
-            // index 0 at the end of the list. All ll handles are probed (the scan stopped one short,
-            // so the last handle used, e.g. a pool's only object, was never reused).
+            // index 0 at the end of the list. All ll handles are probed, so the last handle used,
+            // e.g. a pool's only object, is reused too.
             for (int i = _lastIndex + 1; required <= ll; required++, i++)
             {
                 // Loop around
@@ -776,7 +776,7 @@ namespace Rapid.Unity
             }
 
             // The template must expose IPooled after loading, or the next call fails. The loaded
-            // object is the pool's prefab (it was never set, so the pool had none).
+            // object is the pool's prefab.
             _prefab = go;
             _prefabPooled = go.GetInheritedType<IPooled>();
             _prefabPooled.OnCreated(null);
@@ -1005,7 +1005,7 @@ namespace Rapid.Unity
         {
             _pools.Clear();
 
-            // One pool per child node (the loop counted the list it had just cleared).
+            // One pool per child node.
             for (int i = 0; i < node.Count; i++)
             {
                 XmlNode child = node[i];

@@ -206,7 +206,7 @@ namespace Rapid.Unity {
                 {
                     PhysicMaterialExtended ph = PhysicMaterials[i];
                     ph.Initialize();
-                    // A material without projectile hit effects has no lookup (it threw on null).
+                    // A material without projectile hit effects has no lookup.
                     if (ph.ProjectileHitEffects != null)
                         ph.InitializeProjectileLookup(ProjectileLookup);
                     ((ICollection<PhysicMaterialExtended>)ResourceDatabase.IPhysicMaterialsExtended).Add(ph);

@@ -677,7 +677,7 @@ namespace Rapid.Unity
             }
             if (node.HasAttribute("FreezeRotation"))
             {
-                // ToXml writes FreezeRotation; it was never read back.
+                // ToXml writes FreezeRotation; it is read back here.
                 body.freezeRotation = node.GetAttribute("FreezeRotation").ValueBool;
             }
             if (node.HasAttribute("IsKinematic"))
@@ -845,7 +845,7 @@ namespace Rapid.Unity
                 center,
                 new XmlAttribute("Radius", collider.radius),
                 new XmlAttribute("Height", collider.height),
-                // The loader requires Direction; without it a saved capsule could not be loaded.
+                // The loader requires Direction, so it is written.
                 new XmlAttribute("Direction", collider.direction) });
         }
 

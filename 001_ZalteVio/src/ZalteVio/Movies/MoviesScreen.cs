@@ -446,7 +446,7 @@ namespace ZalteVio.Movies
         /// Refreshes each movie's state (nothing else initializes these movies) and lays out an
         /// icon per shown movie, PageRows x PageColumns a page, centred on the page plus
         /// PageCenterOffset; a locked movie gets a lock icon on top. Both carry the MovieInfo that
-        /// OnClick reads. (It was empty, so no icon was placed and every MovieTag.Data was null.)
+        /// OnClick reads.
         /// </summary>
         private void UpdatePages()
         {

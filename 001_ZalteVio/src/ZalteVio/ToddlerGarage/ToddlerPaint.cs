@@ -15,7 +15,7 @@ namespace ZalteVio.ToddlerGarage
     /// Painting screen: keeps a full-size colour grid plus a grid of 64x64 textured quads, and only
     /// re-uploads the tiles touched since the last upload.
     /// </summary>
-    // Declares IPointerHandler (its three members were here): InputHub registers the handler it finds on AppHandle.
+    // Declares IPointerHandler, whose three members it holds: InputHub registers the handler it finds on AppHandle.
     public class ToddlerPaint : MonoExtended, IGuiEventReciever, IPointerHandler
     {
         private int CanvasWidth = 1024;
@@ -163,7 +163,7 @@ namespace ZalteVio.ToddlerGarage
             _canvasSize = _canvasBounds.Size;
             // Width is capped at 2048 and rounded up to a power of two, e.g. 1500 px becomes 2048.
             // Height stays at the value set in Start.
-            // World size over world-per-pixel scale gives pixels (it multiplied, unlike the other lines).
+            // World size over world-per-pixel scale gives pixels, as in the other lines.
             CanvasWidth = Mathr.Min(Mathr.RoundInt(_canvasSize.x / _pixelsToWorld), 2048);
             CanvasWidth = Mathr.IsPowerOfTwo(CanvasWidth) ? CanvasWidth : Mathr.NextPowerOfTwo(CanvasWidth);
             // Sector counts use integer division, so a canvas side that is not a multiple of 64

@@ -459,8 +459,11 @@ namespace Example
             Kit.ScenePools(icon);
             Label(window.transform, "DownloadInfo", "DownloadInfo", 0f, -70f, 4.7f);
             Button cancel = GuiButton(window.transform, "btn_CancellDownload", 0f, -140f, 200f, 60f, receiver.gameObject, -0.5f);
-            Text(cancel.transform, "CancelSV", "Avbryt", 0f, 0f, 6f);
-            Text(cancel.transform, "CancelEN", "Cancel", 0f, 0f, 6f);
+            // The scene holds the text of the language not in use inactive (the language the
+            // database picks on Awake: the saved one, else the device's); ChangeLanguage swaps them.
+            bool swedish = PlayerPrefs.GetInt(LanguageDatabase.LanguagePreferenceKey, (int)Application.systemLanguage) == (int)SystemLanguage.Swedish;
+            Text(cancel.transform, "CancelSV", "Avbryt", 0f, 0f, 6f).gameObject.SetActive(swedish);
+            Text(cancel.transform, "CancelEN", "Cancel", 0f, 0f, 6f).gameObject.SetActive(!swedish);
             receiver.DownlaodCancellButton = cancel.gameObject;
             receiver.DownloadAnimator = root;
         }

@@ -327,6 +327,10 @@ namespace Game.Tests
 
             Restart();
             Assert.Equal("Swedish", LanguageDatabase.CurrentLanguageString);
+            // The scene starts with only the cancel text of the saved language shown.
+            Transform cancel = Menu.DownlaodCancellButton.transform;
+            Assert.True(cancel.FindChild("CancelSV").gameObject.activeSelf);
+            Assert.False(cancel.FindChild("CancelEN").gameObject.activeSelf);
             Tap("Menu_Paint");
             Assert.Equal("Laddar...", GameObject.Find("LoadingText").GetComponent<TextMesh>().text);
             Assert.Empty(Host.Exceptions);

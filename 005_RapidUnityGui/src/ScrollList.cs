@@ -379,8 +379,8 @@ namespace Rapid.Unity.Gui
 				if(Mathr.Abs(_measuredDelta) > MinimumDragThreshold)
 				{
 					_snapping = 2;
-					float a = _measuredDelta > 0 ? _startDragPos - Spacing
-							: _startDragPos + Spacing;
+					float a = _measuredDelta > 0 ? _startDragPos + Spacing
+							: _startDragPos - Spacing;
 					_snapNearest = a;
 					_scrollVelocity += (_snapNearest - _startDragPos) * 0.05f;
 					
@@ -522,9 +522,10 @@ namespace Rapid.Unity.Gui
 		/// </summary>
 		public virtual void Add(Control control)
 		{
-			// Parenting and input forwarding happen only in OnAdd, which Start runs for the
-			// serialized controls.
+			// OnAdd parents the control and forwards its input here (Start does the same for the
+			// serialized controls), before its slot is set in the list's space.
 			_containedControls.Add( control );
+			OnAdd( control );
 			int index = _containedControls.Count;
 			SetPosition( control.transform, index - 1);
 			
@@ -552,7 +553,7 @@ namespace Rapid.Unity.Gui
 					i--;
 					isFound = true;
 					if(i < 0 || i >= _containedControls.Count)
-						break;
+						continue;
 					tc = _containedControls[i];
 				}
 				SetPosition( tc.transform, i);

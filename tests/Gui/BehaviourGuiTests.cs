@@ -637,6 +637,46 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SnappingScrollListFlicksOneSlotTheWayOfTheDrag()
+        {
+            MakeCamera();
+            ScrollList list = MakeScrollList(5);
+            list.Snap = true;
+            list.SimpleFlick = true;
+
+            InputPointer p = Press(0.3f, 0.2f);
+            Assert.True(Assign(p));
+            p.ScreenPosition = ScreenOf(0.3f, -0.3f);
+            Host.Frame();
+            Assert.False(list.IsDragging);
+            Frames(300);
+            Assert.Equal(-1f, Saved.Get<float>(list, "_scrollPos"), 3);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void ScrollListAddsAndRemovesControlsInItsSlots()
+        {
+            MakeCamera();
+            ScrollList list = MakeScrollList(3);
+            List<Control> items = Saved.Get<List<Control>>(list, "_containedControls");
+            Control first = items[0], added = new GameObject("Added").AddComponent<Control>();
+            list.transform.localPosition = new Vector3(0f, -1f, 0f);
+
+            // Added at run time: under the list, forwarding its input to it, in the next slot.
+            list.Add(added);
+            Assert.Same(list.transform, added.transform.parent);
+            Assert.Same(list, added.InputForwarder);
+            Assert.Equal(3f, added.transform.localPosition.y, 4);
+
+            // Removing the first control moves each one after it up a slot.
+            list.Remove(first);
+            for (int i = 0; i < items.Count; i++)
+                Assert.Equal(i, items[i].transform.localPosition.y, 4);
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void DragableStartsADragPastTheMinimumAndEndsWhenTheMouseIsUp()
         {
             MakeCamera();

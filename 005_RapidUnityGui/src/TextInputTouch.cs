@@ -64,13 +64,15 @@ namespace Rapid.Unity.Gui
 				if(_text != _keyboard.text)
 				{
 					// A newline left at the end of the previous text submits a single-line field
-					// before the new keyboard text is taken.
+					// before the new keyboard text is taken. A submit drops the keyboard and the new
+					// text with it; with nothing to submit, the new text is taken.
 					if(_text.Length > 0 && 
 						_text[_text.Length - 1] == '\n' &&
 						!MultiLine)
 					{
 						OnSubmit();
-						return;
+						if(_keyboard == null)
+							return;
 					}
 					OnTextChanged(_keyboard.text);
 				}

@@ -51,8 +51,8 @@ namespace Rapid.Unity.Gui
 		
 		public void Update()
 		{
-			// Without a camera both positions stay as they are.
-			if(Camera == null)
+			// Without a camera or a pointer both positions stay as they are.
+			if(Camera == null || Pointer == null)
 				return;
 			_lastPosition = WorldPosition;
 			WorldPosition = (Vector2)Camera.ScreenToWorldPoint(Pointer.ScreenPosition);

@@ -240,6 +240,16 @@ namespace Game.Tests
             }
             Assert.Equal(new[] { 0.8f, -0.6f, 0.4f, 0f }, turns);
             Assert.Equal(Quaternion.identity, view.localRotation);
+
+            // A target that is gone by Awake reads as none: the shaker shakes its own transform.
+            CameraShakeFlash self = null;
+            Host.BuildScene(() =>
+            {
+                self = new GameObject("Self").AddComponent<CameraShakeFlash>();
+                self.ShakeTransform = view;
+                UnityEngine.Object.DestroyImmediate(view.gameObject);
+            });
+            Assert.Same(self.transform, self.ShakeTransform);
             AssertNoExceptions();
         }
 
@@ -363,6 +373,15 @@ namespace Game.Tests
             colors.Tint = new Color32(0, 255, 0, 255);
             Assert.All(mesh.colors32, c => Assert.Equal(new Color32(0, 255, 0, 255), c));
             Assert.IsAssignableFrom<IColorable>(colors);
+
+            // Shorter text gets one colour a vertex (the mesh takes no other length); empty text
+            // draws its editor gizmo.
+            mesh.vertices = new[] { new Vector3(0, 0), new Vector3(1, 0) };
+            colors.Tint = new Color32(0, 0, 255, 255);
+            Assert.Equal(2, mesh.colors32.Length);
+            mesh.vertices = new Vector3[0];
+            colors.Tint = new Color32(0, 0, 255, 255);
+            colors.OnDrawGizmosSelected();
             AssertNoExceptions();
         }
 
@@ -391,6 +410,11 @@ namespace Game.Tests
             Assert.Equal(new Color32(0, 0, 0, 0), mesh.colors32[2]);
             Assert.Equal(2, gradient.MaxTints);
             Assert.IsAssignableFrom<IMultiColorable>(gradient);
+
+            // A flat mesh, all at one height, takes the start colour.
+            mesh.vertices = new[] { new Vector3(0, 2), new Vector3(1, 2), new Vector3(2, 2) };
+            gradient.Tint = new Color32(10, 20, 30, 255);
+            Assert.All(mesh.colors32, col => Assert.Equal(new Color32(10, 20, 30, 255), col));
             AssertNoExceptions();
         }
 
@@ -447,6 +471,8 @@ namespace Game.Tests
             wp.Release();
             Assert.False(wp.IsAssigned);
             Assert.True(p.IsReleased);
+            wp.Update();
+            Assert.Equal(2f, wp.WorldPosition.y, 3);
         }
 
         [Fact]
@@ -798,6 +824,12 @@ namespace Game.Tests
             TextInputTouch field = MakeTouchField(receiver);
 
             Assert.True(Assign(Press(0f, 0f)));
+            // A newline alone has nothing to submit, so typing goes on.
+            TouchScreenKeyboard.SetText("\n", false);
+            Host.Frame();
+            TouchScreenKeyboard.SetText("\nhi", false);
+            Host.Frame();
+            Assert.Equal("\nhi", field.Text);
             TouchScreenKeyboard.SetText("hi\n", false);
             Host.Frame();
             TouchScreenKeyboard.SetText("hi\nx", false);

@@ -57,8 +57,8 @@ namespace Rapid.Unity.Behaviours
         public override void CacheComponents ()
             {
             base.CacheComponents();
-            // Falls back to this object's own transform when no target is assigned.
-            ShakeTransform = ShakeTransform ?? transform;
+            // Falls back to this object's own transform when no target is assigned, or it is gone.
+            ShakeTransform = ShakeTransform != null ? ShakeTransform : transform;
             }
 
         protected virtual void Update ()

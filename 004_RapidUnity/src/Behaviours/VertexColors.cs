@@ -103,7 +103,7 @@ namespace Rapid.Unity.Behaviours
 
         protected void UpdateColors ()
             {
-            if ((null == _colors) || _colors.Length < SharedMesh.vertexCount)
+            if ((null == _colors) || _colors.Length != SharedMesh.vertexCount)
                 {
                 _colors = new Color32[SharedMesh.vertexCount];
                 }
@@ -123,8 +123,9 @@ namespace Rapid.Unity.Behaviours
             if (_meshFilter == null)
                 CacheComponents();
 
-            // Only the first vertex is compared, and a mismatch there triggers a full rewrite.
-            if (false == _colors[0].Equals(tint))
+            // Only the first vertex is compared, and a mismatch there (or an empty array) triggers
+            // a full rewrite.
+            if (_colors.Length <= 0 || false == _colors[0].Equals(tint))
             {
                 UpdateColors();
             }

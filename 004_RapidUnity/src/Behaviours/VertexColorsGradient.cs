@@ -157,8 +157,8 @@ namespace Rapid.Unity.Behaviours
                 }
 
             // Each vertex gets 0 at the lowest rotated Y and 1 at the highest. With Y ranging from
-            // -1 to 3, a vertex at 0 gets 0.25.
-            float oneOverLen = 1f / (max - min);
+            // -1 to 3, a vertex at 0 gets 0.25. A flat mesh gets 0 (the start colour) throughout.
+            float oneOverLen = max > min ? 1f / (max - min) : 0f;
             for( int i = 0; i < _vertices.Length; i++ )
                 {
                 rotVec = rotation * _vertices[i];

@@ -167,6 +167,7 @@ namespace Game.Tests
             foreach (int v in new[] { 5, 1, 4, 2, 3, 1 }) {
                 heap.Push(v);
             }
+            Assert.Equal(1, heap.PopAllCopy().First()); // stops early, heap stays whole
             Assert.Equal(new[] { 1, 1, 2, 3, 4, 5 }, heap.PopAllCopy().ToArray());
             Assert.Equal(6, heap.Count);
             Assert.Equal(1, heap.Pop());

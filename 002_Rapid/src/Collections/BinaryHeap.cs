@@ -78,11 +78,16 @@ namespace Rapid.Collections
         public IEnumerable<T> PopAllCopy() {
             var copy = new List<T>(this._content);
             int count = this._count;
-            while(this.Count > 0) {
-                yield return Pop();
+            // The restore sits in finally, so a caller that stops enumerating early also gets
+            // the heap back.
+            try {
+                while(this.Count > 0) {
+                    yield return Pop();
+                }
+            } finally {
+                this._content = copy.ToArray();
+                this._count = count;
             }
-            this._content = copy.ToArray();
-            this._count = count;
         }
 
 

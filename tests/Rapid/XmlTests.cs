@@ -31,6 +31,7 @@ namespace Game.Tests
             public List<int> Scores;
             public Inner Child;
             public Inner[] Items;
+            [Serialize(SerializeFlags.Optional)] public IXmlSerializable Self;
             public bool WasDeserialized { get; private set; }
 
             public void FromXml(XmlNode node) { }
@@ -43,6 +44,15 @@ namespace Game.Tests
             public int Count = 5;
             public float Scale = 1f;
             public Dictionary<string, int> Ages;
+            public Dictionary<string, Inner> Pets;
+        }
+
+        class PickAttribute : Attribute { }
+
+        public class Picked
+        {
+            [Pick] public List<Picked> Parts;
+            [Pick] public int Z;
         }
 
         class Sheet : XmlGlobalsSheet
@@ -102,8 +112,10 @@ namespace Game.Tests
                 Count = 3, Scale = 1.25f, Title = "Vio", On = true, Kind = Parts.Head | Parts.Tail,
                 Numbers = new[] { 1, 2 }, Scores = new List<int> { 7, 8 },
                 Child = new Inner { Z = 1, A = "a" },
-                Items = new[] { new Inner { Z = 2, A = "b" }, new Inner { Z = 3, A = "c" } }
+                Items = new[] { new Inner { Z = 2, A = "b" }, null, new Inner { Z = 3, A = "c" } }
             };
+            source.Items[1] = source.Child; // a shared object is written in both places
+            source.Self = source; // a cycle is cut, also on a dynamic member
             var serializer = new XmlSerializer(SerializerOptions.AllOptions);
             XmlNode node = serializer.Serialize(source);
             Assert.Contains("<Child A=\"a\" Z=\"1\"/>", node.ToString()); // Inner's [XmlLayout] sorts
@@ -115,8 +127,12 @@ namespace Game.Tests
             Assert.Equal(new[] { 1, 2 }, copy.Numbers);
             Assert.Equal(new List<int> { 7, 8 }, copy.Scores);
             Assert.Equal((1, "a"), (copy.Child.Z, copy.Child.A));
-            Assert.Equal(new[] { "b", "c" }, Array.ConvertAll(copy.Items, i => i.A));
+            Assert.Equal(new[] { "b", "a", "c" }, Array.ConvertAll(copy.Items, i => i.A));
+            Assert.Null(copy.Self);
             Assert.True(copy.WasDeserialized);
+
+            source.Items[1] = null; // a null element is left out
+            Assert.Equal(2, serializer.Serialize(source).FindChild("Items").Count);
         }
 
         [Fact]
@@ -167,11 +183,20 @@ namespace Game.Tests
         public void Serializer_RoundTripsADictionary()
         {
             var serializer = new XmlSerializer(SerializerOptions.AllOptions);
-            XmlNode node = serializer.Serialize(new Holder { Ages = new Dictionary<string, int> { { "Vio", 3 }, { "Tom", 4 } } });
+            XmlNode node = serializer.Serialize(new Holder { Ages = new Dictionary<string, int> { { "Vio", 3 }, { "Tom", 4 } }, Pets = new Dictionary<string, Inner> { { "Cat", null } } });
 
             var copy = new Holder();
             serializer.Deserialize(copy, Parse(node.ToString()), typeof(Holder), null, "");
             Assert.Equal(new Dictionary<string, int> { { "Vio", 3 }, { "Tom", 4 } }, copy.Ages);
+            Assert.Null(copy.Pets["Cat"]);
+        }
+
+        [Fact]
+        public void Deserialize_KeepsTheAttributeFilterThroughAList()
+        {
+            var copy = new Picked();
+            new XmlSerializer(SerializerOptions.None).Deserialize(copy, Parse("<Picked Z=\"9\"><Parts><Picked Z=\"2\"/></Parts></Picked>"), typeof(Picked), new[] { typeof(PickAttribute) }, "");
+            Assert.Equal((9, 2), (copy.Z, copy.Parts[0].Z));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Rapid.Xml {
 		// Attributes that mark the members to serialize; null for none.
 		protected List<Type> _attributes;
 		protected IEnumerable<Type> _defaultAttributes = SerializationTools.DefaultAttributes;
-		// Objects already written in this run, by reference.
+		// Objects being written in this run (the chain down to the current one), by reference.
 		protected HashSet<object> _serializedObjects = new HashSet<object>(ReferenceEqualityComparer.Instance);
 		protected List<Exception> _collectedErrors = new List<Exception>();
 		#endregion

@@ -85,19 +85,24 @@ namespace Rapid.Xml {
 
 		#region Serialization Internal
 		/// <summary>
-		/// Precondition: obj must not be null, since GetType is called on it. Returns null when a
-		/// non-basic object was already serialized in this run, which breaks reference cycles.
+		/// Returns null for a null obj, and for a non-basic object that is still being serialized
+		/// further up, which breaks reference cycles.
 		/// </summary>
 		protected XmlNode SerializeInternal(object obj, string rootName, XmlLayoutOptions layout) {
+			// XmlNode.Add ignores the null, so a null element is left out as a null member is
+			if (obj == null)
+				return null;
+
 			// Get type
 			Type type = obj.GetType();
 
-			// Add this object to the serialized list, so that it won't be serialized twice
+			// Add this object to the serialized list while it is written (removed at each return
+			// below), so that a reference back to it is not followed
 			if (!ReflectionTools.IsBasic(type)) {
-				// Already serialized this object, return a null pointer
+				// Already being serialized further up, return a null pointer
 				if (_serializedObjects.Contains(obj)) {
-					// Callers that add this result to a parent node receive null for a repeated
-					// reference.
+					// Callers that add this result to a parent node receive null for a reference
+					// back up the chain.
 					return null;
 				}
 
@@ -132,6 +137,7 @@ namespace Rapid.Xml {
 				// A subclass that claims the type writes the whole node itself, so reflected
 				// members are skipped.
 				SerializeCustomType(type, obj, node);
+				_serializedObjects.Remove(obj);
 				return node;
 			}
 
@@ -142,11 +148,13 @@ namespace Rapid.Xml {
 					entry.CreateAttribute("Key", e.Key);
 					entry.Add(SerializeInternal(e.Value, String.Empty, layout));
 				}
+				_serializedObjects.Remove(obj);
 				return node;
 			}
 			if (obj is IList) {
 				foreach (object e in (IList)obj)
 					node.Add(SerializeInternal(e, String.Empty, layout));
+				_serializedObjects.Remove(obj);
 				return node;
 			}
 
@@ -193,6 +201,7 @@ namespace Rapid.Xml {
 			}
 
 			// Return node
+			_serializedObjects.Remove(obj);
 			return node;
 		}
 		/// <summary>
@@ -244,8 +253,8 @@ namespace Rapid.Xml {
 
 					// Add each value as a child of this node
 					for (int k = 0; k < arr.Length; k++) {
-						// Each element goes through SerializeInternal, so a null element would
-						// fail, and an element already serialized yields a null child.
+						// Each element goes through SerializeInternal, so a null element, or one
+						// still being serialized further up, yields a null child that is left out.
 						object ele = arr.GetValue(k);
 						array_node.Add(SerializeInternal(ele, StringTools.CapitalizeWord(element_name), layout));
 					}
@@ -267,7 +276,7 @@ namespace Rapid.Xml {
 				XmlNode child = SerializeInternal(obj, StringTools.CapitalizeWord(name), GetLayoutOptions(f, t));
 				// Polymorphic members record the concrete runtime type in an attribute so that
 				// reading can create the derived class.
-				if (SerializationTools.IsDynamic(f))
+				if (child != null && SerializationTools.IsDynamic(f))
 					child.CreateAttribute(SerializationTools.GetDynamicType(f), t.ToString());
 				node.Add(child);
 			}
@@ -290,11 +299,11 @@ namespace Rapid.Xml {
 			return Deserialize(node, type);
 		}
 		private object Deserialize(XmlNode node, Type t) {
-			return Deserialize(node, t, _defaultAttributes);
+			return Deserialize(node, t, _attributes);
 		}
 		/// <summary>
-		/// Replaces the attribute filter and clears the visited list; this runs for each list and
-		/// dictionary element through DeserializeList.
+		/// Replaces the attribute filter and clears the visited list; list and dictionary elements
+		/// pass the current filter, so it holds for the rest of the deserialization.
 		/// </summary>
 		private object Deserialize(XmlNode node, Type t, IEnumerable<Type> attributes) {
 			SetAttributes(attributes);
@@ -729,8 +738,7 @@ namespace Rapid.Xml {
 			IList list = (IList)Activator.CreateInstance(listType);
 			for (int k = 0; k < node.Count; k++) {
 				XmlNode en = node[k];
-				// Each element goes through Deserialize, which resets the attribute filter to the
-				// defaults for the rest of this deserialization.
+				// Each element goes through Deserialize with the current attribute filter.
 				list.Add(list_type != null ? Deserialize(en, list_type) : Deserialize(en));
 			}
 
@@ -747,9 +755,9 @@ namespace Rapid.Xml {
 			IDictionary dict = (IDictionary)Activator.CreateInstance(dictType);
 			for (int k = 0; k < node.Count; k++) {
 				XmlNode en = node[k];
-				// Every entry needs a "Key" attribute and a first child holding the value. A
-				// repeated key makes IDictionary.Add throw.
-				dict.Add((key_type != null) ? en.GetAttribute("Key").GetValue(key_type) : en.GetAttribute("Key").TryGetValue(0), (value_type != null) ? Deserialize(en.GetChild(0), value_type) : Deserialize(en.GetChild(0)));
+				// Every entry needs a "Key" attribute; its first child holds the value, and an entry
+				// without one holds null. A repeated key makes IDictionary.Add throw.
+				dict.Add((key_type != null) ? en.GetAttribute("Key").GetValue(key_type) : en.GetAttribute("Key").TryGetValue(0), !en.HasChildren ? null : (value_type != null) ? Deserialize(en.GetChild(0), value_type) : Deserialize(en.GetChild(0)));
 			}
 
 			// Return the list

@@ -192,6 +192,12 @@ namespace Rapid.Unity.Localization
 			LoadText(file.GetText());
 		}
 
+		private void OnEnable()
+		{
+			// Awake runs only once, so a database enabled again takes Current back here.
+			LanguageDatabase.Current = this;
+		}
+
 		private void OnDisable()
 		{
 			// Clearing Current here means GetText and GetEntry throw while this component is

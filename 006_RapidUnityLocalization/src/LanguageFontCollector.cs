@@ -38,6 +38,12 @@ namespace Rapid.Unity.Localization
 			_currentFont = this.DefaultFont;
 		}
 
+		private void OnEnable()
+		{
+			// Awake runs only once, so a collector enabled again takes Current back here.
+			LanguageFontCollector.Current = this;
+		}
+
 		private void OnDisable()
 		{
 			LanguageFontCollector.Current = null;

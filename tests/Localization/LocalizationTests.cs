@@ -131,6 +131,8 @@ namespace Game.Tests
         public void AwakeLoadsBothFormsFromEverySource()
         {
             LanguageDatabase db = Database();
+            db.enabled = false;
+            db.enabled = true;
 
             Assert.Same(db, LanguageDatabase.Current);
             Assert.Equal("Hello", LanguageDatabase.GetText("Hello"));
@@ -331,6 +333,8 @@ namespace Game.Tests
                 };
             });
             Host.Frame();
+            fonts.enabled = false;
+            fonts.enabled = true;
 
             Assert.Same(fonts, LanguageFontCollector.Current);
             Assert.Same(english, fonts.CurrentFont.Find("Body").Font);

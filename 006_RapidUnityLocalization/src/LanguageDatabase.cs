@@ -625,7 +625,7 @@ namespace Rapid.Unity.Localization
 								StringTools.ScanUntil(entries, ref i, '}');
 							}
 						}
-						else if(c5 == '}') { state = ParseState.Scan; break; }
+						else if(c5 == '}') { trim = true; state = ParseState.Scan; break; }
 						else if(StringTools.IsPrintAndNotWhite(c5))
 						{
 							builder.Append(c5);

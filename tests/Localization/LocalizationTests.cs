@@ -400,7 +400,7 @@ namespace Game.Tests
         {
             LanguageDatabase db = Empty(SystemLanguage.Swedish);
 
-            db.LoadText("Languages=2\nOnlyEnglish { English{ Hi } }\nBoth { English{ Bye } Swedish{ Hej då } }\n");
+            db.LoadText("Languages=2\nOnlyEnglish[trim=0] { English{ Hi } }\nBoth { English{ Bye } Swedish{ Hej då } }\n");
 
             Assert.Null(db.TryFindEntry("OnlyEnglish"));
             Assert.Equal("Hej då", db.TryGetText("Both"));

@@ -300,6 +300,20 @@ namespace Game.Tests
             all.SpawnIntensity(Vector3.zero, 0.5f);
             Assert.Equal(14, Emitted(a) + Emitted(b));
             Assert.Throws<Exception>(() => Multi("Bad", "C").Initialize(null));
+
+            // Every spawn variant places the sub effect at its offset, turned by its rotation offset.
+            SubEffect sub = all.SubEffects[1];
+            sub.RotationOffset = Quaternion.Euler(0f, 0f, 90f);
+            Transform bt = ((ShurikenExtended)b).transform;
+            var spawns = new Action<Vector3>[] { p => sub.SpawnIntensity(p, 1f), p => sub.SpawnDuration(p, 1f), p => sub.SpawnIntensity(p, Quaternion.identity, 1f),
+                p => sub.SpawnDelayed(p, Quaternion.identity, 0f), p => sub.SpawnDelayed(p, Quaternion.identity, 0f, 1f) };
+            for (int i = 0; i < spawns.Length; i++)
+            {
+                bt.localRotation = Quaternion.identity;
+                spawns[i](new Vector3(i, 0f, 0f));
+                Assert.Equal(new Vector3(i, 1f, 0f), bt.position);
+                Assert.True(bt.localRotation * Vector3.right == (i < 2 ? Vector3.right : Vector3.up));
+            }
             AssertNoExceptions();
         }
 

@@ -384,7 +384,7 @@ namespace Rapid.Game
             // instance duplicates them.
             SubEffects = SubEffects ?? new List<SubEffect>();
 
-            // A missing "SubEffects" child would leave null to iterate.
+            // FindChild throws for a missing "SubEffects" child.
             XmlNode subEffectsNode = node.FindChild("SubEffects");
             foreach (XmlNode effNode in subEffectsNode)
             {

@@ -95,9 +95,7 @@ namespace Rapid.Game
         {
             if (_handle != null)
             {
-                // The intensity, delay and duration variants pass position and rotation through
-                // without Offset or RotationOffset, unlike Spawn.
-                _handle.SpawnIntensity(position, intensity);
+                _handle.SpawnIntensity(position + Offset, intensity);
             }
         }
 
@@ -111,7 +109,7 @@ namespace Rapid.Game
         {
             if (_handle != null)
             {
-                _handle.SpawnIntensity(position, rotation, intensity);
+                _handle.SpawnIntensity(position + Offset, rotation * RotationOffset, intensity);
             }
         }
 
@@ -125,7 +123,7 @@ namespace Rapid.Game
         {
             if (_handle != null)
             {
-                _handle.SpawnDelayed(position, rotation, delay);
+                _handle.SpawnDelayed(position + Offset, rotation * RotationOffset, delay);
             }
         }
 
@@ -140,7 +138,7 @@ namespace Rapid.Game
         {
             if (_handle != null)
             {
-                _handle.SpawnDelayed(position, rotation, delay, intensity);
+                _handle.SpawnDelayed(position + Offset, rotation * RotationOffset, delay, intensity);
             }
         }
 
@@ -153,7 +151,7 @@ namespace Rapid.Game
         {
             if (_handle != null)
             {
-                _handle.SpawnDuration(position, duration);
+                _handle.SpawnDuration(position + Offset, duration);
             }
         }
         #endregion

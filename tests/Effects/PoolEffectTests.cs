@@ -172,6 +172,11 @@ namespace Game.Tests
             Assert.Same(steel, db.TryFindResource<PhysicMaterialExtended>("Steel"));
             Assert.Same(steel.Material, db.TryFindResource<PhysicMaterial>("Steel"));
             Assert.Equal(1, fadePool.Instances);
+
+            // A spare collector going away leaves the current one and its registry.
+            new GameObject("Spare").AddComponent<ResourceCollector>().enabled = false;
+            Assert.Same(rc, ResourceCollector.Current);
+            Assert.Same(glass, rc.ResourceDatabase.TryFindResource<Material>("Glass"));
         }
 
         // ---------------- 2. object pools ----------------
@@ -429,8 +434,10 @@ namespace Game.Tests
 
         // ---------------- 5. physic materials and projectiles ----------------
 
-        [Fact]
-        public void ProjectileHitsAndRicochetsSpawnTheMaterialsEffects()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ProjectileHitsAndRicochetsSpawnTheMaterialsEffects(bool materialLookup)
         {
             var steel = ScriptableObject.CreateInstance<PhysicMaterialExtended>();
             steel.Material = new PhysicMaterial { name = "Steel" };
@@ -442,6 +449,7 @@ namespace Game.Tests
                 r.Effects.Add(SparkPrefab("Spark"));
                 r.Pools.Add(MakePool(FadePrefab("Fade"), 1));
                 r.PhysicMaterials.Add(steel);
+                Kit.Set(r, "_usePhysicsMaterialLookup", materialLookup);
                 r.ProjectileLookup.Ids.Add("Bullet");
                 r.ProjectileLookup.Codes.Add(0);
                 r.ProjectileLookup.RicochetEffects.Add(Multi("Whizz", "Spark"));
@@ -466,6 +474,25 @@ namespace Game.Tests
             steel.OnImpact(Vector3.zero, Vector3.up, 9f);
             Assert.Equal(6, Emitted(spark));
             Assert.Same(steel.CollisionEffects[1], steel.GetImpactEffect(4f));
+
+            // A slide on a material without slide effects plays nothing.
+            object contact = new ContactPoint();
+            typeof(ContactPoint).GetProperty("normal").SetValue(contact, Vector3.up);
+            var slide = new Collision();
+            typeof(Collision).GetProperty("contacts").SetValue(slide, new[] { (ContactPoint)contact });
+            typeof(Collision).GetProperty("relativeVelocity").SetValue(slide, new Vector3(3f, 0f, 0f));
+            steel.Collide(slide);
+            Assert.Equal(6, Emitted(spark));
+
+            // Without thresholds effect 0 is used; without projectile or ricochet effects nothing plays.
+            var wood = ScriptableObject.CreateInstance<PhysicMaterialExtended>();
+            wood.CollisionEffects = wood.CollisionDragEffects = steel.CollisionEffects;
+            Assert.Same(steel.CollisionEffects[0], wood.GetImpactEffect(4f));
+            Assert.Same(steel.CollisionEffects[0], wood.GetSlideEffect(4f));
+            wood.OnProjectileHit(0, Vector3.zero, Quaternion.identity);
+            var bare = new ProjectileLookup { Ids = new List<string> { "Bullet" }, Codes = new List<int> { 0 }, RicochetEffects = new List<MultiEffect>() };
+            bare.Initialize();
+            bare.OnRicochet(0, ref hit);
             AssertNoExceptions();
         }
 

@@ -92,7 +92,7 @@ namespace Rapid.Unity {
                Quaternion rot          = Quaternion.FromToRotation(Vector3.up, normal);
                if(dragForce > impactForce) {
                   int dragIndex               = GetDragIndex(dragForce);
-                  if(dragIndex >= 0) {
+                  if(dragIndex >= 0 && CollisionDragEffects != null) {
                      CollisionDragEffects[dragIndex].Spawn(collision.contacts[a].point, rot);
                   }
                }else{
@@ -137,7 +137,7 @@ namespace Rapid.Unity {
          return index < 0 ? null : CollisionEffects[index];
       }
       public MultiEffect GetSlideEffect(float dragForce) {
-         if(CollisionDragThresholds == null) return null;
+         if(CollisionDragEffects == null) return null;
 
          int index = GetDragIndex(dragForce);
 
@@ -147,9 +147,10 @@ namespace Rapid.Unity {
       /// <summary>
       /// The thresholds must be ascending, and the first threshold at or above the force wins. For
       /// example, with {2, 5, 10} a force of 4 gives index 1, while a force of 12 gives -1 and no
-      /// effect.
+      /// effect. Without thresholds the index is 0.
       /// </summary>
       public int GetImpactIndex(float impactForce) {
+         if(CollisionImpactThresholds == null) return 0;
          for(int a = 0; a < CollisionImpactThresholds.Length; a++) {
             float threshold = CollisionImpactThresholds[a];
 
@@ -160,6 +161,7 @@ namespace Rapid.Unity {
          return -1;
       }
       public int GetDragIndex(float dragForce) {
+         if(CollisionDragThresholds == null) return 0;
          for(int a = 0; a < CollisionDragThresholds.Length; a++) {
             float threshold = CollisionDragThresholds[a];
             if(dragForce <= threshold) {
@@ -170,6 +172,7 @@ namespace Rapid.Unity {
       }
 
       public void OnProjectileHit(int projectileCode, Vector3 point, Quaternion rotation) {
+         if(ProjectileHitEffects == null) return;
          // A negative code means an unknown projectile, and it plays effect 0.
          if(projectileCode < 0) {
             ProjectileHitEffects[0].Spawn(point, rotation);

@@ -66,8 +66,9 @@ namespace Rapid.Unity {
         }
         public void OnRicochet(int projectileCode, Vector3 point, Vector3 normal)
         {
-            // Out-of-range codes, negative ones included, are ignored silently.
-            if (projectileCode < 0 || projectileCode >= CodeToIndex.Count)
+            // Out-of-range codes, negative ones included, are ignored silently, and so is every
+            // code when there are no ricochet effects.
+            if (projectileCode < 0 || projectileCode >= CodeToIndex.Count || RicochetEffects == null)
                 return;
             MultiEffect ef = RicochetEffects[CodeToIndex[projectileCode]];
             // The effect's up axis is turned to the surface normal.

@@ -313,11 +313,14 @@ namespace Rapid.Unity {
 		}
 		protected virtual void OnDisable()
 		{
-			Dispose();
+			// Only the current collector tears the shared state down; a spare one leaves it.
+			if (Current == this)
+				Dispose();
 		}
         protected virtual void OnDestroy()
         {
-            Dispose();
+            if (Current == this)
+                Dispose();
         }
         protected virtual void OnApplicationQuit()
         {
@@ -356,8 +359,10 @@ namespace Rapid.Unity {
             if (sourceMat == null)
                 return null;
             PhysicMaterialExtended e;
-            // Gives null for a material that was not registered; needs the lookup to have been
-            // built.
+            // Gives null for a material that was not registered. Without the lookup the list is
+            // searched.
+            if (_physicMaterialLookup == null)
+                return PhysicMaterials.Find(p => p.Material == sourceMat);
             _physicMaterialLookup.TryGetValue(sourceMat.GetInstanceID(), out e);
             return e;
         }

@@ -251,6 +251,12 @@ namespace Game.Tests
             sprite.Scissors = new Rect(0, 0, 0.5f, 1);
             Assert.Equal(Corners(-1.5f, -0.75f, 0, 0.75f), sprite.Mesh.vertices);
             Assert.Equal(0.125f, sprite.Mesh.uv[2].x, 5);
+
+            // A sprite without a type keeps its scale for the type it gets.
+            var blank = Add<SpriteEdit>("blank");
+            blank.Scale = new Vector2(2, 1);
+            blank.SetType("hero");
+            Assert.Equal(new Vector2(4, 2), blank.Size2);
             Assert.Empty(Host.Exceptions);
         }
         // ---------------- 5. frame animation ----------------
@@ -335,6 +341,14 @@ namespace Game.Tests
             Assert.Equal("hero0", hero.Frame.Id);
             Host.Frame();
             Assert.Equal("hero2", hero.Frame.Id);
+
+            // After a backwards play this overload plays forward; a queued backwards "jump" then
+            // starts from its last frame (hero0, 0.125 s at this speed) and shows every frame.
+            events.Events.Clear();
+            hero.PlayAnim(0, 2f, 0, LoopMode.None);
+            hero.SetNextAnim(1, 2f, 0, LoopMode.None, false);
+            Frames(6);
+            Assert.Equal(new[] { "play walk", "hero0", "hero1", "hero2", "play jump", "hero2", "hero0", "hero2", "play walk" }, events.Events.Take(9));
 
             // Switching to an animation the type lacks stops playback.
             hero.PlayAnim(1);
@@ -423,6 +437,13 @@ namespace Game.Tests
             panel.Size2 = new Vector2(4, 2);
             Assert.Equal(new Vector3(-4, -1, 0), mesh.vertices[0]);
             Assert.Equal(new Vector3(0, 1, 0), mesh.vertices[35]);
+
+            // A grid given at run time brings its material and uvs.
+            var late = Add<Scale9Quad>("late");
+            Host.Frame();
+            late.Grid = grid;
+            Assert.Same(grid.Material, late.GetComponent<MeshRenderer>().sharedMaterial);
+            Assert.Equal(new Vector2(0.125f, 0.0625f), late.GetComponent<MeshFilter>().mesh.uv[3]);
             Assert.Empty(Host.Exceptions);
         }
 
@@ -518,7 +539,13 @@ namespace Game.Tests
             Host.Frame();
             Assert.All(mesh.colors32, c => Assert.Equal(128, c.a));
 
+            // One shown and one hidden in the same frame: the bones follow the shown coins.
             coins[1].RenderEnabled = false;
+            coins[0].RenderEnabled = true;
+            Host.Frame();
+            Assert.Equal(new[] { "coins_0", "coins_2" }, skin.bones.Select(b => b.name));
+
+            coins[0].RenderEnabled = false;
             coins[2].RenderEnabled = false;
             Host.Frame();
             Assert.Equal(0, many.VisibleCount);
@@ -551,7 +578,8 @@ namespace Game.Tests
         public void SpriteParticleEmitter_EmitsPooledParticlesThatMoveDieAndFeedSubEmitters()
         {
             FixedClock(0.0625f);
-            HeroScene();
+            // The binary sheet, whose static "coin" holds an empty animation list.
+            SpriteKit.Scene(SpriteKit.Atlas("heroesBin", bytes: SpriteKit.SheetBytes("heroesBin")));
             // The scene's resource collector holds the particle pool and the sub emitter "smoke".
             GameObject spark = Host.CreatePrefab("spark");
             spark.AddComponent<SpriteParticle>();
@@ -600,6 +628,13 @@ namespace Game.Tests
             fire.Emit();
             Assert.Equal(2, Live(fire.transform).Length);
             Assert.Equal(4, pool.Instances);
+
+            // Without a lifetime range a sprite without animations lives one second.
+            var puff = Add<SpriteParticleEmitter>("puff", e => Emitter(e, "coin", 0f, 1));
+            Host.Frame();
+            puff.Emit();
+            Frames(8);
+            Assert.Single(Live(puff.transform));
             Assert.Empty(Host.Exceptions);
         }
 
@@ -619,6 +654,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "SolidGroundA", "SolidGroundB", "SolidWall", "flag" }, xml.Frames.Ids);
             Assert.Equal(wall, xml.Frames.PixelRects[2]);
             Assert.Equal(new Rect(65f / 256f, 33f / 128f, 30f / 256f, 30f / 128f), xml.Frames.Uvs[2]);
+            Assert.Equal(xml.Frames.Uvs[2], xml.Frames.BleedCorrectedUvs[2]);
             Assert.Equal(new[] { SpriteFrameFlags.IsSolid, (SpriteFrameFlags)0, SpriteFrameFlags.IsSolid }, xml.Frames.Flags.Take(3));
             Assert.Equal("SolidWall", xml.FindSpriteType("wall").StaticFrame.Id);
             Assert.Equal("flag", xml.FindSpriteType("flag").StaticFrame.Id);

@@ -88,11 +88,13 @@ namespace Rapid.Sprites
 
                 Renderer rend = renderer;
 
-                // The material is only replaced when one is already assigned.
-                if (rend != null && rend.sharedMaterial != null)
+                // The grid's material replaces any other, as in Setup.
+                if (rend != null)
                     rend.sharedMaterial = _grid.Material;
 
+                // Another texture or other borders change the uvs as well as the vertices.
                 UpdateMesh();
+                UpdateUvs();
             }
         }
 

@@ -61,9 +61,11 @@ namespace Rapid.Sprites {
             }
             set {
                 // UpdateSize must run before UpdateQuad, because the vertices are built from the
-                // new _size.
+                // new _size. Without a frame there is no size to scale; SetType applies the scale.
                 _scale = value;
-                UpdateSize();
+                if(!_frame.IsNull) {
+                    UpdateSize();
+                }
                 // size might have changed, update quad
                 UpdateQuad();
             }

@@ -537,6 +537,7 @@ namespace Rapid.Sprites {
         /// <param name="loop">How loop is made.</param>
         /// <returns>Error code.</returns>
         public bool PlayAnim(int index, float speedScale, int loops, LoopMode loop) {
+            _animationDirection = true;
             if(PlayAnimInternal(_spriteType.GetAnim(index), loops, loop)) {
                 _currentAnimIndex = index;
                 _animationSpeedScale = speedScale;
@@ -960,6 +961,10 @@ namespace Rapid.Sprites {
             _loopType = _queuedAnim.LoopType;
             _animationSpeedScale = _queuedAnim.SpeedScale;
             _animationDirection = _queuedAnim.Direction;
+            // PlayAnim starts at the front; a backwards animation is rewound to its last frame.
+            if(!_animationDirection) {
+                Rewind(_loops, _loopType);
+            }
             _hasQueued = false;
         }
         

@@ -212,10 +212,10 @@ namespace Rapid.Sprites
 			
 			Rect corrected = default(Rect);
 			
-			// Here x is set after xMax and y after yMax, so the width and height come out in terms
-			// of the first assignments; the final values depend on this order.
-			corrected.x = tileUvs.xMax + tileUvs.width;
-			corrected.y = tileUvs.yMax + tileUvs.height;
+			// As in CalculateUVs without padding: x and y are set before xMax and yMax, so the
+			// corrected rect is the tile's own.
+			corrected.x = tileUvs.xMax - tileUvs.width;
+			corrected.y = tileUvs.yMax - tileUvs.height;
 			corrected.xMax = tileUvs.x + tileUvs.width;
 			corrected.yMax = tileUvs.y + tileUvs.height;
 			BleedCorrectedUvs[frame] = corrected;

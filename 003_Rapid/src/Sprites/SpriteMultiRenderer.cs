@@ -349,21 +349,22 @@ namespace Rapid.Sprites
         void CheckVisible()
         {
             int newVisibleCount = CountVisible();
-            // Reallocation happens only when the count changes; otherwise the existing buffers and
-            // bone bindings are kept.
-            if (newVisibleCount == _visibleCount) return;
+            // Reallocation happens only when the count changes; the bones are bound again on every
+            // rebuild, since the same count can be other shown instances.
+            if (newVisibleCount != _visibleCount)
+            {
+                _visibleCount = newVisibleCount;
 
-            _visibleCount = newVisibleCount;
+                var vertexCount = newVisibleCount * 4;
 
-            var vertexCount = newVisibleCount * 4;
-
-            bones = new Transform[newVisibleCount];
-            bindPoses = new Matrix4x4[newVisibleCount];
-            boneWeights = new BoneWeight[vertexCount];
-            vertices = new Vector3[vertexCount];
-            UVs = new Vector2[vertexCount];
-            colors = new Color32[vertexCount];
-            triIndices = new int[newVisibleCount * 6];
+                bones = new Transform[newVisibleCount];
+                bindPoses = new Matrix4x4[newVisibleCount];
+                boneWeights = new BoneWeight[vertexCount];
+                vertices = new Vector3[vertexCount];
+                UVs = new Vector2[vertexCount];
+                colors = new Color32[vertexCount];
+                triIndices = new int[newVisibleCount * 6];
+            }
 
             int index = 0;
             int vertIndex = 0;

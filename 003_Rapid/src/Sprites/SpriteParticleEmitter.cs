@@ -255,7 +255,8 @@ namespace Rapid.Sprites
                     particle.ClockwiseWinding = _clockwiseWinding;
                 }
 
-                var hasAnims = spriteType.Animations != null;
+                // A binary sheet gives a static type an empty animation list rather than none.
+                var hasAnims = spriteType.Animations != null && spriteType.Animations.Count > 0;
 
                 if (hasAnims)
                 {
@@ -289,10 +290,7 @@ namespace Rapid.Sprites
                 else
                 {
                     particle.AnimationSpeedScale = 1;
-                    if (hasAnims)
-                    {
-                        particle.LifeTime = hasAnims ? particle.CurrentAnimation.GetTotalTime() : 1;
-                    }
+                    particle.LifeTime = hasAnims ? particle.CurrentAnimation.GetTotalTime() : 1;
                 }
 
 

@@ -186,6 +186,20 @@ namespace Game.Tests
             Host.Frame();
             Assert.Equal(1, Assert.Single(catcher.Released).FingerIndex);
             Assert.Equal(2, catcher.Assigned.Count);
+
+            // A refused finger that is still down keeps its pointer: a second finger takes another,
+            // and the first is not offered again.
+            Input.SetTouches(new Touch(2, new Vector2(2, 2), TouchPhase.Ended));
+            Host.Frame();
+            catcher.Claim = false;
+            Input.SetTouches(new Touch(3, new Vector2(3, 3), TouchPhase.Began));
+            Host.Frame();
+            catcher.Claim = true;
+            Input.SetTouches(new Touch(3, new Vector2(3, 3), TouchPhase.Stationary), new Touch(4, new Vector2(4, 4), TouchPhase.Began));
+            Host.Frame();
+            Host.Frame();
+            Assert.Equal(new[] { 3, 4 }, catcher.Assigned.Skip(2).Select(p => p.FingerIndex));
+            Assert.Equal(InputPointer.NoInteraction, catcher.Assigned[2].State);
             Assert.Empty(Host.Exceptions);
         }
 

@@ -164,15 +164,15 @@ namespace Rapid.Input
         }
 
         /// <summary>
-        /// Reuses the first pointer that is Released or NoInteraction. Only if none is free does it
-        /// grow the list, which has no upper limit.
+        /// Reuses the first pointer that is Released; a NoInteraction pointer still belongs to a
+        /// finger that is down. Only if none is free does it grow the list, which has no upper limit.
         /// </summary>
         internal InputPointer GetFreePointer()
         {
             for (var i = 0; i < _pointers.Count; i++)
             {
                 var p = _pointers[i];
-                if (p.IsFree)
+                if (p.IsReleased)
                 {
                     return p;
                 }

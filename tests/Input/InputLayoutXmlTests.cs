@@ -272,6 +272,19 @@ namespace Game.Tests
             Assert.Equal(512 * Px, panel.Size2.x, 4);
             Assert.Equal(10f, panel.Size2.y); // None keeps the object's own height
             Assert.Empty(Host.Exceptions);
+
+            // A sized object with no placement in its scene sets up the shared transformations itself.
+            PixelTransformations.Dispose();
+            Host.BuildScene(() =>
+            {
+                BuildCamera();
+                var go = new GameObject("Bar");
+                panel = go.AddComponent<Scale9Quad>();
+                Kit.Set(go.AddComponent<PixelSize>(), "widthMode", PixelSizeMode.AbsolutePixels);
+            });
+            Host.Frame();
+            Assert.Equal(0f, panel.Size2.x);
+            Assert.Empty(Host.Exceptions);
         }
 
         [Fact]

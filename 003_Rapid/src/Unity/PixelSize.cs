@@ -69,6 +69,7 @@ public class PixelSize : MonoExtended{
    /// </summary>
    public void                   UpdateSize() {
       if(_scaleObject == null) return;
+      if(PixelTransformations.Current == null) PixelTransformations.Initialize();
       _scaleObject.Size2 = new Vector2(
          PixelTransformations.Current.CalculateScale(size.x, _scaleObject.Width,  widthMode, true, this.gameObject.layer),
          PixelTransformations.Current.CalculateScale(size.y, _scaleObject.Height, heightMode, false, this.gameObject.layer)

@@ -241,6 +241,11 @@ namespace Game.Tests
             Assert.Same(gui, CameraManager.Current.FindBest(8));
             Assert.Same(gui, CameraManager.FindBestCamera(button.gameObject));
             Assert.Same(gui, button.AppropriateCamera);
+
+            // A new setup drops a layer that no camera draws any more.
+            gui.cullingMask = 0;
+            CameraManager.Initialize();
+            Assert.Null(CameraManager.Current.FindBest(8));
             Assert.Empty(Host.Exceptions);
         }
 

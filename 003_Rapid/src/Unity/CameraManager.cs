@@ -47,9 +47,10 @@ namespace Rapid.Unity
 		public void SetupCameras()
 		{
 			if(_cameraLayerLookup == null) _cameraLayerLookup = new Camera[32];
+			else System.Array.Clear(_cameraLayerLookup, 0, _cameraLayerLookup.Length);
 
-			// Entries from a previous setup are not cleared, so a layer keeps its old camera if no
-			// current camera draws it.
+			// Entries from a previous setup are cleared, so no layer keeps a camera that is gone or
+			// no longer draws it.
 			_allCameras = Camera.allCameras;
 
 			for(int i = 0; i < _allCameras.Length; ++i)

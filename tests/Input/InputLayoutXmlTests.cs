@@ -414,6 +414,12 @@ namespace Game.Tests
             Assert.Equal((0.25f, true, 1f), (source.volume, source.loop, source.pitch));
             go.LoadComponent(Reparse(new XmlNode("Animation", new XmlAttribute("PlayAutomatically", false), new XmlAttribute("CullingType", "BasedOnRenderers"))));
             Assert.Equal((false, AnimationCullingType.BasedOnRenderers), (go.animation.playAutomatically, go.animation.cullingType));
+            // A clip range without AddLoopFrame adds the clip without a loop frame.
+            Host.BuildScene(() => Kit.Set(new GameObject("Resources").AddComponent<ResourceCollector>(), "Animations", new List<AnimationClip> { new AnimationClip { name = "Wave" } }));
+            var xml = new XmlCollection();
+            xml.LoadData("<Animation Clip=\"Hi\"><Animations><Wave LocalName=\"Hi\" Range=\"0 10\"/></Animations></Animation>");
+            go.LoadComponent(xml.Root);
+            Assert.Equal("Wave", go.animation.clip.name);
             Assert.Throws<Exception>(() => go.LoadComponent(new XmlNode("NoSuchComponent")));
         }
 

@@ -1108,8 +1108,9 @@ namespace Rapid.Unity
                 if (anim.HasAttribute("Range"))
                 {
                     XmlAttribute range = anim.GetAttribute("Range");
-                    // Range gives the first and last frame of the clip section to add.
-                    animation.AddClip(clip, name, range.TryGetInt(0), range.TryGetInt(1), anim.TryGetAttribute("AddLoopFrame").ValueBool);
+                    // Range gives the first and last frame of the clip section to add; AddLoopFrame
+                    // is optional and off when absent.
+                    animation.AddClip(clip, name, range.TryGetInt(0), range.TryGetInt(1), anim.TryGetAttributeValue<bool>("AddLoopFrame", false));
                 }
                 else
                 {

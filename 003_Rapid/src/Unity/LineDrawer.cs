@@ -313,7 +313,7 @@ namespace Rapid.Unity {
             max += thickness;
 
             Vector2 max2 = min + thickness;
-            // The outer min corner, unmoved; each band below takes its own side's corners.
+            // min moves out to the outer corner; each band below takes its own side's corners.
             min -= thickness;
             // North
             AddSegment(min.x, max.y, max.x, max.y,

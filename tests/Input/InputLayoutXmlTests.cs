@@ -351,6 +351,8 @@ namespace Game.Tests
             child.transform.localPosition = new Vector3(0, 1, 0);
             var box = child.AddComponent<BoxCollider>();
             box.size = new Vector3(2, 0.5f, 2);
+            box.isTrigger = true;
+            box.enabled = false;
             child.AddComponent<CapsuleCollider>().direction = 2;
             child.AddComponent<PixelSize>();
 
@@ -370,6 +372,7 @@ namespace Game.Tests
             Transform lid = copy.transform.FindChild("Lid");
             Near(new Vector3(0, 1, 0), lid.localPosition);
             Near(new Vector3(2, 0.5f, 2), lid.GetComponent<BoxCollider>().size);
+            Assert.Equal((true, false), (lid.GetComponent<BoxCollider>().isTrigger, lid.GetComponent<BoxCollider>().enabled));
             Assert.Equal(2, lid.GetComponent<CapsuleCollider>().direction);
             Assert.True(lid.gameObject.activeSelf);
             Assert.NotNull(lid.GetComponent<PixelSize>()); // a game component, found by its type name

@@ -820,6 +820,8 @@ namespace Rapid.Unity
 
             return new XmlNode("BoxCollider", new XmlAttribute[] {
                 new XmlAttribute("Material", collider.sharedMaterial != null ? collider.sharedMaterial.name : ""),
+                new XmlAttribute("Enabled", collider.enabled),
+                new XmlAttribute("IsTrigger", collider.isTrigger),
                 center,
                 size });
         }
@@ -831,6 +833,8 @@ namespace Rapid.Unity
 
             return new XmlNode("SphereCollider", new XmlAttribute[] {
                 new XmlAttribute("Material", collider.sharedMaterial != null ? collider.sharedMaterial.name : ""),
+                new XmlAttribute("Enabled", collider.enabled),
+                new XmlAttribute("IsTrigger", collider.isTrigger),
                 center,
                 new XmlAttribute("Radius", collider.radius) });
         }
@@ -842,6 +846,8 @@ namespace Rapid.Unity
 
             return new XmlNode("CapsuleCollider", new XmlAttribute[] {
                 new XmlAttribute("Material", collider.sharedMaterial != null ? collider.sharedMaterial.name : ""),
+                new XmlAttribute("Enabled", collider.enabled),
+                new XmlAttribute("IsTrigger", collider.isTrigger),
                 center,
                 new XmlAttribute("Radius", collider.radius),
                 new XmlAttribute("Height", collider.height),
@@ -853,6 +859,8 @@ namespace Rapid.Unity
         {
             return new XmlNode("MeshCollider", new XmlAttribute[] {
                 new XmlAttribute("Material", collider.sharedMaterial != null ? collider.sharedMaterial.name : ""),
+                new XmlAttribute("Enabled", collider.enabled),
+                new XmlAttribute("IsTrigger", collider.isTrigger),
                 new XmlAttribute("Convex", collider.convex),
                 new XmlAttribute("SmoothSphereCollisions", collider.smoothSphereCollisions) });
         }

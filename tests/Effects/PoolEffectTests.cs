@@ -376,6 +376,21 @@ namespace Game.Tests
             Assert.Equal(6, Emitted(spark));
             Frames(3);
             Assert.False(p.gameObject.activeSelf);
+
+            // Substeps: moving 2 a frame, it spawns at each 0.5 along its path; moving less than
+            // a step, or with no max step, at its interval.
+            Kit.Set(emitter, "_maxStep", 0.5f);
+            Kit.Set(emitter, "_minRandomSpeed", 8f);
+            Kit.Set(emitter, "_maxRandomSpeed", 8f);
+            emitter.Emit(new Vector3(5f, 0f, 0f), 1);
+            int before = Emitted(spark);
+            Host.Frame();
+            Assert.Equal(new Vector3(5f, 2f, 0f), ((ShurikenExtended)spark).transform.position);
+            Kit.Set(emitter, "_maxStep", 4f);
+            Host.Frame();
+            Kit.Set(emitter, "_maxStep", 0f);
+            Host.Frame();
+            Assert.Equal(before + 18, Emitted(spark));
             AssertNoExceptions();
         }
 

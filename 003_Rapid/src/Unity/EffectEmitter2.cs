@@ -116,9 +116,8 @@ namespace Rapid.Unity
             float damping = _damping * delta;
 
 
-            bool step = (_maxStep >= 0f);
-            // A negative max step turns substepping off; with zero every moving particle takes the
-            // substep path.
+            bool step = (_maxStep > 0f);
+            // A max step of zero or less turns substepping off.
             float stepDistSq = _maxStep * _maxStep;
 
 
@@ -176,9 +175,8 @@ namespace Rapid.Unity
                         // Move stepwise
                         for (float sum = 0f; sum * sum < distSq; sum += _maxStep)
                         {
-                            // The offset here is the frame movement times the step length, not a
-                            // unit direction times the step.
-                            pos += (vThisFrame * _maxStep);
+                            // Each substep moves one step length along the frame's movement.
+                            pos += (vThisFrame.normalized * _maxStep);
 
                             // Emit whenever we move too fast
                             if (useDurationLifetime)
@@ -207,6 +205,14 @@ namespace Rapid.Unity
                         {
                             p.Rotation2D += p.AngularVelocity * delta;
                             tr.localRotation = Quaternion.Euler(0f, 0f, p.Rotation2D);
+                        }
+
+                        // Emit child effect if we have passed the interval time
+                        p.EmitTimer += delta;
+                        if (p.EmitTimer > p.Interval)
+                        {
+                            p.Emitter.Spawn(tr.position, tr.rotation);
+                            p.EmitTimer -= p.Interval;
                         }
                     }
                 }

@@ -411,6 +411,15 @@ namespace Game.Tests
             Frames(3);
             Assert.Equal(0, text.Tint.a);
             Assert.False(go.activeSelf);
+
+            // A delayed spawn waits, then shows the fade from its start.
+            var fx = go.GetComponent<FadeOutRemove>();
+            fx.SpawnDelayed(Vector3.zero, Quaternion.identity, 0.5f);
+            Frames(2);
+            Assert.True(go.activeSelf && text.Tint.a == 255);
+            fx.SpawnDelayed(Vector3.zero, Quaternion.identity, 0.5f, 1f);
+            Frames(2);
+            Assert.True(go.activeSelf && text.Tint.a == 255);
             AssertNoExceptions();
         }
 

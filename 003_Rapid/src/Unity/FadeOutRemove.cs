@@ -204,9 +204,10 @@ namespace Rapid.Unity
         {
             SetPosition(position);
             transform.rotation = rotation;
-            // The delay goes into the timer, but the state stays as it was, so the object only
-            // waits if SetDelay put it in the delay state.
+            // In the delay state the object waits hidden, then shows and spawns when the timer
+            // runs out.
             _timer = delay;
+            _state = State.Delay;
             SetVisible(false);
             SetActive(true);
         }
@@ -219,6 +220,7 @@ namespace Rapid.Unity
             SetPosition(position);
             transform.rotation = rotation;
             _timer = delay;
+            _state = State.Delay;
             SetVisible(false);
             SetActive(true);
         }

@@ -448,11 +448,16 @@ namespace Game.Tests
             Assert.Equal(1, shuriken.ParticleSystem.emitCount);
 
             legacy.ScaleLifeTimeByDistance(6f, true);
-            Assert.Equal(6f, legacy.Emitter.maxEnergy);
+            Assert.Equal(1.5f, legacy.Emitter.minEnergy);
+            Assert.Equal(3f, legacy.Emitter.maxEnergy);
             legacy.Emit(new Vector3(1f, 0f, 0f));
             Assert.Equal(1f, legacy.Emitter.minEnergy);
             Assert.Equal(2f, legacy.Emitter.maxEnergy);
             Assert.Equal(1, legacy.Emitter.emitCount);
+            legacy.SpawnDelayed(Vector3.zero, Quaternion.identity, 0.01f);
+            Assert.Equal(1, legacy.Emitter.emitCount);
+            Host.Frame();
+            Assert.Equal(2, legacy.Emitter.emitCount);
             AssertNoExceptions();
         }
 

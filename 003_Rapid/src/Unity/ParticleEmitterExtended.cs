@@ -122,8 +122,11 @@ namespace Rapid.Unity {
          _emitter.maxEnergy = _maxEmit * scale;
          _tempChanged = true;
       }
+      /// <summary>
+      /// Scales the lifetimes so that the longest is the time needed to cover the distance.
+      /// </summary>
       public void ScaleLifeTimeByDistance(float distance, bool local) {
-         ScaleLifeTime(CalculateLifeTimeOverDistance(distance, local));
+         ScaleLifeTime(CalculateLifeTimeOverDistance(distance, local) / _maxEmit);
       }
 
 
@@ -190,11 +193,16 @@ namespace Rapid.Unity {
       }
 
       public void SpawnDelayed(Vector3 position, Quaternion rotation, float delay) {
-         Emit(position, rotation);
+         StartCoroutine(EmitDelayed(position, rotation, defaultEmit, delay));
       }
 
       public void SpawnDelayed(Vector3 position, Quaternion rotation, float delay, float intensity) {
-         Emit(position, rotation, Mathr.CeilInt(defaultEmit * intensity));
+         StartCoroutine(EmitDelayed(position, rotation, Mathr.CeilInt(defaultEmit * intensity), delay));
+      }
+
+      System.Collections.IEnumerator EmitDelayed(Vector3 position, Quaternion rotation, int amount, float delay) {
+         yield return new WaitForSeconds(delay);
+         Emit(position, rotation, amount);
       }
 
       /// <summary>

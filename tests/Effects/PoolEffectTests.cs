@@ -610,6 +610,18 @@ namespace Game.Tests
             Host.Frame();
             tw.Stop();
             Assert.Equal(0f, tw.AnimationPercent);
+            Assert.False(tw.IsPlaying);
+            tw.Play(4f);
+            tw.AnimationTime = 2f;
+            Assert.Equal(0.5f, tw.AnimationPercent);
+
+            // Without a colourable the tweener stays off (the cache is there first, so the
+            // stand-in sends no OnEnable while Awake adds it).
+            var bare = new GameObject("Bare");
+            bare.AddComponent<ComponentCache>();
+            bare.AddComponent<ColorTweener>();
+            Host.Frame();
+            Assert.False(bare.GetComponent<ColorTweener>().IsPlaying);
             AssertNoExceptions();
         }
 

@@ -29,8 +29,8 @@ namespace Rapid.Unity.Behaviours
 		public float AnimationTime
 		{
 			get { return Tweener.Time; }
-			// The setter assigns Percent, not Time.
-			set { Tweener.Percent = value; }
+			// The tween holds a percent, so the time is set as its share of the length.
+			set { Tweener.Percent = value / Tweener.Length; }
 		}
 
 		public float CurrentValue { get { return Tweener.Sample(); } }
@@ -174,6 +174,7 @@ namespace Rapid.Unity.Behaviours
 		public void Stop()
 		{
 			Rewind();
+			enabled = false;
 
 			if(DisableWhenDone) SetActive(false);
 		}

@@ -15,8 +15,8 @@ namespace Rapid.Unity.Behaviours
 		public Color32 CurrentColor { get { return Color32.Lerp(StartColor, EndColor, Tweener.Sample()); } }
 
 		/// <summary>
-		/// Looks up an IColorable on the object; when the lookup throws, the tweener logs a warning
-		/// and disables itself.
+		/// Looks up an IColorable on the object; when there is none, the tweener logs a warning and
+		/// disables itself.
 		/// </summary>
 		public override void CacheComponents()
 		{
@@ -26,6 +26,7 @@ namespace Rapid.Unity.Behaviours
 			try
 			{
 				Target = gameObject.GetInheritedType<IColorable>(); // return type null check
+				if(Target == null) throw new System.NullReferenceException();
 			}
 			catch
 			{

@@ -647,6 +647,7 @@ namespace Game.Tests
                 Animation("up", new Vector2(8f, 0f), new Vector2(8f, 4f), 0f, 1f),
             };
             EaseAnimator2 anim = null;
+            RTime.Clock = new Clock(true, false);
             Host.BuildScene(() =>
             {
                 anim = new GameObject("Popup").AddComponent<EaseAnimator2>();
@@ -663,6 +664,8 @@ namespace Game.Tests
             anim.Play(0, true, 0f);
             Host.Frame();
             Assert.Equal(new Vector3(6f, 0f, 0f), anim.transform.position);
+            anim.AnimationPercent = anim.AnimationPercent;
+            Assert.Equal(new Vector3(6f, 0f, 0f), anim.transform.position);
             anim.Stop();
             Assert.Equal(Vector3.zero, anim.transform.position);
             Assert.False(anim.IsPlaying);
@@ -672,6 +675,20 @@ namespace Game.Tests
             Frames(6);
             Assert.Equal(new Vector3(8f, 2f, 0f), anim.transform.position);
             Assert.Same(animations.Animations[1], anim.CurrentAnimation);
+
+            // Relative mode moves by the pose's change only, so a reversed start moves nothing.
+            Kit.Set(anim, "_relativeTransformation", true);
+            anim.Play(0, true, 0f);
+            Assert.Equal(new Vector3(8f, 2f, 0f), anim.transform.position);
+
+            // In real time, a play after idling counts from the play.
+            anim.Stop();
+            EaseAnimator2.UseRealTime = true;
+            Host.Frame(1f);
+            anim.Play(0, false, 0f);
+            Host.Frame();
+            EaseAnimator2.UseRealTime = false;
+            Assert.Same(animations.Animations[0], anim.CurrentAnimation);
             AssertNoExceptions();
         }
     }

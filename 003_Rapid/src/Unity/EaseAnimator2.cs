@@ -346,8 +346,8 @@ namespace Rapid.Unity
 
             if (UseRealTime)
             {
-                // Real-time mode measures the gap since the previous frame; on the first frame the
-                // gap is the whole time since startup, because the last time starts at zero.
+                // Real-time mode measures the gap since the previous frame, or since the animator
+                // was enabled.
                 timer = (float)(RTime.RealTimeSinceStartup - _lastRealTime) * _speedScale;
                 _lastRealTime = RTime.RealTimeSinceStartup;
             }
@@ -355,6 +355,14 @@ namespace Rapid.Unity
                 timer = RTime.SmoothDelta * _speedScale;
 
             Step(timer);
+        }
+
+        /// <summary>
+        /// Starts the real-time count here, so time spent disabled is not played through.
+        /// </summary>
+        void OnEnable()
+        {
+            _lastRealTime = RTime.RealTimeSinceStartup;
         }
 
         /// <summary>
@@ -414,10 +422,10 @@ namespace Rapid.Unity
         /// <param name="percent">Percent.</param>
         public void SetPercent(float percent)
         {
-            _percentage = _reverse ? (1.0f - percent) : percent;
-            // The running time is taken from the already-reversed percentage, so in reverse it is
+            _percentage = percent;
+            // The percent is the pose's, as the getter gives it; in reverse the running time is
             // measured from the far end.
-            _runningTime = _percentage * _currentAnimation.TimeLength;
+            _runningTime = (_reverse ? (1.0f - percent) : percent) * _currentAnimation.TimeLength;
             Animate();
         }
 
@@ -653,9 +661,11 @@ namespace Rapid.Unity
             _reverse = reversed;
             _delay = delay;
 
-            // Sampling the pose at 0 gives relative mode a baseline so the first frame moves
-            // nothing.
-            _lastPosition = _currentAnimation.GetPosition(0f);
+            // Sampling the first pose, flipped as Animate flips it, gives relative mode a baseline
+            // so the first frame moves nothing.
+            _lastPosition = _currentAnimation.GetPosition(reversed ? 1f : 0f);
+            _lastPosition.x = _flipX ? (-_lastPosition.x) : _lastPosition.x;
+            _lastPosition.y = _flipY ? (-_lastPosition.y) : _lastPosition.y;
 
             StartAnimation();
 

@@ -376,6 +376,12 @@ namespace Game.Tests
             Assert.Equal(6, Emitted(spark));
             Frames(3);
             Assert.False(p.gameObject.activeSelf);
+            emitter.SpawnDelayed(new Vector3(5f, 0f, 0f), Quaternion.identity, 0.01f);
+            Assert.False(p.gameObject.activeSelf);
+            Host.Frame();
+            Assert.True(p.gameObject.activeSelf);
+            Frames(4);
+            Assert.False(p.gameObject.activeSelf);
 
             // Substeps: moving 2 a frame, it spawns at each 0.5 along its path; moving less than
             // a step, or with no max step, at its interval.
@@ -442,10 +448,14 @@ namespace Game.Tests
             });
 
             shuriken.ScaleLifeTimeByDistance(8f, true);
-            Assert.Equal(10f, shuriken.ParticleSystem.startLifetime);
+            Assert.Equal(2f, shuriken.ParticleSystem.startLifetime);
             shuriken.Emit(Vector3.zero);
             Assert.Equal(5f, shuriken.ParticleSystem.startLifetime);
             Assert.Equal(1, shuriken.ParticleSystem.emitCount);
+            shuriken.SpawnDelayed(Vector3.zero, Quaternion.identity, 0.01f);
+            Assert.Equal(1, shuriken.ParticleSystem.emitCount);
+            Host.Frame();
+            Assert.Equal(2, shuriken.ParticleSystem.emitCount);
 
             legacy.ScaleLifeTimeByDistance(6f, true);
             Assert.Equal(1.5f, legacy.Emitter.minEnergy);

@@ -124,10 +124,11 @@ namespace Rapid.Unity
 		public void SpawnIntensity(Vector3 position, Quaternion rotation, float intensity) { Emit(position, rotation, Mathr.CeilInt(_defaultEmit * intensity)); }
 
 		/// <summary>
-		/// The delay is ignored and emission happens immediately.
+		/// The emission happens once the delay has passed.
 		/// </summary>
-		public void SpawnDelayed(Vector3 position, Quaternion rotation, float delay) { Emit(position, rotation); }
-		public void SpawnDelayed(Vector3 position, Quaternion rotation, float delay, float intensity) { Emit(position, rotation, Mathr.CeilInt(_defaultEmit * intensity)); }
+		public void SpawnDelayed(Vector3 position, Quaternion rotation, float delay) { StartCoroutine(EmitDelayed(position, rotation, _defaultEmit, delay)); }
+		public void SpawnDelayed(Vector3 position, Quaternion rotation, float delay, float intensity) { StartCoroutine(EmitDelayed(position, rotation, Mathr.CeilInt(_defaultEmit * intensity), delay)); }
+		System.Collections.IEnumerator EmitDelayed(Vector3 position, Quaternion rotation, int amount, float delay) { yield return new WaitForSeconds(delay); Emit(position, rotation, amount); }
 
 		/// <summary>
 		/// Temporarily forces every particle lifetime to the given duration for this single

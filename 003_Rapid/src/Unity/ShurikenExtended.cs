@@ -74,9 +74,12 @@ namespace Rapid.Unity
             _particleSystem.startLifetime = _startLifetime * scale;
             _tempChanged = true;
         }
+        /// <summary>
+        /// Scales the start lifetime to the time needed to cover the distance.
+        /// </summary>
         public void ScaleLifeTimeByDistance(float distance, bool local)
         {
-            ScaleLifeTime(CalculateLifeTimeOverDistance(distance, local));
+            ScaleLifeTime(CalculateLifeTimeOverDistance(distance, local) / _startLifetime);
         }
         /// <summary>
         /// Returns the time needed to cover the distance at the start speed, which is the same in
@@ -146,15 +149,20 @@ namespace Rapid.Unity
             Emit(position, rotation, Mathr.CeilInt(_defaultEmit * intensity));
         }
         /// <summary>
-        /// The delay argument is ignored and the emission happens immediately.
+        /// The emission happens once the delay has passed.
         /// </summary>
         public void SpawnDelayed(Vector3 position, Quaternion rotation, float delay)
         {
-            Emit(position, rotation);
+            StartCoroutine(EmitDelayed(position, rotation, _defaultEmit, delay));
         }
         public void SpawnDelayed(Vector3 position, Quaternion rotation, float delay, float intensity)
         {
-            Emit(position, rotation, Mathr.CeilInt(_defaultEmit * intensity));
+            StartCoroutine(EmitDelayed(position, rotation, Mathr.CeilInt(_defaultEmit * intensity), delay));
+        }
+        System.Collections.IEnumerator EmitDelayed(Vector3 position, Quaternion rotation, int amount, float delay)
+        {
+            yield return new WaitForSeconds(delay);
+            Emit(position, rotation, amount);
         }
         /// <summary>
         /// Temporarily overrides the start lifetime for this one emission, then restores it so

@@ -50,10 +50,13 @@ public class BalloonSpawner : MonoBehaviour
 		// Half the screen width in world units, minus a 3.5-unit margin.
 		var PisisionOnX = Screen.width * 0.5f * height-3.5f;
 		var Choose = Random.Range (-PisisionOnX, PisisionOnX);
+		// 3 units apart while the band reaches past 3 on each side, else half its half width, so an x
+		// far enough from any previous spawn always exists.
+		var Gap = PisisionOnX > 3f ? 3f : PisisionOnX * 0.5f;
 		while (true)
 		{
-			// Retries until the new x is at least 3 units from the previous spawn.
-			if (Choose >= XOldPosition + 3 || Choose <= XOldPosition - 3)
+			// Retries until the new x is at least Gap from the previous spawn.
+			if (Choose >= XOldPosition + Gap || Choose <= XOldPosition - Gap)
 			{
 				break;
 			}

@@ -72,6 +72,17 @@ namespace Game.Tests
 
             Tap(GameObject.Find("BackButton").transform);
             Assert.Equal(0, Host.LoadedLevel);
+
+            // On a portrait screen the band is too narrow for 3 units between balloons: they still come.
+            Screen.width = 768;
+            Screen.height = 1024;
+            Host.LoadLevel("BalloonPop");
+            var spawning = new System.Threading.Thread(() => Program.Wait(2f)) { IsBackground = true };
+            spawning.Start();
+            Assert.True(spawning.Join(10000));
+            Assert.True(All<BalloonScript>().Length >= 2);
+            Screen.width = 1024;
+            Screen.height = 768;
             Assert.Empty(Host.Exceptions);
         }
 

@@ -129,6 +129,13 @@ namespace Game.Tests
             Assert.Empty(Shown<Sprite>(reel));
             Assert.Equal(-1, Control.HitMask);
             Assert.Equal(1, Host.Messages.Count(m => m == Stream("Toddler02")));
+
+            // No playable title after the second: autoplay does not start, and the next one starts from the first.
+            screen.AutoPlay();
+            Assert.False(screen.AutoPlayScreen.activeSelf);
+            Assert.Equal(-1, Control.HitMask);
+            screen.AutoPlay();
+            Assert.Equal("About Paulie", screen.NextMovieText.text);
             Assert.Empty(Host.Exceptions);
         }
 

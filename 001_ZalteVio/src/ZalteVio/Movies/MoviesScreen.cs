@@ -397,9 +397,13 @@ namespace ZalteVio.Movies
         /// </summary>
         public void AutoPlay()
         {
-            // The result is not checked; if no playable title exists, the index goes out of range
-            // and the next line throws.
-            MoveAutoPlayIndex(1);
+            // With no playable title left, the index goes back before the first and autoplay does
+            // not start.
+            if (!MoveAutoPlayIndex(1))
+            {
+                _autoPlayIndex = -1;
+                return;
+            }
             // Block all gui input
             Control.HitMask = Mask.SetFlagAt(0, LayerMask.NameToLayer("GuiLayer2"), true);
 

@@ -123,15 +123,15 @@ public class PopupDialogYesNo : MonoExtended, IGuiEventReciever
 	}
 	
 	/// <summary>
-	/// Names other than "yes" and "no" still close the popup without invoking the callback. The
-	/// callback is not checked for null.
+	/// Names other than "yes" and "no" still close the popup without invoking the callback. A click
+	/// after Hide cleared the callback (while the popup is still hiding) only hides it.
 	/// </summary>
 	public void OnClick(IGuiClickable sender, WorldPointer pointer)
 	{
 		switch(sender.Name)
 		{
-			case "yes": _onResult(true); break;
-			case "no": _onResult(false); break;
+			case "yes": if (_onResult != null) _onResult(true); break;
+			case "no": if (_onResult != null) _onResult(false); break;
 		}
 		Hide();
 	}
@@ -140,8 +140,8 @@ public class PopupDialogYesNo : MonoExtended, IGuiEventReciever
 	{
 		switch(Name)
 		{
-			case "yes": _onResult(true); break;
-			case "no": _onResult(false); break;
+			case "yes": if (_onResult != null) _onResult(true); break;
+			case "no": if (_onResult != null) _onResult(false); break;
 		}
 		Hide();
 	}

@@ -298,10 +298,13 @@ namespace Game.Tests
             Assert.True(PopupDialogYesNo.Instance.Active);
             Assert.Equal("Delete the movie \"About Fiona\"?", PopupDialogYesNo.Instance.Text.text);
             Tap("no");
+            // A second click while the dialog hides only hides it.
+            Tap("no");
             Assert.True(WaitFor(() => !PopupDialogYesNo.Instance.Active));
             Assert.True(File.Exists(MoviePath("Toddler02")));
             Tap(Icons[1]);
             Tap("yes");
+            PopupDialogYesNo.Instance.OnClickReciver("yes");
             Assert.True(WaitFor(() => !PopupDialogYesNo.Instance.Active));
             Assert.False(File.Exists(MoviePath("Toddler02")));
             Assert.Same(manager.Anchor1, Icons[1].transform.parent);

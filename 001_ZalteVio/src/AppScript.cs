@@ -102,8 +102,8 @@ public class AppScript : MonoBehaviour
         case "btn_info_close":
             base.gameObject.SetActive(false);
             break;
-        // Touch only: mouse drags do not move the slider here. The pixel delta is added unscaled
-        // to a world position, and its sign is flipped.
+        // Touch only: mouse drags do not move the slider here. The pixel delta is turned into world
+        // units through MainCamera, and its sign is flipped.
         case "Backside":
         {
             if (Input.touchCount > 0)
@@ -111,7 +111,7 @@ public class AppScript : MonoBehaviour
                 if (Input.GetTouch(0).phase == TouchPhase.Moved)
                 {
                     Vector2 deltaPosition = Input.GetTouch(0).deltaPosition;
-                    this.Slider.position += new Vector3(0f, -deltaPosition.y, 0f);
+                    this.Slider.position += new Vector3(0f, -deltaPosition.y * this.MainCamera.orthographicSize * 2f / this.MainCamera.pixelHeight, 0f);
                 }
             }
             // Keeps the slider within local y -1.5 to 1.5.

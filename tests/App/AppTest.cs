@@ -6,7 +6,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// An app test: the host in a data folder of its own (saved settings, downloaded movies), taken
-    /// away after.
+    /// away after, and the screen back at 1024x768.
     /// </summary>
     public abstract class AppTest : IDisposable
     {
@@ -28,6 +28,8 @@ namespace Game.Tests
             if (Directory.Exists(Root))
                 Directory.Delete(Root, true);
             PlayerPrefs.Folder = null;
+            Screen.width = 1024;
+            Screen.height = 768;
         }
     }
 }

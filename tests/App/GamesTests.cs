@@ -81,8 +81,6 @@ namespace Game.Tests
             spawning.Start();
             Assert.True(spawning.Join(10000));
             Assert.True(All<BalloonScript>().Length >= 2);
-            Screen.width = 1024;
-            Screen.height = 768;
             Assert.Empty(Host.Exceptions);
         }
 

@@ -282,8 +282,11 @@ namespace Game.Tests
             for (int i = 0; i < 4; i++)
                 Assert.Equal(2.75f - 3.875f * i, app.AppInfo[i].transform.localPosition.y, 3);
 
-            // The drag area moves the slider against the finger, the scroll bar to the finger.
-            Pointer.Drag(Pointer.ScreenPoint(Find("Backside")), new Vector2(0f, 20f));
+            // The drag area moves the slider against the finger by the world distance it moved (here
+            // on a screen of twice the pixels), the scroll bar to the finger.
+            Screen.width = 2048;
+            Screen.height = 1536;
+            Pointer.Drag(Pointer.ScreenPoint(Find("Backside")), new Vector2(0f, 40f));
             Assert.Equal(1f, app.Slider.localPosition.y, 3);
             Assert.Equal(2.75f + 0.5f * 1.3f, app.AppInfo[0].transform.localPosition.y, 3);
             Vector2 bar = Pointer.ScreenPoint(Find("ScrollBar"));

@@ -122,9 +122,9 @@ public class PopupDialog : MonoExtended
 	private IEnumerator ShowRoutine( float duration )
     {
 		yield return new WaitForEndOfFrame();
-        // Reads the size after the end of the frame; Update applies it to the background on the
-        // next frame.
-        _size = _bgQuad.Size2;
+        // Reads the laid-out text's size plus BoundsExtend on each side after the end of the frame;
+        // Update applies it to the background on the next frame.
+        _size = (Vector2)Text.renderer.bounds.size + BoundsExtend * 2f;
         _updateBounds = true;
 
         _timer = duration;

@@ -372,6 +372,8 @@ namespace Game.Tests
             InFrame(() => PopupDialog.Instance.Show("Again", 0.5f));
             Program.Wait(0.1f);
             Assert.True(PopupDialog.Instance.Active);
+            // The background fits the text (5 characters of 4.8 by 9.6) with BoundsExtend on each side.
+            Assert.Equal(new Vector2(24f + 120f, 9.6f + 80f), PopupDialog.Instance.GetComponent<Rapid.Sprites.Scale9Quad>().Size2);
             Assert.True(WaitFor(() => !PopupDialog.Instance.Active, 1.5f));
             Assert.Empty(Host.Exceptions);
         }

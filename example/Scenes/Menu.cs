@@ -163,8 +163,8 @@ namespace Example
             };
             receiver.InfoBallon = receiver.IconList[9];
             receiver.InfoBalloon = receiver.InfoBallon.transform;
-            Corner(receiver.InfoBallon, mainCamera, new Vector2(1f, 1f), new Vector2(-120f, -120f));
-            Corner(receiver.IconList[10], mainCamera, new Vector2(0f, 1f), new Vector2(120f, -120f));
+            Corner(receiver.InfoBallon, mainCamera, new Vector2(1f, 1f), new Vector2(-60f, -60f));
+            Corner(receiver.IconList[10], mainCamera, new Vector2(0f, 1f), new Vector2(60f, -60f));
 
             // Lit while their movie downloads.
             receiver.DownloadIconList = new GameObject[3];

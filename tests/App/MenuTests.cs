@@ -375,7 +375,7 @@ namespace Game.Tests
         public void SceneHelpersPlaceColourLoadAndDraw()
         {
             // CameraRelative: the info balloon at the top right corner, its pixel offset scaled by
-            // orthographicSize / pixelHeight.
+            // the view height (2 * orthographicSize) / pixelHeight.
             Assert.Equal(new Vector2(452f, 324f), (Vector2)Menu.InfoBalloon.position);
             Assert.Equal(new Vector2(-452f, 324f), (Vector2)GameObject.Find("Btn_Downlaod").transform.position);
 

@@ -46,9 +46,9 @@ namespace ZalteVio
 			Vector3 position = (!this.Local) ? base.Position3 : base.transform.localPosition;
 			Vector3 vector = this.TargetCamera.ViewportToWorldPoint (this.Position);
 			float orthographicSize = this.TargetCamera.orthographicSize;
-			// World units per pixel is orthographicSize over pixelHeight, e.g. size 5 on a 1000px
-			// screen gives 0.005, so a PixelOffset of 100 moves 0.5 units.
-			float num = orthographicSize / (float)this.TargetCamera.pixelHeight;
+			// World units per pixel is the view height (twice orthographicSize) over pixelHeight, e.g.
+			// size 5 on a 1000px screen gives 0.01, so a PixelOffset of 100 moves 1 unit.
+			float num = orthographicSize * 2f / (float)this.TargetCamera.pixelHeight;
 			if (this.IgnoreX) {
 				vector.x = position.x;
 			} else {

@@ -165,18 +165,18 @@ public class AppScript : MonoBehaviour
             {
                 this.CurrentId++;
             }
-            else if (this.Slider.localPosition.y > -1.5f)
+            // Then re-derives the slider from CurrentId, as UpArrow does.
+            if (this.Slider.localPosition.y > -1.5f)
             {
                 // With four entries the divisor is 1: CurrentId 0 gives 1.5 (top) and CurrentId 1
                 // gives -1.5 (bottom). The formula needs more than three entries, or the divisor
                 // is zero.
                 this.Slider.localPosition = new Vector3(this.Slider.localPosition.x, ((float)this.AppList.Length - 3f - (float)this.CurrentId) / (float)(this.AppList.Length - 3) * 3f - 1.5f, -0.01f);
             }
+            // Panels follow the slider as the drag and the scroll bar place them, each at its own y.
             for (int i = 0; i < this.AppInfo.Length; i++)
             {
-                // With CurrentId 0, panels land at -8.875, -5 and -1.125. Each step moves all of
-                // them up by 3.875.
-                this.AppInfo[i].transform.localPosition = new Vector3(this.AppInfo[i].transform.localPosition.x, -8.875f + 3.875f * (float)(i + this.CurrentId), this.AppInfo[i].transform.localPosition.z);
+                this.AppInfo[i].transform.localPosition = new Vector3(this.AppInfo[i].transform.localPosition.x, 2.75f + (3f - (this.Slider.localPosition.y + 1.5f)) * 1.3f - 3.875f * (float)i, this.AppInfo[i].transform.localPosition.z);
             }
             break;
         case "UpArrow":

@@ -275,7 +275,8 @@ namespace Game.Tests
 
             Tap("DownArrow");
             Assert.Equal(1, app.CurrentId);
-            Assert.Equal(-5f, app.AppInfo[0].transform.localPosition.y, 3);
+            Assert.Equal(-1.5f, app.Slider.localPosition.y, 3);
+            Assert.Equal(2.75f + 3.9f, app.AppInfo[0].transform.localPosition.y, 3);
             Tap("UpArrow");
             Assert.Equal(0, app.CurrentId);
             Assert.Equal(1.5f, app.Slider.localPosition.y, 3);

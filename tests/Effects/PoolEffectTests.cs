@@ -306,7 +306,8 @@ namespace Game.Tests
             Assert.Equal(14, Emitted(a) + Emitted(b));
             Assert.Throws<Exception>(() => Multi("Bad", "C").Initialize(null));
 
-            // Every spawn variant places the sub effect at its offset, turned by its rotation offset.
+            // Every spawn variant (a delayed one after its frame) places the sub effect at its offset,
+            // turned by its rotation offset.
             SubEffect sub = all.SubEffects[1];
             sub.RotationOffset = Quaternion.Euler(0f, 0f, 90f);
             Transform bt = ((ShurikenExtended)b).transform;
@@ -316,6 +317,7 @@ namespace Game.Tests
             {
                 bt.localRotation = Quaternion.identity;
                 spawns[i](new Vector3(i, 0f, 0f));
+                Host.Frame();
                 Assert.Equal(new Vector3(i, 1f, 0f), bt.position);
                 Assert.True(bt.localRotation * Vector3.right == (i < 2 ? Vector3.right : Vector3.up));
             }

@@ -480,9 +480,13 @@ namespace UnityEngine
             if (!mb._awoken && go.activeInHierarchy && !mb._dying)
             {
                 mb._awoken = true;
+                // A component that Awake adds is set up at once, but this script's OnEnable waits
+                // until its Awake is done, as in the engine.
+                mb._awaking = true;
                 Send(mb, "Awake", null);
+                mb._awaking = false;
             }
-            bool live = mb._awoken && mb._enabled && !mb._dying && !mb._destroyed && go.activeInHierarchy;
+            bool live = mb._awoken && !mb._awaking && mb._enabled && !mb._dying && !mb._destroyed && go.activeInHierarchy;
             if (live != mb._live)
             {
                 mb._live = live;

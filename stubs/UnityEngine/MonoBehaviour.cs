@@ -11,6 +11,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool _awoken;
+        internal bool _awaking;
         internal bool _started;
         internal bool _live;
 

@@ -627,10 +627,8 @@ namespace Game.Tests
             tw.AnimationTime = 2f;
             Assert.Equal(0.5f, tw.AnimationPercent);
 
-            // Without a colourable the tweener stays off (the cache is there first, so the
-            // stand-in sends no OnEnable while Awake adds it).
+            // Without a colourable the tweener stays off.
             var bare = new GameObject("Bare");
-            bare.AddComponent<ComponentCache>();
             bare.AddComponent<ColorTweener>();
             Host.Frame();
             Assert.False(bare.GetComponent<ColorTweener>().IsPlaying);

@@ -374,8 +374,8 @@ namespace Rapid.Unity
             // Delay stuff first
             if (_delayTimer < _delay)
             {
-                // Time left over once the delay is passed is not carried into the animation; that
-                // frame only ends the delay.
+                // The frame that ends the delay also advances the animation, by its whole delta
+                // rather than by the time left over.
                 _delayTimer += delta;
                 if (_delayTimer < _delay) return;
             }

@@ -41,7 +41,7 @@ namespace Example
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             Screen.width = 1024;
             Screen.height = 768;
-            Resources.Folder = Path.Combine(RepositoryFolder(), "001_ZalteVio", "Resources");
+            Resources.Folder = Path.Combine(RepositoryFolder(), "ZalteVio", "Resources");
             PlayerPrefs.Folder = Application.persistentDataPath;
             Host.LevelLoader = Scenes.Build;
             Host.LoadLevel("Menu");
@@ -51,7 +51,7 @@ namespace Example
         static string RepositoryFolder([System.Runtime.CompilerServices.CallerFilePath] string source = "")
         {
             string dir = AppContext.BaseDirectory;
-            while (dir != null && !Directory.Exists(Path.Combine(dir, "001_ZalteVio")))
+            while (dir != null && !Directory.Exists(Path.Combine(dir, "ZalteVio")))
                 dir = Path.GetDirectoryName(dir);
             // Built elsewhere (another artifacts path): the repository this file was compiled from.
             if (dir == null && File.Exists(source))

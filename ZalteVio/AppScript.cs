@@ -73,7 +73,7 @@ public class AppScript : MonoBehaviour
             (this.AppInfo[i].transform.FindChild("Info Text3").GetComponent(typeof(TextMesh)) as TextMesh).text = this.AppList[i].InfoText3;
             (this.AppInfo[i].transform.FindChild("Download text").GetComponent(typeof(TextMesh)) as TextMesh).text = this.AppList[i].DownloadText;
             (this.AppInfo[i].transform.FindChild("AppTexture").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer).sprite = this.AppList[i].AppTexture;
-            (this.AppInfo[i - this.CurrentId].transform.GetChild(1).gameObject as GameObject).name = this.AppList[i].DownloadUrl;
+            this.AppInfo[i - this.CurrentId].transform.GetChild(1).gameObject.name = this.AppList[i].DownloadUrl;
         }
         // Hidden until opened. Start runs only once, so texts set here stay until
         // ChangeTextLanguage rewrites them.
@@ -92,12 +92,12 @@ public class AppScript : MonoBehaviour
         switch (Message)
         {
         case "App-info text":
-            (base.transform.FindChild("More Apps Part").gameObject as GameObject).SetActive(false);
-            (base.transform.FindChild("App-info Part").gameObject as GameObject).SetActive(true);
+            base.transform.FindChild("More Apps Part").gameObject.SetActive(false);
+            base.transform.FindChild("App-info Part").gameObject.SetActive(true);
             break;
         case "More apps text":
-            (base.transform.FindChild("More Apps Part").gameObject as GameObject).SetActive(true);
-            (base.transform.FindChild("App-info Part").gameObject as GameObject).SetActive(false);
+            base.transform.FindChild("More Apps Part").gameObject.SetActive(true);
+            base.transform.FindChild("App-info Part").gameObject.SetActive(false);
             break;
         case "btn_info_close":
             base.gameObject.SetActive(false);
@@ -127,7 +127,7 @@ public class AppScript : MonoBehaviour
             // = -1.5 it sits at 6.65. Panels stay 3.875 apart.
             for (int i = 0; i < this.AppInfo.Length; i++)
             {
-                this.AppInfo[i].transform.localPosition = new Vector3(this.AppInfo[i].transform.localPosition.x, 2.75f + (3f - (this.Slider.localPosition.y + 1.5f)) * 1.3f - 3.875f * (float)i, this.AppInfo[i].transform.localPosition.z);
+                this.AppInfo[i].transform.localPosition = new Vector3(this.AppInfo[i].transform.localPosition.x, 2.75f + (3f - (this.Slider.localPosition.y + 1.5f)) * 1.3f - 3.875f * i, this.AppInfo[i].transform.localPosition.z);
             }
             break;
         }
@@ -141,8 +141,8 @@ public class AppScript : MonoBehaviour
             }
             else
             {
-                float y2 = this.MainCamera.ScreenToWorldPoint(Input.mousePosition).y;
-                this.Slider.position = new Vector3(this.Slider.position.x, y2, this.Slider.position.z);
+                float y = this.MainCamera.ScreenToWorldPoint(Input.mousePosition).y;
+                this.Slider.position = new Vector3(this.Slider.position.x, y, this.Slider.position.z);
             }
             // Same clamp as the drag case, applied after jumping to the pointer.
             if (this.Slider.localPosition.y < -1.5f)
@@ -155,7 +155,7 @@ public class AppScript : MonoBehaviour
             }
             for (int i = 0; i < this.AppInfo.Length; i++)
             {
-                this.AppInfo[i].transform.localPosition = new Vector3(this.AppInfo[i].transform.localPosition.x, 2.75f + (3f - (this.Slider.localPosition.y + 1.5f)) * 1.3f - 3.875f * (float)i, this.AppInfo[i].transform.localPosition.z);
+                this.AppInfo[i].transform.localPosition = new Vector3(this.AppInfo[i].transform.localPosition.x, 2.75f + (3f - (this.Slider.localPosition.y + 1.5f)) * 1.3f - 3.875f * i, this.AppInfo[i].transform.localPosition.z);
             }
             break;
         }
@@ -171,12 +171,12 @@ public class AppScript : MonoBehaviour
                 // With four entries the divisor is 1: CurrentId 0 gives 1.5 (top) and CurrentId 1
                 // gives -1.5 (bottom). The formula needs more than three entries, or the divisor
                 // is zero.
-                this.Slider.localPosition = new Vector3(this.Slider.localPosition.x, ((float)this.AppList.Length - 3f - (float)this.CurrentId) / (float)(this.AppList.Length - 3) * 3f - 1.5f, -0.01f);
+                this.Slider.localPosition = new Vector3(this.Slider.localPosition.x, (this.AppList.Length - 3f - this.CurrentId) / (this.AppList.Length - 3) * 3f - 1.5f, -0.01f);
             }
             // Panels follow the slider as the drag and the scroll bar place them, each at its own y.
             for (int i = 0; i < this.AppInfo.Length; i++)
             {
-                this.AppInfo[i].transform.localPosition = new Vector3(this.AppInfo[i].transform.localPosition.x, 2.75f + (3f - (this.Slider.localPosition.y + 1.5f)) * 1.3f - 3.875f * (float)i, this.AppInfo[i].transform.localPosition.z);
+                this.AppInfo[i].transform.localPosition = new Vector3(this.AppInfo[i].transform.localPosition.x, 2.75f + (3f - (this.Slider.localPosition.y + 1.5f)) * 1.3f - 3.875f * i, this.AppInfo[i].transform.localPosition.z);
             }
             break;
         case "UpArrow":
@@ -184,23 +184,22 @@ public class AppScript : MonoBehaviour
             if (this.CurrentId > 0)
             {
                 this.CurrentId--;
-                this.Slider.localPosition = new Vector3(this.Slider.localPosition.x, ((float)this.AppList.Length - 3f - (float)this.CurrentId) / (float)(this.AppList.Length - 3) * 3f - 1.5f, -0.01f);
+                this.Slider.localPosition = new Vector3(this.Slider.localPosition.x, (this.AppList.Length - 3f - this.CurrentId) / (this.AppList.Length - 3) * 3f - 1.5f, -0.01f);
             }
             if (this.Slider.localPosition.y < 1.5f)
             {
-                this.Slider.localPosition = new Vector3(this.Slider.localPosition.x, ((float)this.AppList.Length - 3f - (float)this.CurrentId) / (float)(this.AppList.Length - 3) * 3f - 1.5f, -0.01f);
+                this.Slider.localPosition = new Vector3(this.Slider.localPosition.x, (this.AppList.Length - 3f - this.CurrentId) / (this.AppList.Length - 3) * 3f - 1.5f, -0.01f);
             }
             // Panels follow the slider as the drag and the scroll bar place them, each at its own y.
             for (int i = 0; i < this.AppInfo.Length; i++)
             {
-                this.AppInfo[i].transform.localPosition = new Vector3(this.AppInfo[i].transform.localPosition.x, 2.75f + (3f - (this.Slider.localPosition.y + 1.5f)) * 1.3f - 3.875f * (float)i, this.AppInfo[i].transform.localPosition.z);
+                this.AppInfo[i].transform.localPosition = new Vector3(this.AppInfo[i].transform.localPosition.x, 2.75f + (3f - (this.Slider.localPosition.y + 1.5f)) * 1.3f - 3.875f * i, this.AppInfo[i].transform.localPosition.z);
             }
             break;
         default:
         {
             // Replace strips every "link:" in the message, not only the leading one.
-            string a = Message;
-            if (a.StartsWith("link:"))
+            if (Message.StartsWith("link:"))
             {
                 Application.OpenURL(Message.Replace("link:", string.Empty));
                 return;
@@ -286,7 +285,7 @@ public class AppScript : MonoBehaviour
             (this.AppInfo[i - this.CurrentId].transform.FindChild("Info Text3").GetComponent(typeof(TextMesh)) as TextMesh).text = this.AppList[i].InfoText3;
             (this.AppInfo[i - this.CurrentId].transform.FindChild("Download text").GetComponent(typeof(TextMesh)) as TextMesh).text = this.AppList[i].DownloadText;
             (this.AppInfo[i - this.CurrentId].transform.FindChild("AppTexture").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer).sprite = this.AppList[i].AppTexture;
-            (this.AppInfo[i - this.CurrentId].transform.GetChild(1).gameObject as GameObject).name = this.AppList[i].DownloadUrl;
+            this.AppInfo[i - this.CurrentId].transform.GetChild(1).gameObject.name = this.AppList[i].DownloadUrl;
         }
     }
 

@@ -48,7 +48,7 @@ namespace ZalteVio
 			float orthographicSize = this.TargetCamera.orthographicSize;
 			// World units per pixel is the view height (twice orthographicSize) over pixelHeight, e.g.
 			// size 5 on a 1000px screen gives 0.01, so a PixelOffset of 100 moves 1 unit.
-			float num = orthographicSize * 2f / (float)this.TargetCamera.pixelHeight;
+			float num = orthographicSize * 2f / this.TargetCamera.pixelHeight;
 			if (this.IgnoreX) {
 				vector.x = position.x;
 			} else {

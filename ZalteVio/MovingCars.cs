@@ -19,7 +19,7 @@ public class MovingCars : MonoBehaviour
     {
         if (base.gameObject.name == "FionaMoving")
         {
-            base.transform.position = new Vector3(base.transform.position.x + (float)this.FionaDirection * Time.deltaTime, base.transform.position.y, base.transform.position.z);
+            base.transform.position = new Vector3(base.transform.position.x + this.FionaDirection * Time.deltaTime, base.transform.position.y, base.transform.position.z);
             // An overshoot is clamped back to the bound before flipping, so the object never keeps
             // flipping while outside its range.
             if (base.transform.position.x >= -1.6f)
@@ -35,13 +35,13 @@ public class MovingCars : MonoBehaviour
         }
         if (base.gameObject.name == "PaulieMoving")
         {
-            base.transform.position = new Vector3(base.transform.position.x + (float)this.PaulieDirection * Time.deltaTime, base.transform.position.y, base.transform.position.z);
-            if ((double)base.transform.position.x >= 3.8)
+            base.transform.position = new Vector3(base.transform.position.x + this.PaulieDirection * Time.deltaTime, base.transform.position.y, base.transform.position.z);
+            if (base.transform.position.x >= 3.8)
             {
                 base.transform.position = new Vector3(Mathf.Min(base.transform.position.x, 3.8f), base.transform.position.y, base.transform.position.z);
                 this.PaulieDirection *= -1;
             }
-            else if ((double)base.transform.position.x <= 1.6)
+            else if (base.transform.position.x <= 1.6)
             {
                 base.transform.position = new Vector3(Mathf.Max(base.transform.position.x, 1.6f), base.transform.position.y, base.transform.position.z);
                 this.PaulieDirection *= -1;

@@ -33,12 +33,12 @@ namespace ZalteVio
             get
             {
                 // Alpha 0..1 is scaled to a byte and truncated, so 0.5 gives 127.
-                return (byte)(renderer.material.color.a * (float)255);
+                return (byte)(renderer.material.color.a * 255f);
             }
             set
             {
                 this.TextColor = renderer.material.color;
-                this.TextColor.a =  value / (float)255;
+                this.TextColor.a =  value / 255f;
                 UpdateColor();
             }
         }

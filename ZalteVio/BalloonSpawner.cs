@@ -46,9 +46,9 @@ public class BalloonSpawner : MonoBehaviour
 	/// </summary>
 	void Spawn()
 	{
-		var height = Camera.main.orthographicSize * 2f / Camera.main.pixelHeight;
+		var unitsPerPixel = Camera.main.orthographicSize * 2f / Camera.main.pixelHeight;
 		// Half the screen width in world units, minus a 3.5-unit margin.
-		var PisisionOnX = Screen.width * 0.5f * height-3.5f;
+		var PisisionOnX = Screen.width * 0.5f * unitsPerPixel-3.5f;
 		var Choose = Random.Range (-PisisionOnX, PisisionOnX);
 		// 3 units apart while the band reaches past 3 on each side, else half its half width, so an x
 		// far enough from any previous spawn always exists.

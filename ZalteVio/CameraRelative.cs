@@ -44,27 +44,27 @@ namespace ZalteVio
 				return;
 			}
 			Vector3 position = (!this.Local) ? base.Position3 : base.transform.localPosition;
-			Vector3 vector = this.TargetCamera.ViewportToWorldPoint (this.Position);
+			Vector3 worldPoint = this.TargetCamera.ViewportToWorldPoint (this.Position);
 			float orthographicSize = this.TargetCamera.orthographicSize;
 			// World units per pixel is the view height (twice orthographicSize) over pixelHeight, e.g.
 			// size 5 on a 1000px screen gives 0.01, so a PixelOffset of 100 moves 1 unit.
-			float num = orthographicSize * 2f / this.TargetCamera.pixelHeight;
+			float unitsPerPixel = orthographicSize * 2f / this.TargetCamera.pixelHeight;
 			if (this.IgnoreX) {
-				vector.x = position.x;
+				worldPoint.x = position.x;
 			} else {
-				vector.x += this.PixelOffset.x * num + this.WorldOffset.x;
+				worldPoint.x += this.PixelOffset.x * unitsPerPixel + this.WorldOffset.x;
 			}
 			if (this.IgnoreY) {
-				vector.y = position.y;
+				worldPoint.y = position.y;
 			} else {
-				vector.y += this.PixelOffset.y * num + this.WorldOffset.y;
+				worldPoint.y += this.PixelOffset.y * unitsPerPixel + this.WorldOffset.y;
 			}
 			// Keeps the object's own depth instead of the camera's.
-			vector.z = position.z;
+			worldPoint.z = position.z;
 			if (this.Local) {
-				base.transform.localPosition = vector;
+				base.transform.localPosition = worldPoint;
 			} else {
-				base.transform.position = vector;
+				base.transform.position = worldPoint;
 			}
 		}
 	}

@@ -24,13 +24,13 @@ public class ClipChanger : MonoBehaviour
     /// </summary>
     public void ChangeClip(int ID)
     {
-        bool flag = false;
+        bool wasPlaying = false;
         if (transform.audio.isPlaying)
         {
-            flag = true;
+            wasPlaying = true;
         }
         this.transform.audio.clip = ClipList[ID];
-        if (flag)
+        if (wasPlaying)
         {
             this.transform.audio.Play();
         }

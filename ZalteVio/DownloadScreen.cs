@@ -42,11 +42,11 @@ namespace ZalteVio
 				value = Mathr.Clamp01(value);
 				ProgressQuad.Width = Mathr.Lerp(value, MinSize, BgQuad.Width);
 				
-				int num = Mathr.RoundInt(value * 100f);
-				if (_percentNum != num)
+				int percent = Mathr.RoundInt(value * 100f);
+				if (_percentNum != percent)
 				{
-					_percentNum = num;
-					PercentText.text = (num.ToString() + "%");
+					_percentNum = percent;
+					PercentText.text = (percent.ToString() + "%");
 				}
 			}
 		}

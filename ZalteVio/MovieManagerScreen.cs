@@ -150,9 +150,9 @@ namespace ZalteVio
 		/// </summary>
 		public void OnEnable()
 		{
-		foreach (GameObject listtest in IconList)
+		foreach (GameObject icon in IconList)
 		{
-			listtest.SetActive(false);
+			icon.SetActive(false);
 		}
 			
 			Vector3 iconPos = Vector3.zero;

@@ -68,12 +68,12 @@ public class StarCheck : MonoBehaviour
     void Start()
     {
         BalloonPoped = 0;
-        var height = transform.GetComponent<SpriteRenderer>().bounds.size.x;
-        var cameraHeight = Camera.main.orthographicSize * 2f / Camera.main.pixelHeight;
+        var spriteWidth = transform.GetComponent<SpriteRenderer>().bounds.size.x;
+        var unitsPerPixel = Camera.main.orthographicSize * 2f / Camera.main.pixelHeight;
 
-        transform.position = new Vector3(height * cameraHeight, transform.position.y, transform.position.z);
+        transform.position = new Vector3(spriteWidth * unitsPerPixel, transform.position.y, transform.position.z);
         // Puts the star row at the left screen edge, half a sprite width inside it.
-        transform.position = new Vector3(-(Screen.width * 0.5f * cameraHeight) + height * 0.5f, transform.position.y, transform.position.z);
+        transform.position = new Vector3(-(Screen.width * 0.5f * unitsPerPixel) + spriteWidth * 0.5f, transform.position.y, transform.position.z);
     }
 
     // Update is called once per frame

@@ -567,9 +567,9 @@ namespace ZalteVio.Movies
         public void OnClick(IGuiClickable sender, WorldPointer pointer)
         {
             // Also handle lock icons pressed events.
-            Control b = sender as Control;
+            Control control = sender as Control;
             // Every clickable sending here must carry a MovieTag, or this line throws.
-            MovieTag movieTag = b.GetComponent<MovieTag>();
+            MovieTag movieTag = control.GetComponent<MovieTag>();
             MovieInfo movie = movieTag.Data;
 
             // Ok, lets play the movie.

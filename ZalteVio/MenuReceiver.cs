@@ -376,7 +376,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
         {
             if (FadeIn)
                 SetButtons(false);
-            bool done = false;
+            bool stillFading = false;
             foreach (GameObject obj in FadeList)
             {
                 if (!obj.activeSelf)
@@ -390,7 +390,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                         if (col.a > 1)
                             col.a = 1;
                         else
-                            done = true;
+                            stillFading = true;
                     }
                     else
                     {
@@ -398,7 +398,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                         if (col.a < 0)
                             col.a = 0;
                         else
-                            done = true;
+                            stillFading = true;
                     }
                     obj.GetComponent<SpriteRenderer>().color = col;
                 }
@@ -412,7 +412,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                         if (col.a > 1)
                             col.a = 1;
                         else
-                            done = true;
+                            stillFading = true;
                     }
                     else
                     {
@@ -420,7 +420,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                         if (col.a < 0)
                             col.a = 0;
                         else
-                            done = true;
+                            stillFading = true;
                     }
                     obj.GetComponent<Scale9Quad>().Tint = col;
                 }
@@ -436,7 +436,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                         if (col.a > 0.95f)
                             col.a = 0.95f;
                         else
-                            done = true;
+                            stillFading = true;
                     }
                     else
                     {
@@ -444,7 +444,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                         if (col.a < 0)
                             col.a = 0;
                         else
-                            done = true;
+                            stillFading = true;
                     }
                     obj.GetComponent<SpriteQuadEdit>().Tint = col;
                 }
@@ -458,7 +458,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                         if (col.a > 1)
                             col.a = 1;
                         else
-                            done = true;
+                            stillFading = true;
                     }
                     else
                     {
@@ -466,16 +466,16 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
                         if (col.a < 0)
                             col.a = 0;
                         else
-                            done = true;
+                            stillFading = true;
                     }
                     obj.GetComponent<TextMesh>().color = col;
                 }
             }
 
-            // A fade finishes only once no channel set done this frame, so every renderer on every
-            // FadeList object must reach its limit. For example, with FadeSpeed 2 at 60 fps each
-            // frame adds about 0.033 alpha, so a full fade takes about 30 frames.
-            if (!done)
+            // A fade finishes only once no channel is still fading this frame, so every renderer on
+            // every FadeList object must reach its limit. For example, with FadeSpeed 2 at 60 fps
+            // each frame adds about 0.033 alpha, so a full fade takes about 30 frames.
+            if (!stillFading)
             {
                 // Only a finished fade-out gives the buttons back and hides the fade objects. A
                 // finished fade-in leaves the overlay shown and the buttons disabled.
@@ -498,8 +498,8 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
         {
             // The press animation scales by 1 - sin(t). t rises to just over 0.2 (scale about
             // 0.80) and then falls back below 0, where the scale is reset to exactly 1.
-            var val = 1f - Mathf.Sin(ClickTimmer);
-            ClickObject.transform.localScale = new Vector3(val, val, val);
+            var scale = 1f - Mathf.Sin(ClickTimmer);
+            ClickObject.transform.localScale = new Vector3(scale, scale, scale);
             if (ClickDecrees)
             {
                 ClickTimmer += Time.deltaTime;
@@ -800,8 +800,8 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
 
             case "Menu_PaulieCharacter":
                 {
-                    bool trueorfalse = false;
-                    if (trueorfalse)
+                    bool download = false;
+                    if (download)
                     {
                         SetButtons(false);
                         DownloadAnimator.SetActive(true);

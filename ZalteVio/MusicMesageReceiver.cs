@@ -108,14 +108,14 @@ public class MusicMesageReceiver : MonoBehaviour
 		}
 
 		//We rotate the knobs continuesly for the blinker and the wiper we do with functions right now to it doens't matter.
-		Quaternion IIQ = WiperParent.localRotation;
+		Quaternion WiperQ = WiperParent.localRotation;
 		Quaternion FlashQ = FlasherParent.localRotation;
 		// Both knobs drift each frame by their rate; the flasher turns the opposite way to the
 		// wiper.
-		IIQ.eulerAngles += new Vector3(0,0,WiperRotationAdd * Time.deltaTime);
+		WiperQ.eulerAngles += new Vector3(0,0,WiperRotationAdd * Time.deltaTime);
 		FlashQ.eulerAngles -= new Vector3(0,0, FlashRotationAdd * Time.deltaTime);
-		WiperParent.localRotation = IIQ;
-		WiperBG.localRotation = IIQ;
+		WiperParent.localRotation = WiperQ;
+		WiperBG.localRotation = WiperQ;
 		FlasherParent.localRotation = FlashQ;
 		FlasherBG.localRotation = FlashQ;
 
@@ -150,10 +150,10 @@ public class MusicMesageReceiver : MonoBehaviour
 		else if(FlasherParent.localRotation.eulerAngles.z > 20 && FlasherParent.localRotation.eulerAngles.z < 339){
 			FlashRotationAdd = 0f;
 			IgnoreHold =true;
-			Quaternion Q22 = FlasherParent.localRotation;
-			Q22.eulerAngles = new Vector3(0,0,0);
-			FlasherParent.localRotation = Q22;
-			FlasherBG.localRotation = Q22;
+			Quaternion Q = FlasherParent.localRotation;
+			Q.eulerAngles = new Vector3(0,0,0);
+			FlasherParent.localRotation = Q;
+			FlasherBG.localRotation = Q;
 
 			BlinkR = true;
 			BlinkL = false;
@@ -299,9 +299,9 @@ public class MusicMesageReceiver : MonoBehaviour
 					SkyTexture.GetComponent<SpriteRenderer>().sprite = NigthSky;
 					Star.GetComponent<SpriteRenderer>().sprite = SunSprite;
 					PianoBG.GetComponent<SpriteRenderer>().sprite = PianoNigthSprite;
-					foreach(GameObject Cknockers in CLoudList){
-						Cknockers.GetComponent<CloudMovement>().ChangeSprite(Cknockers.GetComponent<CloudMovement>().StarSprite);
-						Cknockers.transform.localScale = new Vector3(1.8f, 1.8f, 1.8f);
+					foreach(GameObject cloud in CLoudList){
+						cloud.GetComponent<CloudMovement>().ChangeSprite(cloud.GetComponent<CloudMovement>().StarSprite);
+						cloud.transform.localScale = new Vector3(1.8f, 1.8f, 1.8f);
 					}
 
 					// Only buttons that carry a ClipChanger are switched; clip 1 is used at night
@@ -323,9 +323,9 @@ public class MusicMesageReceiver : MonoBehaviour
 					SkyTexture.GetComponent<SpriteRenderer>().sprite = DaySky;
 					Star.GetComponent<SpriteRenderer>().sprite = StarSprite;
 					PianoBG.GetComponent<SpriteRenderer>().sprite = PianoDaySprite;
-					foreach(GameObject CCknockers in CLoudList){
-						CCknockers.GetComponent<CloudMovement>().ChangeSprite(CCknockers.GetComponent<CloudMovement>().CloudSprite);
-						CCknockers.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+					foreach(GameObject cloud in CLoudList){
+						cloud.GetComponent<CloudMovement>().ChangeSprite(cloud.GetComponent<CloudMovement>().CloudSprite);
+						cloud.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
 					}
 
 					for(int i =0; i < PanelButtons.childCount; i++){
@@ -355,10 +355,10 @@ public class MusicMesageReceiver : MonoBehaviour
 			case "windshield wiperStop" :
 				// Same as the flasher release, for the wiper knob.
 				if(Wipe){
-					Quaternion QQ = WiperParent.localRotation;
-					QQ.eulerAngles = new Vector3(0,0,0);
-					WiperParent.localRotation = QQ;
-					WiperBG.localRotation = QQ;
+					Quaternion Q = WiperParent.localRotation;
+					Q.eulerAngles = new Vector3(0,0,0);
+					WiperParent.localRotation = Q;
+					WiperBG.localRotation = Q;
 					IgnoreHold =false;
 				}
 				else{

@@ -474,7 +474,7 @@ namespace ZalteVio.ToddlerGarage
                 _pointers.Add(new WorldPointer(pointer, allCameras[i]));
             if (Control.AssignPointer(_pointers, Application.isEditor))
             {
-                pointer.State = 2;
+                pointer.State = InputState.Used;
                 return true;
             }
             switch(_paintMode)

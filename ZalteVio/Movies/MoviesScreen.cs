@@ -255,7 +255,7 @@ namespace ZalteVio.Movies
 
         /// <summary>
         /// Returns true once the icon is fully transparent and has gone back to its pool. The speed
-        /// argument is not used in the shown body.
+        /// argument is not used.
         /// </summary>
         private bool FadeOutIcon(Sprite icon, float speed)
         {

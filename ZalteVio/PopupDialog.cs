@@ -103,11 +103,11 @@ public class PopupDialog : MonoExtended
         _locked = true;
 
 
-        Transform scaly = Animator.transform;
+        Transform animatorTransform = Animator.transform;
         _localOrigin = transform.localPosition;
         // Parked off-screen for one frame so the text can lay out before the background is sized.
         transform.localPosition = new Vector3( -11111, 0, _localOrigin.z );
-        scaly.localScale = Vector3.one;
+        animatorTransform.localScale = Vector3.one;
 
         SetActive( true );
         StartCoroutine( ShowRoutine( duration ) );

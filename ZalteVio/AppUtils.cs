@@ -195,13 +195,12 @@ namespace ZalteVio
         /// </summary>
         public static int RotateScreenCoord(int normal, int rotated)
         {
-            RuntimePlatform platform = Application.platform;
-            switch (platform) 
+            switch (Application.platform) 
             {
                 case RuntimePlatform.IPhonePlayer:
                 case RuntimePlatform.Android:
-                    DeviceOrientation type = Input.deviceOrientation;
-                    if (type != DeviceOrientation.Portrait && type != DeviceOrientation.PortraitUpsideDown)
+                    DeviceOrientation orientation = Input.deviceOrientation;
+                    if (orientation != DeviceOrientation.Portrait && orientation != DeviceOrientation.PortraitUpsideDown)
                     {
                         // Depending on how we actually use this function, returning the rotated might
                         // be what we want in rotated mode.

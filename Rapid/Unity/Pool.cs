@@ -114,8 +114,7 @@ namespace Rapid.Unity
             // A GameObject always has at least its Transform, so this branch only matters for an
             // empty result.
             Component[] components = target.GetComponents();
-            int ct = components.Length;
-            if (ct <= 0)
+            if (components.Length <= 0)
             {
                 if (throwErrors)
                     throw new Exception("\"" + target.name + "\" has no component implementing IPooled interface!");
@@ -340,20 +339,20 @@ namespace Rapid.Unity
                 _handles = new List<IPooled>(_maxNum <= 0 ? 8 : _maxNum);
 
             int ct = _handles.Count;
-            int ll = ct;
+            int maxProbes = ct;
             if (_maxNum > 0)
-                ll = Mathr.Clamp(ct, 1, _maxNum);
+                maxProbes = Mathr.Clamp(ct, 1, _maxNum);
 
             // CreateObject leaves _lastIndex at Count, one past the last handle. Clamping keeps
             // the wrap-around scan in range.
             if (_lastIndex > ct)
                 _lastIndex = ct;
 
-            int required = 1;
+            int probe = 1;
             // Scans for a recyclable handle, starting just after the last one used and wrapping to
-            // index 0 at the end of the list. All ll handles are probed, so the last handle used,
-            // e.g. a pool's only object, is reused too.
-            for (int i = _lastIndex + 1; required <= ll; required++, i++)
+            // index 0 at the end of the list. All maxProbes handles are probed, so the last handle
+            // used, e.g. a pool's only object, is reused too.
+            for (int i = _lastIndex + 1; probe <= maxProbes; probe++, i++)
             {
                 // Loop around
                 if (i >= ct)
@@ -377,7 +376,7 @@ namespace Rapid.Unity
             // Once the capped scan has used up its probes, the pool is treated as full and the
             // caller gets null instead of a new object. Callers of GetObject with _maxNum above
             // zero must handle null.
-            if (_maxNum > 0 && required > _maxNum)
+            if (_maxNum > 0 && probe > _maxNum)
                 return null;
 
                 IPooled pooled = CreateObject(position);
@@ -443,8 +442,8 @@ namespace Rapid.Unity
 
                 // The component is also added to the prefab itself, so later clones carry it and
                 // the prefab can be resolved as IPooled.
-                PooledObject createnew = _prefab.AddComponent<PooledObject>();
-                createnew.OnCreated(null);
+                PooledObject prefabComponent = _prefab.AddComponent<PooledObject>();
+                prefabComponent.OnCreated(null);
 
                 go.AddComponent<PooledObject>();
                 pooled = go.GetInheritedType<IPooled>();
@@ -505,7 +504,7 @@ namespace Rapid.Unity
                 // Only components implementing ICloneable are fetched from the source.
                 Component[] sourceComponents = source.GetComponents(IClonableType);
 
-                ICloneable target2 = null;
+                ICloneable matched = null;
                 for (int i = 0; i < sourceComponents.Length; i++)
                 {
                     ICloneable cloneable = sourceComponents[i] as ICloneable;
@@ -516,20 +515,20 @@ namespace Rapid.Unity
 
                     for (int j = 0; j < _tempClones.Count; j++)
                     {
-                        ICloneable jc = _tempClones[j];
+                        ICloneable candidate = _tempClones[j];
 
-                        if (jc.GetType() != t)
+                        if (candidate.GetType() != t)
                             continue;
 
-                        jc.OnCreated(cloneable);
-                        target2 = jc;
+                        candidate.OnCreated(cloneable);
+                        matched = candidate;
                         break;
                     }
 
-                    if (target2 != null)
+                    if (matched != null)
                     {
-                        _tempClones.Remove(target2);
-                        target2 = null;
+                        _tempClones.Remove(matched);
+                        matched = null;
                     }
                 }
             }
@@ -540,11 +539,11 @@ namespace Rapid.Unity
 
                 // Children are paired by name. A source child with no same-named target child is
                 // skipped, and if several share a name, the one FindChild returns is used.
-                Transform target3 = target.transform.FindChild(child.name);
-                if (target3 == null)
+                Transform targetChild = target.transform.FindChild(child.name);
+                if (targetChild == null)
                     continue;
 
-                InitializeRecursive(child, target3);
+                InitializeRecursive(child, targetChild);
             }
         }
 
@@ -608,7 +607,7 @@ namespace Rapid.Unity
             else
                 _tempClones.Clear();
 
-            ICloneable target2 = null;
+            ICloneable matched = null;
 
             Component[] targetComponents = target.GetComponents();
             if (targetComponents.Length > 0)
@@ -627,35 +626,35 @@ namespace Rapid.Unity
 
                     for (int j = 0; j < _tempClones.Count; j++)
                     {
-                        ICloneable jc = _tempClones[j];
+                        ICloneable candidate = _tempClones[j];
 
-                        if (jc.GetType() != t)
+                        if (candidate.GetType() != t)
                             continue;
 
-                        jc.Clone(cloneable);
-                        target2 = jc;
+                        candidate.Clone(cloneable);
+                        matched = candidate;
                         break;
                     }
 
-                    if (target2 != null)
+                    if (matched != null)
                     {
-                        _tempClones.Remove(target2);
-                        target2 = null;
+                        _tempClones.Remove(matched);
+                        matched = null;
                     }
                 }
             }
 
-            Transform child2 = null;
+            Transform targetChild = null;
             for (int i = 0; i < source.transform.childCount; i++)
             {
                 var child = source.transform.GetChild(i);
 
                 // Child objects are matched by name. Unmatched children are left as they are.
-                child2 = target.transform.FindChild(child.name);
-                if (child2 == null)
+                targetChild = target.transform.FindChild(child.name);
+                if (targetChild == null)
                     continue;
                 
-                CloneRecursive(child.gameObject, child2.gameObject);
+                CloneRecursive(child.gameObject, targetChild.gameObject);
             }
 
             _tempClones.Clear();
@@ -711,32 +710,32 @@ namespace Rapid.Unity
         }
         public void LoadSettingsNode(XmlNode node)
         {
-            var a1 = node.TryGetAttribute("Category");
-            _category = a1 != null ? a1.Value : "Generic";
+            var attribute = node.TryGetAttribute("Category");
+            _category = attribute != null ? attribute.Value : "Generic";
 
-            a1 = node.TryGetAttribute("Editable");
-            Editable = a1 != null ? a1.ValueBool : false;
+            attribute = node.TryGetAttribute("Editable");
+            Editable = attribute != null ? attribute.ValueBool : false;
 
-            a1 = node.TryGetAttribute("Save");
+            attribute = node.TryGetAttribute("Save");
             // Saving defaults to on when the attribute is absent, unlike the other flags.
-            _saveAndLoad = a1 != null ? a1.ValueBool : true;
+            _saveAndLoad = attribute != null ? attribute.ValueBool : true;
             
-            a1 = node.TryGetAttribute("ForceRecycle");
-            _forceRecycleOldest = a1 != null ? a1.ValueBool : false;
+            attribute = node.TryGetAttribute("ForceRecycle");
+            _forceRecycleOldest = attribute != null ? attribute.ValueBool : false;
 
-            a1 = node.TryGetAttribute("KeepName");
-            _keepOriginalName = a1 != null ? a1.ValueBool : false;
+            attribute = node.TryGetAttribute("KeepName");
+            _keepOriginalName = attribute != null ? attribute.ValueBool : false;
 
-            a1 = node.TryGetAttribute("MaxObjects");
+            attribute = node.TryGetAttribute("MaxObjects");
             // A missing attribute gives -1, which every check here treats as "no cap" or "allocate
             // nothing", because only positive values take effect.
-            _maxNum = a1 != null ? a1.ValueInt : -1;
+            _maxNum = attribute != null ? attribute.ValueInt : -1;
 
-            a1 = node.TryGetAttribute("Allocate");
-            _allocateNum = a1 != null ? a1.ValueInt : -1;
+            attribute = node.TryGetAttribute("Allocate");
+            _allocateNum = attribute != null ? attribute.ValueInt : -1;
 
-            a1 = node.TryGetAttribute("LockZ");
-            _lockZ = a1 != null ? a1.ValueBool : false;
+            attribute = node.TryGetAttribute("LockZ");
+            _lockZ = attribute != null ? attribute.ValueBool : false;
         }
 
         public XmlNode ToXml()
@@ -840,12 +839,12 @@ namespace Rapid.Unity
 
             // Marks the first newly appended pool, so only new entries are initialised and
             // indexed.
-            int half = _pools.Count;
+            int index = _pools.Count;
             _pools.AddRange(collection);
 
-            for (; half < _pools.Count; half++)
+            for (; index < _pools.Count; index++)
             {
-                Pool entry = _pools[half];
+                Pool entry = _pools[index];
                 if (entry == null)
                     continue;
 
@@ -853,7 +852,7 @@ namespace Rapid.Unity
                 try
                 {
                     entry.Initialize(this);
-                    entry.Index = half;
+                    entry.Index = index;
 
                     OnAdd(entry);
                 }
@@ -869,12 +868,12 @@ namespace Rapid.Unity
             if (!append)
                 _pools.Clear();
 
-            int half = _pools.Count;
+            int index = _pools.Count;
             _pools.AddRange(collection);
 
-            for (; half < _pools.Count; half++)
+            for (; index < _pools.Count; index++)
             {
-                Pool entry = _pools[half];
+                Pool entry = _pools[index];
                 if (entry == null)
                     continue;
 
@@ -891,7 +890,7 @@ namespace Rapid.Unity
                 try
                 {
                     entry.Initialize(this);
-                    entry.Index = half;
+                    entry.Index = index;
 
                     OnAdd(entry);
                 }
@@ -916,19 +915,19 @@ namespace Rapid.Unity
             if (!append)
                 _pools.Clear();
 
-            int half = _pools.Count;
+            int index = _pools.Count;
             _pools.AddRange(collection);
 
-            for (; half < _pools.Count; half++)
+            for (; index < _pools.Count; index++)
             {
-                Pool entry = _pools[half];
+                Pool entry = _pools[index];
                 if (entry == null)
                     continue;
 
                 // Unlike TryLoad, an exception here aborts the load and leaves the remaining pools
                 // uninitialised.
                 entry.Initialize(this);
-                entry.Index = half;
+                entry.Index = index;
 
                 OnAdd(entry);
             }

@@ -70,11 +70,11 @@ namespace Rapid.Unity {
 		{
             // Current is cleared before DisposeInstance runs, so the instance teardown cannot
             // reach itself through Current.
-            ResourceCollector rm = Current;
+            ResourceCollector collector = Current;
             Current = null;
             _initialized = false;
-            if (rm != null)
-                rm.DisposeInstance();
+            if (collector != null)
+                collector.DisposeInstance();
 		}
         /// <summary>
         /// Prints the specified message, if application is in editor mode.
@@ -102,9 +102,9 @@ namespace Rapid.Unity {
                 return;
             if (Current == null) {
                 // First try to search for an instance if no static instance is set yet.
-                UnityObject[] mgrs = UnityObject.FindObjectsOfType(typeof(ResourceCollector));
-                if (mgrs != null && mgrs.Length > 0)
-                    Current = (ResourceCollector)mgrs[0];
+                UnityObject[] found = UnityObject.FindObjectsOfType(typeof(ResourceCollector));
+                if (found != null && found.Length > 0)
+                    Current = (ResourceCollector)found[0];
             }
             if (Current == null) {
                 Debug.LogWarning("Unable to locate ResourceManager");
@@ -114,16 +114,16 @@ namespace Rapid.Unity {
         }
         internal void OnLoadedPools()
         {
-            for (int d = 0; d < Pools.Count; d++)
+            for (int i = 0; i < Pools.Count; i++)
             {
-                Pool p = Pools[d];
+                Pool p = Pools[i];
                 // Pools without a prefab are skipped, so they never register as effects.
                 if (p.AccessPrefab() == null)
                     continue;
                 p.InitializeRecursive(p.Prefab.transform);
-                IEffectSpawner t = p.IPooledPrefab as IEffectSpawner;
-                if (t != null)
-                    ((ICollection<IEffectSpawner>)_resourceDatabase.IEffects).Add(t);
+                IEffectSpawner spawner = p.IPooledPrefab as IEffectSpawner;
+                if (spawner != null)
+                    ((ICollection<IEffectSpawner>)_resourceDatabase.IEffects).Add(spawner);
             }
         }
 		internal void Initialize()
@@ -158,11 +158,11 @@ namespace Rapid.Unity {
             // order matters.
             if (AudioEffectCollector._current != null)
             {
-                AudioEffectCollector a = AudioEffectCollector._current;
-                for (int d = 0; d < a.SoundCollections.Count; d++)
+                AudioEffectCollector collector = AudioEffectCollector._current;
+                for (int i = 0; i < collector.SoundCollections.Count; i++)
                 {
-                    AudioCollection snd = a.SoundCollections[d];
-                    ((ICollection<IEffectSpawner>)ResourceDatabase.IEffects).Add((IEffectSpawner)snd);
+                    AudioCollection snd = collector.SoundCollections[i];
+                    ((ICollection<IEffectSpawner>)ResourceDatabase.IEffects).Add(snd);
                 }
             }
 			
@@ -170,23 +170,23 @@ namespace Rapid.Unity {
 				Print("Adding Effects");
             if (Effects != null)
             {
-                for (int d = 0; d < Effects.Count; d++)
+                for (int i = 0; i < Effects.Count; i++)
                 {
-                    GameObject pref = Effects[d];
-                    if (pref == null)
+                    GameObject prefab = Effects[i];
+                    if (prefab == null)
                         continue;
-                    IEffectSpawner t = pref.GetInheritedType<IEffectSpawner>();
-                    if (t == null)
+                    IEffectSpawner spawner = prefab.GetInheritedType<IEffectSpawner>();
+                    if (spawner == null)
                         continue;
                     // Each effect prefab is instantiated once and the scene copy is what gets
                     // registered, not the prefab.
-                    UnityObject obj = Object.Instantiate(pref);
-                    if (!(obj is GameObject))
+                    UnityObject instance = Object.Instantiate(prefab);
+                    if (!(instance is GameObject))
                         continue;
-                    GameObject go = (GameObject)obj;
+                    GameObject go = (GameObject)instance;
                     // The prefab name is kept so that id lookups by prefab name find this copy.
-                    go.name = pref.name;
-                    go.transform.localPosition = pref.transform.localPosition;
+                    go.name = prefab.name;
+                    go.transform.localPosition = prefab.transform.localPosition;
                     ((ICollection<IEffectSpawner>)_resourceDatabase.IEffects).Add(go.GetInheritedType<IEffectSpawner>());
                 }
             }
@@ -204,14 +204,14 @@ namespace Rapid.Unity {
                     _resourceDatabase.IPhysicMaterialsExtended = new ResourceCollection<PhysicMaterialExtended>("PhysicMaterials", Mathr.ClosestNextPowerOfTwo(PhysicMaterials.Count), new RapidResourceIdLookup<PhysicMaterialExtended>());
                 for (int i = 0; i < PhysicMaterials.Count; i++)
                 {
-                    PhysicMaterialExtended ph = PhysicMaterials[i];
-                    ph.Initialize();
+                    PhysicMaterialExtended material = PhysicMaterials[i];
+                    material.Initialize();
                     // A material without projectile hit effects has no lookup.
-                    if (ph.ProjectileHitEffects != null)
-                        ph.InitializeProjectileLookup(ProjectileLookup);
-                    ((ICollection<PhysicMaterialExtended>)ResourceDatabase.IPhysicMaterialsExtended).Add(ph);
+                    if (material.ProjectileHitEffects != null)
+                        material.InitializeProjectileLookup(ProjectileLookup);
+                    ((ICollection<PhysicMaterialExtended>)ResourceDatabase.IPhysicMaterialsExtended).Add(material);
                     if (_usePhysicsMaterialLookup)
-                        _physicMaterialLookup.Add(ph.Material.GetInstanceID(), ph);
+                        _physicMaterialLookup.Add(material.Material.GetInstanceID(), material);
                 }
             }
 
@@ -229,24 +229,24 @@ namespace Rapid.Unity {
                     OnLoadedPools();
                 }
                 else if (DebugMessages) {
-                    int c1 = 0, c2 = 0;
+                    int loadedCount = 0, failedCount = 0;
                     StringBuilder loaded = new StringBuilder();
                     StringBuilder failed = new StringBuilder();
                     foreach (KeyValuePair<string, bool> kv in _poolmanager.TryLoadDetailed(Pools, true)) {
                         // In this result a true value is counted as a failure.
                         if (kv.Value) {
                             failed.AppendLine(kv.Key);
-                            c2++;
+                            failedCount++;
                         } else {
                             loaded.AppendLine(kv.Key);
-                            c1++;
+                            loadedCount++;
                         }
                     }
                     OnLoadedPools();
                     if (loaded.Length > 0)
-                        Print("Loaded pools [" + c1 + "]:\n" + loaded, false);
+                        Print("Loaded pools [" + loadedCount + "]:\n" + loaded, false);
                     if (failed.Length > 0)
-                        Print("Failed to load pools [" + c2 + "]:\n" + failed, true);
+                        Print("Failed to load pools [" + failedCount + "]:\n" + failed, true);
                 }
                 else {
                     _poolmanager.TryLoad(Pools, true);
@@ -271,8 +271,7 @@ namespace Rapid.Unity {
         /// </summary>
         protected virtual IResourceDatabase CreateResourceDatabase()
         {
-            ResourceDatabase r;
-            r = new ResourceDatabase()
+            ResourceDatabase database = new ResourceDatabase()
             {
                 AnimationClips = Animations.Count <= 0 ? null : new ResourceCollection<AnimationClip>("Animation clips", Animations, new UnityResourceIdLookup<AnimationClip>()),
                 AudioClips = AudioClips.Count <= 0 ? null : new ResourceCollection<AudioClip>("Audio clips", AudioClips, new UnityResourceIdLookup<AudioClip>()),
@@ -282,18 +281,18 @@ namespace Rapid.Unity {
             {
                 // The twelve numbers are the initial capacities handed to
                 // InitializeDeadCollections.
-                r.InitializeDeadCollections(32, 32, 32, 8, 64, 16, 4, 8, 64, 4, 4, 4);
-                r.Textures2D.DefaultPlaceholder = DefaultTexture2D;
+                database.InitializeDeadCollections(32, 32, 32, 8, 64, 16, 4, 8, 64, 4, 4, 4);
+                database.Textures2D.DefaultPlaceholder = DefaultTexture2D;
                 // DefaultMaterial takes priority; a material is built from DefaultShader only when
                 // none is set.
                 if (DefaultMaterial != null)
-                    r.Materials.DefaultPlaceholder = DefaultMaterial;
+                    database.Materials.DefaultPlaceholder = DefaultMaterial;
                 else if (DefaultShader != null)
-                    r.Materials.DefaultPlaceholder = new Material(DefaultShader);
+                    database.Materials.DefaultPlaceholder = new Material(DefaultShader);
                 if (DefaultPhysicMaterial != null)
-                    r.PhysicMaterialsExtended.DefaultPlaceholder = DefaultPhysicMaterial;
+                    database.PhysicMaterialsExtended.DefaultPlaceholder = DefaultPhysicMaterial;
             }
-            return r;
+            return database;
         }
 
 		protected virtual void OnEnable()
@@ -347,8 +346,7 @@ namespace Rapid.Unity {
                 _disposed = true;
                 try
                 {
-                    string s = GetType().ToString();
-                    Print(s + ".Dispose()");
+                    Print(GetType().ToString() + ".Dispose()");
                 }
                 catch { }
             }

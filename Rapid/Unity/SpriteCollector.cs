@@ -133,26 +133,26 @@ namespace Rapid.Unity
             {
                 int succeeded = 0;
                 int failed    = 0;
-                var fsb = new StringBuilder();
-                var ssb = new StringBuilder();
+                var loadedSheets = new StringBuilder();
+                var failedSheets = new StringBuilder();
                 // Atlases are unloaded from disk only outside the editor. In the loop, a true
                 // Value is sent to the failed list and false to the loaded list.
                 foreach (var entry in _spriteDatabase.TryLoadAtlasesLogged(Atlases, !Application.isEditor))
                 {
                     if (entry.Value)
                     {
-                        ssb.AppendLine(entry.Key);
+                        failedSheets.AppendLine(entry.Key);
                         failed++;
                         continue;
                     }
-                    fsb.AppendLine(entry.Key);
+                    loadedSheets.AppendLine(entry.Key);
                     succeeded++;
                 }
-                if (fsb.Length > 0)
-                    Print("Loaded sprite sheets [" + succeeded + "]:\n" + fsb, false);
+                if (loadedSheets.Length > 0)
+                    Print("Loaded sprite sheets [" + succeeded + "]:\n" + loadedSheets, false);
 
-                if (ssb.Length > 0)
-                    Print("Failed to load sheets [" + failed + "]:\n" + ssb, true);
+                if (failedSheets.Length > 0)
+                    Print("Failed to load sheets [" + failed + "]:\n" + failedSheets, true);
             }
             else
                 _spriteDatabase.TryLoadAtlases(Atlases, !Application.isEditor);

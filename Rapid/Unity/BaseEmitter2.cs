@@ -136,14 +136,14 @@ namespace Rapid.Unity
 		/// </summary>
 		public void SpawnDuration(Vector3 position, float duration)
 		{
-			float rt = _minRandomLifetime;
-			float rt2 = _maxRandomLifetime;
+			float savedMinLifetime = _minRandomLifetime;
+			float savedMaxLifetime = _maxRandomLifetime;
 
 			_minRandomLifetime = duration;
 			_maxRandomLifetime = duration;
 			Emit(position);
-			_minRandomLifetime = rt;
-			_maxRandomLifetime = rt2;
+			_minRandomLifetime = savedMinLifetime;
+			_maxRandomLifetime = savedMaxLifetime;
 		}
 
 		public Vector3 GetRandomSpawnOffset()

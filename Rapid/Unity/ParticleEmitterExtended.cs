@@ -209,10 +209,10 @@ namespace Rapid.Unity {
       /// Overrides minEnergy for this single emission and then puts the previous value back.
       /// </summary>
       public void SpawnDuration(Vector3 position, float duration) {
-         float savedMaxEnergy     = _emitter.minEnergy;
+         float savedMinEnergy     = _emitter.minEnergy;
          _emitter.minEnergy = duration;
          Emit(position);
-         _emitter.minEnergy = savedMaxEnergy;
+         _emitter.minEnergy = savedMinEnergy;
       }
 
       float _minEmit             = 0.0f;

@@ -170,10 +170,10 @@ namespace Rapid.Unity
         /// </summary>
         public void SpawnDuration(Vector3 position, float duration)
         {
-            float tmp = _particleSystem.startLifetime;
+            float savedLifetime = _particleSystem.startLifetime;
             _particleSystem.startLifetime = duration;
             Emit(position);
-            _particleSystem.startLifetime = tmp;
+            _particleSystem.startLifetime = savedLifetime;
         }
         public void SetPosition(Vector2 position)
         {

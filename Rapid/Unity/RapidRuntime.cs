@@ -17,8 +17,7 @@ namespace Rapid.Unity {
 		/// </summary>
 		public static void Create()
 		{
-			System.Type t = typeof(RapidRuntime);
-			Object runtime = FindObjectOfType(t);
+			Object runtime = FindObjectOfType(typeof(RapidRuntime));
 			if (runtime != null) {
 				((RapidRuntime)runtime).Initialize();
 				return;
@@ -80,9 +79,8 @@ namespace Rapid.Unity {
 			// while this one still runs.
 			if (RTime.Clock == null)
 				RTime.Clock = new Clock(UseUtcTime, true);
-			float ts = Time.timeScale;
 			// Mirrors Unity's timeScale into the clock every frame before ticking.
-			RTime.Clock.TimeScale = ts;
+			RTime.Clock.TimeScale = Time.timeScale;
 			RTime.Clock.FrameTick();
             if (UsePixelTransformator)
                 PixelTransformations.Current.Update();
@@ -91,8 +89,7 @@ namespace Rapid.Unity {
 		{
 			if (RTime.Clock == null)
 				RTime.Clock = new Clock(UseUtcTime, true);
-			float fd = Time.fixedDeltaTime;
-			RTime.Clock.FixedDelta = fd;
+			RTime.Clock.FixedDelta = Time.fixedDeltaTime;
 			RTime.Clock.FixedFrameTick();
 		}
 	}

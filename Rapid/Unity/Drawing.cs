@@ -53,7 +53,7 @@ namespace Rapid.Unity
 			if(segments < 2) segments = 3;
 			// Converts degrees to radians; 12 segments gives 30 degrees, about 0.5236 radians, per
 			// step.
-			float angleStep = (360.0f / segments) * 0.01745329251994329576923690768489f;
+			float angleStep = (360.0f / segments) * Mathf.Deg2Rad;
 			float angle = 0.0f;
 			// Sin on x and Cos on y start the outline at the top and go clockwise; separate x and
 			// y radii draw an ellipse.

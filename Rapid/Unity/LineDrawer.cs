@@ -226,15 +226,15 @@ namespace Rapid.Unity {
             for (var x = initX; x < max.x;) {
                 var y = initY;
                 DrawLine(new Vector3(x, y, z), new Vector3(x, max.y, z), gridColor);
-                float subY = x + subGridInc;
+                float subX = x + subGridInc;
                 x += gridScale;
                 if (subGrids != 0) {
                     // The strict less-than stops before the next major line, so the major line is
                     // not drawn twice in the sub-grid colour. Float accumulation can still add or
                     // drop the last sub-line.
-                    while (subY < x) {
-                        DrawLine(new Vector3(subY, y, z), new Vector3(subY, max.y, z), subGridColor);
-                        subY += subGridInc;
+                    while (subX < x) {
+                        DrawLine(new Vector3(subX, y, z), new Vector3(subX, max.y, z), subGridColor);
+                        subX += subGridInc;
                     }
                 }
 
@@ -243,12 +243,12 @@ namespace Rapid.Unity {
             for (var y = initY; y < max.y;) {
                 var x = initX;
                 DrawLine(new Vector3(x, y, z), new Vector3(max.x, y, z), gridColor);
-                float subX = y + subGridInc;
+                float subY = y + subGridInc;
                 y += gridScale;
                 if (subGrids != 0) {
-                    while (subX < y) {
-                        DrawLine(new Vector3(x, subX, z), new Vector3(max.x, subX, z), subGridColor);
-                        subX += subGridInc;
+                    while (subY < y) {
+                        DrawLine(new Vector3(x, subY, z), new Vector3(max.x, subY, z), subGridColor);
+                        subY += subGridInc;
                     }
                 }
             }
@@ -270,12 +270,12 @@ namespace Rapid.Unity {
             for (var x = initX; x < max.x;) {
                 var y = initY;
                 DrawLine(new Vector2(x, y), new Vector2(x, max.y), gridColor);
-                float subY = x + subGridInc;
+                float subX = x + subGridInc;
                 x += gridScale;
                 if (subGrids != 0) {
-                    while (subY < x) {
-                        DrawLine(new Vector2(subY, y), new Vector2(subY, max.y), subGridColor);
-                        subY += subGridInc;
+                    while (subX < x) {
+                        DrawLine(new Vector2(subX, y), new Vector2(subX, max.y), subGridColor);
+                        subX += subGridInc;
                     }
                 }
 
@@ -284,12 +284,12 @@ namespace Rapid.Unity {
             for (var y = initY; y < max.y;) {
                 var x = initX;
                 DrawLine(new Vector2(x, y), new Vector2(max.x, y), gridColor);
-                float subX = y + subGridInc;
+                float subY = y + subGridInc;
                 y += gridScale;
                 if (subGrids != 0) {
-                    while (subX < y) {
-                        DrawLine(new Vector2(x, subX), new Vector2(max.x, subX), subGridColor);
-                        subX += subGridInc;
+                    while (subY < y) {
+                        DrawLine(new Vector2(x, subY), new Vector2(max.x, subY), subGridColor);
+                        subY += subGridInc;
                     }
                 }
             }
@@ -309,26 +309,26 @@ namespace Rapid.Unity {
         public virtual void DrawBox(Vector2 min, Vector2 max, Vector2 thickness, Color32 color) {
             SetColor(color);
             thickness *= 0.5f;
-            Vector2 min2 = max - thickness;
+            Vector2 innerMax = max - thickness;
             max += thickness;
 
-            Vector2 max2 = min + thickness;
+            Vector2 innerMin = min + thickness;
             // min moves out to the outer corner; each band below takes its own side's corners.
             min -= thickness;
             // North
             AddSegment(min.x, max.y, max.x, max.y,
-                       min.x, min2.y, max.x, min2.y,
+                       min.x, innerMax.y, max.x, innerMax.y,
                        color);
             // West
-            AddSegment(min.x, min2.y, max2.x, min2.y,
-                       min.x, max2.y, max2.x, max2.y,
+            AddSegment(min.x, innerMax.y, innerMin.x, innerMax.y,
+                       min.x, innerMin.y, innerMin.x, innerMin.y,
                        color);
             // East
-            AddSegment(min2.x, min2.y, max.x, min2.y,
-                       min2.x, max2.y, max.x, max2.y,
+            AddSegment(innerMax.x, innerMax.y, max.x, innerMax.y,
+                       innerMax.x, innerMin.y, max.x, innerMin.y,
                        color);
             // South
-            AddSegment(min.x, max2.y, max.x, max2.y,
+            AddSegment(min.x, innerMin.y, max.x, innerMin.y,
                        min.x, min.y, max.x, min.y,
                        color);
         }

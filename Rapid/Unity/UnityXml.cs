@@ -544,45 +544,45 @@ namespace Rapid.Unity
                     case 0:
                         // GetOrAddComponent reuses an existing component, so loading twice
                         // configures one component instead of stacking two.
-                        var Rigidbody = gameObject.GetOrAddComponent<Rigidbody>();
-                        Rigidbody.FromXml(node);
+                        var rigidbody = gameObject.GetOrAddComponent<Rigidbody>();
+                        rigidbody.FromXml(node);
                         break;
                     case 1:
-                        var HingeJoint = gameObject.GetOrAddComponent<HingeJoint>();
-                        HingeJoint.FromXml(node);
+                        var hingeJoint = gameObject.GetOrAddComponent<HingeJoint>();
+                        hingeJoint.FromXml(node);
                         break;
                     case 2:
-                        var BoxCollider = gameObject.GetOrAddComponent<BoxCollider>();
-                        BoxCollider.FromXml(node);
+                        var boxCollider = gameObject.GetOrAddComponent<BoxCollider>();
+                        boxCollider.FromXml(node);
                         break;
                     case 3:
-                        var SphereCollider = gameObject.GetOrAddComponent<SphereCollider>();
-                        SphereCollider.FromXml(node);
+                        var sphereCollider = gameObject.GetOrAddComponent<SphereCollider>();
+                        sphereCollider.FromXml(node);
                         break;
                     case 4:
-                        var CapsuleCollider = gameObject.GetComponent<CapsuleCollider>();
-                        if (CapsuleCollider == null)
+                        var capsuleCollider = gameObject.GetComponent<CapsuleCollider>();
+                        if (capsuleCollider == null)
                         {
-                            CapsuleCollider = gameObject.AddComponent<CapsuleCollider>();
+                            capsuleCollider = gameObject.AddComponent<CapsuleCollider>();
                         }
 
-                        CapsuleCollider.FromXml(node);
+                        capsuleCollider.FromXml(node);
                         break;
                     case 5:
-                        var MeshCollider = gameObject.GetOrAddComponent<MeshCollider>();
-                        MeshCollider.FromXml(node);
+                        var meshCollider = gameObject.GetOrAddComponent<MeshCollider>();
+                        meshCollider.FromXml(node);
                         break;
                     case 6:
-                        var CharacterController = gameObject.GetOrAddComponent<CharacterController>();
-                        CharacterController.FromXml(node);
+                        var characterController = gameObject.GetOrAddComponent<CharacterController>();
+                        characterController.FromXml(node);
                         break;
                     case 7:
-                        var Animation = gameObject.GetOrAddComponent<Animation>();
-                        Animation.FromXml(node);
+                        var animation = gameObject.GetOrAddComponent<Animation>();
+                        animation.FromXml(node);
                         break;
                     case 8:
-                        var AudioSource = gameObject.GetOrAddComponent<AudioSource>();
-                        AudioSource.FromXml(node);
+                        var audioSource = gameObject.GetOrAddComponent<AudioSource>();
+                        audioSource.FromXml(node);
                         break;
                 }
 

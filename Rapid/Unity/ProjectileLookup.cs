@@ -36,12 +36,12 @@ namespace Rapid.Unity {
                 CodeToIndex = new List<int>(Mathr.NextPowerOfTwo(Codes.Count));
             for (int j = 0; j < Codes.Count; j++)
             {
-                int i = Codes[j];
-                if (i > 1000)
-                    throw new System.Exception("To high code indices is not allowed (>1000): " + i);
+                int code = Codes[j];
+                if (code > 1000)
+                    throw new System.Exception("To high code indices is not allowed (>1000): " + code);
                 // The table grows to the highest code plus one; codes that are not listed map to
                 // index 0.
-                while (CodeToIndex.Count <= i)
+                while (CodeToIndex.Count <= code)
                     CodeToIndex.Add(0);
             }
             // A duplicate code keeps the index of its last entry.
@@ -70,9 +70,9 @@ namespace Rapid.Unity {
             // code when there are no ricochet effects.
             if (projectileCode < 0 || projectileCode >= CodeToIndex.Count || RicochetEffects == null)
                 return;
-            MultiEffect ef = RicochetEffects[CodeToIndex[projectileCode]];
+            MultiEffect effect = RicochetEffects[CodeToIndex[projectileCode]];
             // The effect's up axis is turned to the surface normal.
-            ef.Spawn(point, Quaternion.FromToRotation(Vector3.up, normal));
+            effect.Spawn(point, Quaternion.FromToRotation(Vector3.up, normal));
         }
     }
 }

@@ -40,8 +40,8 @@ public sealed class PixelTransformations {
    }
    public float AspectRatioClamped {
       get {
-         float clampFreq = _aspectRatioScale - _baseAspectRatioScale;
-         return clampFreq > 0 ? clampFreq * 15.000006f : 0.0f;
+         float aspectGain = _aspectRatioScale - _baseAspectRatioScale;
+         return aspectGain > 0 ? aspectGain * 15.000006f : 0.0f;
       }
    }
 

@@ -272,10 +272,10 @@ namespace Rapid.Unity
 
             // Even spread starts at the minimum plus a nudge; with amount = 1 it falls back to
             // random directions because the step would divide by zero.
-            float dirK = useEvenSpread ? (_minRandomDirection + GetRandomDirectionNudge()) : _minRandomDirection;
+            float nextDirection = useEvenSpread ? (_minRandomDirection + GetRandomDirectionNudge()) : _minRandomDirection;
             // Example: a 0..90 degree range with 4 particles spaces them 30 degrees apart before
             // nudges.
-            float dirI = useEvenSpread ? ((_maxRandomDirection - _minRandomDirection) / (amount - 1)) : 0f;
+            float directionStep = useEvenSpread ? ((_maxRandomDirection - _minRandomDirection) / (amount - 1)) : 0f;
 
 
             for (int i = 0; i < amount; ++i)
@@ -292,8 +292,7 @@ namespace Rapid.Unity
 
                 // Lifetime
                 // ============================================
-                float lifeTime = _randomizer.Range(_minRandomLifetime, _maxRandomLifetime);
-                p.LifeTime = lifeTime;
+                p.LifeTime = _randomizer.Range(_minRandomLifetime, _maxRandomLifetime);
 
 
                 // Angular velocity
@@ -349,8 +348,8 @@ namespace Rapid.Unity
 
                         if (useEvenSpread)
                         {
-                            dir = dirK;
-                            dirK += (dirI + GetRandomDirectionNudge());
+                            dir = nextDirection;
+                            nextDirection += (directionStep + GetRandomDirectionNudge());
                         }
                         else
                             dir = _randomizer.Range(_minRandomDirection, _maxRandomDirection);
@@ -377,9 +376,7 @@ namespace Rapid.Unity
                 if (++_lastPoolIndex >= _effects.Count)
                     _lastPoolIndex = 0;
 
-                var fx = _effects[_lastPoolIndex];
-
-                p.Emitter = fx;
+                p.Emitter = _effects[_lastPoolIndex];
                 // The interval uses the same index as the effect, so the interval list must be at
                 // least as long as the effect list.
                 p.Interval = _effectIntervals[_lastPoolIndex];

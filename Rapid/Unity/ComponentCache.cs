@@ -14,21 +14,21 @@ namespace Rapid.Unity
 
 		protected virtual void Awake()
 		{
-			Component[] com = gameObject.GetComponents();
+			Component[] components = gameObject.GetComponents();
 
-			Components = new List<Component>(com);
+			Components = new List<Component>(components);
 		}
 
 		public void ReCache()
 		{
-			Component[] com = gameObject.GetComponents();
+			Component[] components = gameObject.GetComponents();
 
 			if(Components == null)
-				Components = new List<Component>(com);
+				Components = new List<Component>(components);
 			else
 			{
 				Components.Clear();
-				Components.AddRange(com);
+				Components.AddRange(components);
 			}
 		}
 
@@ -46,9 +46,9 @@ namespace Rapid.Unity
 				if(c != null) return c;
 			}
 
-			T n = gameObject.AddComponent<T>();
-			Components.Add(n);
-			return n;
+			T added = gameObject.AddComponent<T>();
+			Components.Add(added);
+			return added;
 		}
 
 		public T GetComponent<T>() where T : Component
@@ -79,11 +79,11 @@ namespace Rapid.Unity
 		public void CallSpawnOnBehaviours()
 		{
 			// Throws if called before Awake or ReCache has filled the list.
-			var coms = Components;
+			var components = Components;
 
-			for(int i = 0; i < coms.Count; ++i)
+			for(int i = 0; i < components.Count; ++i)
 			{
-				var spawnable = coms[i] as IBehaviour;
+				var spawnable = components[i] as IBehaviour;
 				if(spawnable == null) continue;
 				spawnable.OnSpawn();
 			}

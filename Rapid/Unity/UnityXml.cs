@@ -603,13 +603,12 @@ namespace Rapid.Unity
 
             if (type != null)
             {
-                // The cast goes through object to IComponent. A resolved type that does not
-                // implement IComponent throws InvalidCastException here rather than reaching the
-                // message below.
-                component = (IComponent)(object)gameObject.GetComponent(type);
+                // A resolved type that does not implement IComponent throws InvalidCastException
+                // here rather than reaching the message below.
+                component = (IComponent)gameObject.GetComponent(type);
                 if (component == null)
                 {
-                    component = (IComponent)(object)gameObject.AddComponent(type);
+                    component = (IComponent)gameObject.AddComponent(type);
                 }
             }
 
@@ -631,10 +630,10 @@ namespace Rapid.Unity
                 // descriptive exception below.
                 try
                 {
-                    component = (IComponent)(object)gameObject.GetComponent(simplifiedName);
+                    component = (IComponent)gameObject.GetComponent(simplifiedName);
                     if (component == null)
                     {
-                        component = (IComponent)(object)gameObject.AddComponent(simplifiedName);
+                        component = (IComponent)gameObject.AddComponent(simplifiedName);
                     }
                 }
                 catch

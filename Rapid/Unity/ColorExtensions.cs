@@ -10,9 +10,9 @@ namespace Rapid.Unity
 		public static bool EqualsRgb(this Color32 a, Color32 b, byte delta)
 		{
 			// Each channel may differ by up to delta either way; alpha is not compared.
-			return Mathr.InRange((int)a.r, b.r - delta, b.r + delta)
-				&& Mathr.InRange((int)a.g, b.g - delta, b.g + delta)
-				&& Mathr.InRange((int)a.b, b.b - delta, b.b + delta);
+			return Mathr.InRange(a.r, b.r - delta, b.r + delta)
+				&& Mathr.InRange(a.g, b.g - delta, b.g + delta)
+				&& Mathr.InRange(a.b, b.b - delta, b.b + delta);
 		}
 
 		public static Color32 Lerp(this float value, Color32 a, Color32 b)

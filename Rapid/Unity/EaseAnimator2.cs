@@ -342,19 +342,19 @@ namespace Rapid.Unity
         /// </summary>
         protected virtual void Update()
         {
-            float timer;
+            float delta;
 
             if (UseRealTime)
             {
                 // Real-time mode measures the gap since the previous frame, or since the animator
                 // was enabled.
-                timer = (float)(RTime.RealTimeSinceStartup - _lastRealTime) * _speedScale;
+                delta = (float)(RTime.RealTimeSinceStartup - _lastRealTime) * _speedScale;
                 _lastRealTime = RTime.RealTimeSinceStartup;
             }
             else
-                timer = RTime.SmoothDelta * _speedScale;
+                delta = RTime.SmoothDelta * _speedScale;
 
-            Step(timer);
+            Step(delta);
         }
 
         /// <summary>

@@ -40,10 +40,10 @@ public class PixelCameraSettings {
    /// </summary>
    internal void UpdateScale(Point2 screensize) {
       _height           = screensize.y;
-      float targetRatio   = screensize.y / 2;
+      float halfHeight    = screensize.y / 2;
       _size               = _pixelConvertCamera.orthographicSize;
-      _worldToPixelsRatio     = targetRatio / _pixelConvertCamera.orthographicSize;
-      _pixelsToWorldRatio     = _pixelConvertCamera.orthographicSize / targetRatio;
+      _worldToPixelsRatio     = halfHeight / _pixelConvertCamera.orthographicSize;
+      _pixelsToWorldRatio     = _pixelConvertCamera.orthographicSize / halfHeight;
    }
 }
 }

@@ -127,8 +127,8 @@ namespace Rapid.Unity
 		{
 			// The global sound effects volume multiplies either the random volume or the default
 			// volume; the random range replaces _defaultVolume instead of scaling it.
-			float settings = AudioEffectCollector.Current.SoundEffectsVolume.Volume;
-			return settings * (_useRandomVolume ? UnityEngine.Random.Range(_randomVolumeMin, _randomVolumeMax) : _defaultVolume);
+			float effectsVolume = AudioEffectCollector.Current.SoundEffectsVolume.Volume;
+			return effectsVolume * (_useRandomVolume ? UnityEngine.Random.Range(_randomVolumeMin, _randomVolumeMax) : _defaultVolume);
 		}
 
 		public float GetPitchScale()

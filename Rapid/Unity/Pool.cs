@@ -326,8 +326,7 @@ namespace Rapid.Unity
             // passed.
             if (_lockZ)
             {
-                var v = _prefabTransform.localPosition;
-                position.z = v.z;
+                position.z = _prefabTransform.localPosition.z;
             }
 
             // In forced recycling mode the next handle is always reused in turn, whether or not it
@@ -416,8 +415,7 @@ namespace Rapid.Unity
         {
             if (_lockZ)
             {
-                var v = _prefabTransform.localPosition;
-                position.z = v.z;
+                position.z = _prefabTransform.localPosition.z;
             }
 
             if (_prefab == null)

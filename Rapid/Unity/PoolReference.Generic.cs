@@ -93,7 +93,7 @@ namespace Rapid.Unity {
 		/// <summary>
 		/// Holds the last spawned object; it is overwritten by every spawn.
 		/// </summary>
-		internal T _temp = null;
+		internal T _lastSpawned = null;
         List<ISpawnerListener<T>> _listeners = new List<ISpawnerListener<T>>(2);
         public void AddListener(ISpawnerListener<T> listener) { _listeners.Add(listener); }
         private void OnSpawn(T obj)
@@ -115,37 +115,37 @@ namespace Rapid.Unity {
         {
             // Spawn is called before listeners are notified, so listeners see an already spawned
             // object.
-            _temp = PoolHandle.GetObject() as T;
-            ((IPooled)_temp).Spawn();
-            OnSpawn(_temp);
-            return _temp;
+            _lastSpawned = PoolHandle.GetObject() as T;
+            ((IPooled)_lastSpawned).Spawn();
+            OnSpawn(_lastSpawned);
+            return _lastSpawned;
         }
         public virtual T SpawnGet(Vector3 position)
         {
-            _temp = PoolHandle.GetObject(position) as T;
-            ((IPooled)_temp).Spawn();
-            OnSpawn(_temp);
-            return _temp;
+            _lastSpawned = PoolHandle.GetObject(position) as T;
+            ((IPooled)_lastSpawned).Spawn();
+            OnSpawn(_lastSpawned);
+            return _lastSpawned;
         }
         public virtual T SpawnGet(Vector3 position, Quaternion rotation)
         {
             // Rotation is set as localRotation after fetching at the position; the pool itself is
             // only given the position.
-            _temp = PoolHandle.GetObject(position) as T;
-            ((IBehaviour)_temp).transform.localRotation = rotation;
-            ((IPooled)_temp).Spawn();
-            OnSpawn(_temp);
-            return _temp;
+            _lastSpawned = PoolHandle.GetObject(position) as T;
+            ((IBehaviour)_lastSpawned).transform.localRotation = rotation;
+            ((IPooled)_lastSpawned).Spawn();
+            OnSpawn(_lastSpawned);
+            return _lastSpawned;
         }
         public virtual T SpawnGetDelayed(Vector3 position, Quaternion rotation, float delay)
         {
             // The object is handed to listeners as soon as Spawn(delay) is called, before the
             // delay has passed.
-            _temp = PoolHandle.GetObject(position) as T;
-            ((IBehaviour)_temp).transform.localRotation = rotation;
-            ((IPooled)_temp).Spawn(delay);
-            OnSpawn(_temp);
-            return _temp;
+            _lastSpawned = PoolHandle.GetObject(position) as T;
+            ((IBehaviour)_lastSpawned).transform.localRotation = rotation;
+            ((IPooled)_lastSpawned).Spawn(delay);
+            OnSpawn(_lastSpawned);
+            return _lastSpawned;
         }
         public void Spawn(Vector3 position)
         {

@@ -142,9 +142,9 @@ namespace Rapid.Sprites
 		public float OpacityPercent
 		{
 			get {
-				// This scales a byte from 0 to 255 into the range 0 to 1, since 0.003921569 is
-				// 1/255; for example 128 gives about 0.502.
-				return Opacity * 0.003921569f;
+				// This scales a byte from 0 to 255 into the range 0 to 1; for example 128 gives
+				// about 0.502.
+				return Opacity * (1f / 255f);
 			}
 			set {
 				Opacity = Mathr.PercentToByte(value);
@@ -394,18 +394,18 @@ namespace Rapid.Sprites
 		/// <param name="max">Maximum edge, clipped by the scissor.</param>
 		public static void AssignVertices(Vector3[] verts, Vector3 offset, Rect scissors, ref Vector2 min, ref Vector2 max)
 		{
-			Vector2 left = Vector2.zero, right = Vector2.zero;
+			Vector2 bottomLeft = Vector2.zero, topRight = Vector2.zero;
 			// min and max are replaced by their clipped values, so the caller's vectors also
 			// change.
 			VMath.Scissor(min, max, scissors, out min, out max);
-			left.x  = min.x + offset.x;
-			left.y  = min.y + offset.y;
-			right.x = max.x + offset.x;
-			right.y = max.y + offset.y;
-			verts[0] = new Vector3(left.x, right.y, offset.z);
-			verts[1] = new Vector3(left.x, left.y, offset.z);
-			verts[2] = new Vector3(right.x, left.y, offset.z);
-			verts[3] = new Vector3(right.x, right.y, offset.z);
+			bottomLeft.x = min.x + offset.x;
+			bottomLeft.y = min.y + offset.y;
+			topRight.x = max.x + offset.x;
+			topRight.y = max.y + offset.y;
+			verts[0] = new Vector3(bottomLeft.x, topRight.y, offset.z);
+			verts[1] = new Vector3(bottomLeft.x, bottomLeft.y, offset.z);
+			verts[2] = new Vector3(topRight.x, bottomLeft.y, offset.z);
+			verts[3] = new Vector3(topRight.x, topRight.y, offset.z);
 		}
 		
 		/// <summary>
@@ -454,13 +454,13 @@ namespace Rapid.Sprites
 		/// Compares a set of flags to a specific the given flag.
 		/// </summary>
 		/// <param name="flags">Flags to compare.</param>
-		/// <param name="position">Flag to compare against.</param>
+		/// <param name="flag">Flag to compare against.</param>
 		/// <returns>True if the flag is included in the flags.</returns>
-		public bool CompareFlag(SpriteFlags flags, SpriteFlags position)
+		public bool CompareFlag(SpriteFlags flags, SpriteFlags flag)
 		{
 			// This returns true when the given bits are either set in both sets of flags or clear
 			// in both.
-			return GetFlags(position) == ((flags & position) == position);
+			return GetFlags(flag) == ((flags & flag) == flag);
 		}
 		
 		/// <summary>
@@ -599,8 +599,7 @@ namespace Rapid.Sprites
 		/// </summary>
 		public virtual void Flip()
 		{
-			bool w = !ClockwiseWinding;
-			SetFlags(SpriteFlags.ClockwiseWinding, w);
+			SetFlags(SpriteFlags.ClockwiseWinding, !ClockwiseWinding);
 			UpdateWinding();
 			FlipAnchorInternal();
 			_offset.x = -_offset.x;
@@ -752,27 +751,27 @@ namespace Rapid.Sprites
 		/// <param name="node">Node containing serialized settings to load from.</param>
 		protected void ReadBaseSettings(XmlNode node)
 		{
-			XmlAttribute sf = node.TryGetAttribute("Flags");
+			XmlAttribute attribute = node.TryGetAttribute("Flags");
 			// Missing flags fall back to DefaultFlags. Setup runs after flags and offset are
 			// loaded but before size and tint are applied. Saved flags ("A, B") come back from
 			// text as several values, so all of them are parsed.
-			_flags = (sf == null) ? DefaultFlags : Enum<SpriteFlags>.Parse(sf.CombinedValues());
-			sf = node.TryGetAttribute("Offset");
-			if (sf != null) {
-				_offset = sf.GetVector3();
+			_flags = (attribute == null) ? DefaultFlags : Enum<SpriteFlags>.Parse(attribute.CombinedValues());
+			attribute = node.TryGetAttribute("Offset");
+			if (attribute != null) {
+				_offset = attribute.GetVector3();
 			}
 			Setup();
-			sf = node.TryGetAttribute("Size");
-			if (sf != null) {
-				Size2 = sf.GetVector2();
+			attribute = node.TryGetAttribute("Size");
+			if (attribute != null) {
+				Size2 = attribute.GetVector2();
 			}
-			sf = node.TryGetAttribute("Tint");
-			if (sf != null) {
-				Tint = sf.GetColor32();
+			attribute = node.TryGetAttribute("Tint");
+			if (attribute != null) {
+				Tint = attribute.GetColor32();
 			}
-			sf = node.TryGetAttribute("Opacity");
-			if (sf != null) {
-				Opacity = sf.ValueByte;
+			attribute = node.TryGetAttribute("Opacity");
+			if (attribute != null) {
+				Opacity = attribute.ValueByte;
 			}
 		}
 	}

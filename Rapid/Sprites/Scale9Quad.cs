@@ -109,9 +109,7 @@ namespace Rapid.Sprites
                 Vector2 position = Position2;
 
                 // Update min and max with new position for calculating bounds.
-                Aabb2 result = new Aabb2(position + _min, position + _max);
-
-                return result;
+                return new Aabb2(position + _min, position + _max);
             }
         }
 
@@ -393,7 +391,7 @@ namespace Rapid.Sprites
             _uvs[34] = new Vector2(lB, vTop);
             _uvs[35] = new Vector2(uRight, vTop);
 
-            _mesh.uv = _uvs as Vector2[];
+            _mesh.uv = _uvs;
         }
 
         /// <summary>
@@ -421,7 +419,7 @@ namespace Rapid.Sprites
             yMax += _edgeExpandMax.y;
 
             // So that scale 9 slicing only happens in world units, determine how much to shrink the quad by.
-            float unitsToPixels = 1;
+            float pixelsToUnits = 1;
 
             if (SpriteDatabase.Current != null)
             {
@@ -429,15 +427,15 @@ namespace Rapid.Sprites
 
                 if (camera != null)
                 {
-                    unitsToPixels = camera.Scale;
+                    pixelsToUnits = camera.Scale;
                 }
             }
 
             // Convert the 9-grid borders from pixels to world units.
-            float xBorderA = _grid.Borders.xMin * unitsToPixels * _edgeScale.x;
-            float xBorderB = _grid.Borders.xMax * unitsToPixels * _edgeScale.x;
-            float yBorderA = _grid.Borders.yMin * unitsToPixels * _edgeScale.y;
-            float yBorderB = _grid.Borders.yMax * unitsToPixels * _edgeScale.y;
+            float xBorderA = _grid.Borders.xMin * pixelsToUnits * _edgeScale.x;
+            float xBorderB = _grid.Borders.xMax * pixelsToUnits * _edgeScale.x;
+            float yBorderA = _grid.Borders.yMin * pixelsToUnits * _edgeScale.y;
+            float yBorderB = _grid.Borders.yMax * pixelsToUnits * _edgeScale.y;
 
             if (_anchorInside)
             {

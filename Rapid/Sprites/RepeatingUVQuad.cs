@@ -92,10 +92,10 @@ namespace Rapid.Sprites
             // Either the custom pixel rectangle or the whole texture defines one tile. It is
             // multiplied by the camera scale of the sprite's layer, or by 1 when there is no
             // sprite database.
-            var ts = UseCustomPixelRect ? PixelRect.Size() : t.GetSize ().Vector();            
+            var tileSize = UseCustomPixelRect ? PixelRect.Size() : t.GetSize ().Vector();            
             var scale = (SpriteDatabase.Current == null ? 1 : SpriteDatabase.Current.GetCameraSetting(Layer).Scale);
 
-            _textureToWorld = ts * scale;
+            _textureToWorld = tileSize * scale;
             // World units to UV units. A zero size falls back to 1 to avoid dividing by zero. For
             // example, a 64-pixel tile at scale 0.5 gives 32 units, which is 1/32 of a UV per
             // unit.
@@ -129,37 +129,37 @@ namespace Rapid.Sprites
             // The number of tile repeats across the quad. For example, a width of 96 with a
             // 32-unit tile and a scale of 1 gives 3 repeats. When an axis is ignored, that axis
             // covers the UV range exactly once.
-            var usex = !IgnoreX ? (Width * _unitsToUvs.x) * _uvScale.x : 1;
-            var usey = !IgnoreY? (Height * _unitsToUvs.y) * _uvScale.y : 1;
+            var repeatX = !IgnoreX ? (Width * _unitsToUvs.x) * _uvScale.x : 1;
+            var repeatY = !IgnoreY? (Height * _unitsToUvs.y) * _uvScale.y : 1;
 
             for (var i = 0; i < 4; i++)
             {
                 // Padding is added in UV space before the repeat factor is applied, so it is
                 // multiplied along with the UV.
-                var n = (Vector2)FullUVs[i];
+                var uv = FullUVs[i];
                 switch (i)
                 {
                     case 0:
-                        n.x += _uvPadding.xMin;
-                        n.y -= _uvPadding.height;
+                        uv.x += _uvPadding.xMin;
+                        uv.y -= _uvPadding.height;
                         break;
                     case 1:
-                        n.x += _uvPadding.xMin;
-                        n.y += _uvPadding.yMin;
+                        uv.x += _uvPadding.xMin;
+                        uv.y += _uvPadding.yMin;
                         break;
                     case 2:
-                        n.x -= _uvPadding.width;
-                        n.y += _uvPadding.yMin;
+                        uv.x -= _uvPadding.width;
+                        uv.y += _uvPadding.yMin;
                         break;
                     case 3:
-                        n.x -= _uvPadding.width;
-                        n.y -= _uvPadding.height;
+                        uv.x -= _uvPadding.width;
+                        uv.y -= _uvPadding.height;
                         break;
                 }
 
                 // The offset is added after the multiplication, so it shifts the UVs without being
                 // scaled.
-                _uvs[i] = new Vector2(n.x * usex, n.y * usey) + _uvOffset;
+                _uvs[i] = new Vector2(uv.x * repeatX, uv.y * repeatY) + _uvOffset;
             }
 
             // The mesh may not exist yet when this runs before the quad has been set up.

@@ -397,15 +397,15 @@ namespace Rapid.Sprites {
         public void Rewind(int loops, LoopMode loopType) {
             _loops = loops;
             _loopType = loopType;
-            var has = _currentAnim != null;
+            var hasAnim = _currentAnim != null;
             // Positive time left over is dropped, but negative time is kept, so a rewind does not
             // skip the first frame.
             _ticker = Mathr.Min(_ticker, 0);
             // When playing in reverse, the timer starts at the total time and the frame at the
             // last index.
-            _timer = _animationDirection ? 0 : (has ? _currentAnim.GetTotalTime() : 0);
-            _currentFrameIndex = _animationDirection ? 0 : (has ? EndFrameIndex : 0);
-            if(has) {
+            _timer = _animationDirection ? 0 : (hasAnim ? _currentAnim.GetTotalTime() : 0);
+            _currentFrameIndex = _animationDirection ? 0 : (hasAnim ? EndFrameIndex : 0);
+            if(hasAnim) {
                 // SetFrame also loads this frame's length, which the first step waits for.
                 SetFrame(_currentFrameIndex);
             }
@@ -420,10 +420,10 @@ namespace Rapid.Sprites {
         public void Rewind(int loops, LoopMode loopType, int toFrame) {
             _loops = loops;
             _loopType = loopType;
-            var has = _currentAnim != null;
+            var hasAnim = _currentAnim != null;
             _ticker = Mathr.Min(_ticker, 0);
             _timer = 0;
-            if(has) {
+            if(hasAnim) {
                 SetFrame(toFrame);
                 // The timer is set to the start time of the clamped frame, so CurrentTimePercent
                 // stays consistent.
@@ -747,15 +747,15 @@ namespace Rapid.Sprites {
         /// <param name="index">Animation index.</param>
         /// <returns><c>true</c> if the animation was found.</returns>
         public bool SwitchAnim(int index) {
-            var anim = SwitchAnim(_spriteType.GetAnim(index));
-            if(!anim) {
+            var found = SwitchAnim(_spriteType.GetAnim(index));
+            if(!found) {
                 if(UnityEngine.Application.isEditor) {
                     Debug.LogWarning("Couldn't find animation " + index);
                 }
             }
             // The index is stored even when the lookup fails.
             _currentAnimIndex = index;
-            return anim;
+            return found;
         }
         
         /// <summary>
@@ -764,13 +764,13 @@ namespace Rapid.Sprites {
         /// <param name="id">Animation Id.</param>
         /// <returns><c>true</c> if the animation was found.</returns>
         public bool SwitchAnim(string id) {
-            var anim = SwitchAnim(_spriteType.GetAnim(id));
-            if(!anim) {
+            var found = SwitchAnim(_spriteType.GetAnim(id));
+            if(!found) {
                 if(UnityEngine.Application.isEditor) {
                     Debug.LogWarning("Couldn't find animation " + id);
                 }
             }
-            return anim;
+            return found;
         }
         
         private bool SwitchAnim(SpriteAnimation animation) {
@@ -946,10 +946,10 @@ namespace Rapid.Sprites {
             if(_queuedAnim.UseFlags) {
                 // Changing the flags can flip the winding, and the mesh is rebuilt only when it
                 // did.
-                var orig = ClockwiseWinding;
+                var oldWinding = ClockwiseWinding;
                 _flags = _queuedAnim.Flags;
                 // Update winding only if different.
-                if(orig != ClockwiseWinding) {
+                if(oldWinding != ClockwiseWinding) {
                     UpdateWinding();
                 }
             }
@@ -1022,9 +1022,9 @@ namespace Rapid.Sprites {
             if(_spriteType != null) {
                 // AutoPlay is only applied when loading resolved a type, because the animation
                 // lookup needs it.
-                int auto = node.TryGetAttributeValue("AutoPlay", -1);
-                if(auto >= 0) {
-                    PlayAnim(auto);
+                int autoPlay = node.TryGetAttributeValue("AutoPlay", -1);
+                if(autoPlay >= 0) {
+                    PlayAnim(autoPlay);
                 }
             }
         }

@@ -144,14 +144,14 @@ namespace Rapid.Sprites {
                 Debug.LogWarning("No SpriteDatabase is setup.");
                 return false;
             }
-            var typ = SpriteDatabase.Current.FindSprite(type);
-            if(typ == null) {
+            var spriteType = SpriteDatabase.Current.FindSprite(type);
+            if(spriteType == null) {
                 Debug.LogWarning("Couldn't find sprite of type \"" + type + "\"");
             }
             else { 
-                SetType(typ);
+                SetType(spriteType);
             }
-            return typ != null;
+            return spriteType != null;
         }
         
         public virtual void SetType(SpriteType type) {
@@ -190,9 +190,9 @@ namespace Rapid.Sprites {
         public override void Clone(ICloneable source) {
             base.Clone(source);
             
-            var selected = source as Sprite;
-            if(selected != null && selected.SpriteType != null) {
-                SetType(selected.SpriteType);
+            var sourceSprite = source as Sprite;
+            if(sourceSprite != null && sourceSprite.SpriteType != null) {
+                SetType(sourceSprite.SpriteType);
             }
         }
         

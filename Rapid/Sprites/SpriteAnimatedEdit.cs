@@ -125,23 +125,23 @@ namespace Rapid.Sprites {
         /// </summary>
         /// <param name="other">Other.</param>
         public override void Clone(ICloneable other) {
-            var oth = other as SpriteAnimatedEdit;
-            if(oth != null) {
-                SpriteTypeId = oth.SpriteTypeId;
-                if(oth.SpriteType != null) {
-                    SetType(oth.SpriteType);
+            var otherEdit = other as SpriteAnimatedEdit;
+            if(otherEdit != null) {
+                SpriteTypeId = otherEdit.SpriteTypeId;
+                if(otherEdit.SpriteType != null) {
+                    SetType(otherEdit.SpriteType);
                 }
                 else {
                     Initialize();
                 }
             }
             else {
-                var o = other as Sprite;
-                if(o != null && o.SpriteType != null) {
+                var otherSprite = other as Sprite;
+                if(otherSprite != null && otherSprite.SpriteType != null) {
                     // For a plain Sprite source, the id is taken from the type's Name, while
                     // SetType(SpriteType) stores type.Id.
-                    SpriteTypeId = o.SpriteType.Name;
-                    SetType(o.SpriteType);
+                    SpriteTypeId = otherSprite.SpriteType.Name;
+                    SetType(otherSprite.SpriteType);
                 }
             }
         }

@@ -119,18 +119,18 @@ namespace Rapid.Sprites
 		public void CalculateEdges(int frame, Vector2 size, Rect scissor, out Vector2 min, out Vector2 max)
 		{
 			Aabb2 offsets = Offsets[frame];
-			float w = size.x * offsets.Min.x;
-			float h = size.y * offsets.Min.y;
-			float wMax = size.x * offsets.Max.x;
-			float hMax = size.y * offsets.Max.y;
+			float minX = size.x * offsets.Min.x;
+			float minY = size.y * offsets.Min.y;
+			float maxX = size.x * offsets.Max.x;
+			float maxY = size.y * offsets.Max.y;
 			
 			// Each scissor value is a 0..1 fraction interpolated between the frame's unscissored
 			// edges.
-			min.x = Mathr.Lerp(scissor.xMin, w, wMax);
-			max.x = Mathr.Lerp(scissor.xMax, w, wMax);
+			min.x = Mathr.Lerp(scissor.xMin, minX, maxX);
+			max.x = Mathr.Lerp(scissor.xMax, minX, maxX);
 			
-			min.y = Mathr.Lerp(scissor.yMin, h, hMax);
-			max.y = Mathr.Lerp(scissor.yMax, h, hMax);
+			min.y = Mathr.Lerp(scissor.yMin, minY, maxY);
+			max.y = Mathr.Lerp(scissor.yMax, minY, maxY);
 		}
 		
 		public void CalculateEdges(int frame, SpriteFlags anchor, Vector2 size, out Vector2 min, out Vector2 max)

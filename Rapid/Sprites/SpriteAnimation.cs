@@ -396,11 +396,10 @@ namespace Rapid.Sprites
 			foreach (XmlNode curFrame in node) {
 
 				// get frame
-				const string Null = "Null";
 				string frame = curFrame.GetAttribute("Frame").Value;
 				// The literal name "Null" stores an empty frame reference instead of looking one
 				// up on the sheet.
-				_frames.Add((frame != Null) ? _sheet.FindFrame(frame) : SpriteFrameReference.Null);
+				_frames.Add((frame != SpriteFrameReference.NullName) ? _sheet.FindFrame(frame) : SpriteFrameReference.Null);
 
 				// get Time
 				float time = curFrame.GetAttribute("Time").ValueFloat;

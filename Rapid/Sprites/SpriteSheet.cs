@@ -67,13 +67,13 @@ public sealed class SpriteSheet : SpriteSheetBase
         }
 
         // load sprites...
-        int types = reader.ReadInt32();
+        int typeCount = reader.ReadInt32();
         // The sprite types are read last because SpriteType.ReadBytes looks up animations by index
         // in the list just filled.
-        _spriteTypes = _spriteTypes ?? new List<SpriteType>(Mathr.Clamp(types, 8, 2048));
+        _spriteTypes = _spriteTypes ?? new List<SpriteType>(Mathr.Clamp(typeCount, 8, 2048));
         _spriteTypes.Clear();
 
-        for (int i = 0; i < types; i++)
+        for (int i = 0; i < typeCount; i++)
         {
             SpriteType type = new SpriteType();
             type.ReadBytes(reader, this);

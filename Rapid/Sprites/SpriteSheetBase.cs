@@ -186,8 +186,8 @@ public abstract class SpriteSheetBase : IResource, IBinarySerializable, ISpriteS
         if (node == null) { return; }
         for (int i = 0; i < node.Count; i++)
         {
-            XmlNode ss = node[i];
-            SpriteType type = new SpriteType(ss, this);
+            XmlNode typeNode = node[i];
+            SpriteType type = new SpriteType(typeNode, this);
             _spriteTypes.Add(type);
         }
     }

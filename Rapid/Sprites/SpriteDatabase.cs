@@ -260,8 +260,7 @@ namespace Rapid.Sprites
 				}
 				else
 				{
-					SpriteSheet sheet = LoadSpriteSheetXml(root, atlas);
-					_sheets.Add(sheet);
+					_sheets.Add(LoadSpriteSheetXml(root, atlas));
 					type = 1;
 				}
 			}

@@ -60,10 +60,10 @@ namespace Rapid.Sprites
 
             for (int i = 0; i < _spriteIds.Length; i++)
             {
-                var sprite = SpriteDatabase.Current.FindSprite(_spriteIds[i]);
-                if (sprite != null)
+                var spriteType = SpriteDatabase.Current.FindSprite(_spriteIds[i]);
+                if (spriteType != null)
                 {
-                    _spriteTypes.Add(sprite);
+                    _spriteTypes.Add(spriteType);
                 }
                 else
                 {
@@ -234,8 +234,7 @@ namespace Rapid.Sprites
 
             for (int i = 0; i < amount; i++)
             {
-                var idx = GetFreeParticle();
-                var particle = _particles[idx];
+                var particle = _particles[GetFreeParticle()];
 
                 // Sprite types are used in rotation, not at random.
                 if (++_lastSpriteIndex >= _spriteTypes.Count) _lastSpriteIndex = 0;
@@ -360,9 +359,9 @@ namespace Rapid.Sprites
 
                 if (useSubEmitters)
                 {
-                    int useEmitter = _randomizer.Range(0, _subEmitters.Count - 1);
-                    particle.SubEmitter = _subEmitters[useEmitter];
-                    particle.SubInterval = _subEmitterIntervals[useEmitter];
+                    int emitterIndex = _randomizer.Range(0, _subEmitters.Count - 1);
+                    particle.SubEmitter = _subEmitters[emitterIndex];
+                    particle.SubInterval = _subEmitterIntervals[emitterIndex];
                 }
 
                 _activeParticles++;
@@ -381,12 +380,12 @@ namespace Rapid.Sprites
             // beyond that, live particles are recycled in round-robin order.
             if (_particles.Count < _maxParticles)
             {
-                var o = _particlePool.GetObject();
+                var pooled = _particlePool.GetObject();
                 // Reserved keeps the pool from handing this object elsewhere while it sits
                 // inactive in this emitter's list.
-                o.Reserved = true;
+                pooled.Reserved = true;
 
-                _particles.Add(o as SpriteParticle);
+                _particles.Add(pooled as SpriteParticle);
                 return _particles.Count - 1;
             }
             if (++_lastFetchIndex >= _particles.Count) _lastFetchIndex = 0;

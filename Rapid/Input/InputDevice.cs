@@ -243,13 +243,13 @@ namespace Rapid.Input
             _axes = new List<InputAxis>(MaxGamepadAxes);
             // Axis names are one-based for both game pad and axis: game pad index 0, loop index 0
             // gives "Gamepad1Axis1" with label "Axis1".
-            int consoleNative = _gamepadIndex + 1;
+            int gamepadNumber = _gamepadIndex + 1;
             ControllerId controllerId = (ControllerId)(byte)_gamepadIndex;
 
             for (int i = 0; i < MaxGamepadAxes; ++i)
             {
                 // The stored axis index stays zero-based while the names are one-based.
-                _axes.Add(new InputAxis(controllerId, i, GetAxisName(consoleNative, i + 1), GetAxisName(i + 1)));
+                _axes.Add(new InputAxis(controllerId, i, GetAxisName(gamepadNumber, i + 1), GetAxisName(i + 1)));
             }
         }
 

@@ -19,11 +19,11 @@ namespace Rapid.Input
 
             // Receives the button number of the lookup. The constructor does not read it
             // afterwards.
-            int index;       
+            int buttonIndex;       
             
             // For a joystick button, the lookup fills _joyIndex with the joystick and the
             // constructor returns early. _controller is then left as the base class set it.
-            if (GetControllerButtonIndex(code, out _joyIndex, out index))            
+            if (GetControllerButtonIndex(code, out _joyIndex, out buttonIndex))            
                 return;
 
             // Reached only for codes outside the four-joystick, twenty-button table, so letters,

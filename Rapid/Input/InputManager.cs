@@ -178,24 +178,24 @@ namespace Rapid.Input
                 }
             }
 
-            var newP = new InputPointer();
-            _pointers.Add(newP);
-            return newP;
+            var newPointer = new InputPointer();
+            _pointers.Add(newPointer);
+            return newPointer;
         }
 
         internal void UpdatePointers()
         {
             if (EnableTouch)
             {
-                var tc = UnityEngine.Input.touchCount;
+                var touchCount = UnityEngine.Input.touchCount;
                 // With touch enabled, the mouse is read only in frames with no touches and only on
                 // platforms with a mouse.
-                if (tc == 0 && _platformHasKeyboardMouse)
+                if (touchCount == 0 && _platformHasKeyboardMouse)
                 {
                     UpdateInputComputer();
                 }
 
-                for (var i = 0; i < tc; i++)
+                for (var i = 0; i < touchCount; i++)
                 {
                     var touch = UnityEngine.Input.GetTouch(i);
 
@@ -335,10 +335,10 @@ namespace Rapid.Input
                 Debug.LogWarning("Max pointers reached");
             }
 
-            var newP = GetFreePointer();
-            newP.AssignTouch(ref touch);
+            var newPointer = GetFreePointer();
+            newPointer.AssignTouch(ref touch);
 
-            return newP;
+            return newPointer;
 
         }
 
@@ -383,11 +383,11 @@ namespace Rapid.Input
             // so earlier handlers take priority.
             for (var i = 0; i < _pointerHandlers.Count; i++)
             {
-                var ph = _pointerHandlers[i];
-                if (!ph.CanReceivePointers)
+                var handler = _pointerHandlers[i];
+                if (!handler.CanReceivePointers)
                     continue;
 
-                if (ph.AssignPointer(pointer))
+                if (handler.AssignPointer(pointer))
                 {
                     return true;
                 }
@@ -475,12 +475,12 @@ namespace Rapid.Input
             }
 
 
-            var km = (int)ControllerId.KeyboardMouse;
+            var keyboardMouseIndex = (int)ControllerId.KeyboardMouse;
 
             // Slots above the requested count are cleared, except the keyboard and mouse slot.
             for (int i = count; i < _devices.Count; i++)
             {
-                if (i == km)
+                if (i == keyboardMouseIndex)
                     continue;
 
                 _devices[i] = null;

@@ -120,10 +120,10 @@ namespace Rapid
             if (!recursive)
                 return;
 
-            Transform st = source.transform;
-            Transform tt = target.transform;
-            for (int i = 0; i < st.childCount && i < tt.childCount; i++)
-                st.GetChild(i).gameObject.ApplyChanges(tt.GetChild(i).gameObject, true);
+            Transform sourceTransform = source.transform;
+            Transform targetTransform = target.transform;
+            for (int i = 0; i < sourceTransform.childCount && i < targetTransform.childCount; i++)
+                sourceTransform.GetChild(i).gameObject.ApplyChanges(targetTransform.GetChild(i).gameObject, true);
         }
 
         private static void CopySerializedFields(Component source, Component target)

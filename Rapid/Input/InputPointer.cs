@@ -25,7 +25,7 @@ namespace Rapid.Input
         private int _assignedFrame = -1;
 
         private Touch _touch = new Touch ();
-        private int _state = 0;        
+        private int _state = Released;        
         private Vector2 _screenPosition = Vector2.zero;
         private Vector2 _lastScreenPosition = Vector2.zero;
         private IInteractive _assignedObject = null;

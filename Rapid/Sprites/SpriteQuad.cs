@@ -249,7 +249,7 @@ public class SpriteQuad : SpriteBase, ISpriteQuad
 
         // In play mode, MeshFilter.mesh hands back a per-instance copy, while in the editor
         // sharedMesh is read instead so the mesh asset is not duplicated.
-        Mesh sharedMesh = (Application.isPlaying ? _meshFilter.mesh : _meshFilter.sharedMesh);
+        Mesh originalMesh = (Application.isPlaying ? _meshFilter.mesh : _meshFilter.sharedMesh);
 
         _mesh = new Mesh();
         // The vertices, colors and UVs are rewritten often, so the mesh is marked dynamic.
@@ -259,14 +259,14 @@ public class SpriteQuad : SpriteBase, ISpriteQuad
 
         Vector3[] normals = null;
 
-        if (sharedMesh != null)
+        if (originalMesh != null)
         {
-            _vertices = sharedMesh.vertices;
-            normals = sharedMesh.normals;
+            _vertices = originalMesh.vertices;
+            normals = originalMesh.normals;
 
             if (GetFlags(SpriteFlags.AssignUVs))
             {
-                uvs = sharedMesh.uv;
+                uvs = originalMesh.uv;
             }
         }
         // Anything other than exactly four vertices is replaced with the default unit quad,

@@ -317,11 +317,11 @@ namespace Rapid.Sprites
 			// A count of zero or all zero lengths leaves the total at 0 and makes this inverse
 			// infinity.
 			_totalLengthInverse = 1.0f / _totalLength;
-			int nextAnim = reader.ReadInt32();
+			int nextIndex = reader.ReadInt32();
 			// Next is stored as an index into the sheet's animations and is only resolved if that
 			// animation is already in the list; a negative or out-of-range index gives no next
 			// animation.
-			_nextAnimation = (nextAnim < 0 || nextAnim >= _sheet.Animations.Count) ? null : _sheet.Animations[nextAnim];
+			_nextAnimation = (nextIndex < 0 || nextIndex >= _sheet.Animations.Count) ? null : _sheet.Animations[nextIndex];
 		}
 		
 		/// <summary>

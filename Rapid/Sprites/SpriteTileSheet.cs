@@ -91,7 +91,7 @@ public sealed partial class SpriteTileSheet : SpriteSheetBase
         int tileOffset  = reader.ReadInt32();
         int tileRows    = reader.ReadInt32();
         int tileColumns = reader.ReadInt32();
-        int tileFrames  = reader.ReadInt32();
+        int spriteFrames = reader.ReadInt32();
 
         // This has to run after _tileSize is read, since the UV sizes come from it.
         InitSizes();
@@ -129,7 +129,7 @@ public sealed partial class SpriteTileSheet : SpriteSheetBase
             }
         }
 
-        for (int index = 0; index < tileFrames; index++)
+        for (int index = 0; index < spriteFrames; index++)
         {   // create remaining frames... (sprite frames, as SpriteSheet stores them, from frame 0 up to tileOffset)
             _frames.ReadFrameBytes(reader, globalIndex++);
         }

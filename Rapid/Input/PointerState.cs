@@ -18,7 +18,7 @@ namespace Rapid.Input
     public static class InputState
     {
         /// <summary>
-        /// A handler claimed the pointer for the GUI: the same value ToddlerPaint writes (2).
+        /// A handler claimed the pointer for the GUI (2), as MenuReceiver and ToddlerPaint set it.
         /// </summary>
         public const int Used = InputPointer.GuiInteraction;
     }

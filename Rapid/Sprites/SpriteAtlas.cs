@@ -9,7 +9,7 @@ namespace Rapid.Sprites
 	using UnityEngine;
 	
 	/// <summary>
-	/// Stores multiple XMLite sprite sheets and resolutions.
+	/// Stores multiple XML sprite sheets and resolutions.
 	/// </summary>
 	[Serializable]
 	public sealed class SpriteAtlas : IResource

@@ -88,15 +88,15 @@ namespace Rapid.Unity.Behaviours
                 case ShakeMode.RandomBox:
                     {
                     Vector3 pos = ShakeTransform.localPosition;
-                    float heapminus = shake * 0.5f;
+                    float halfShake = shake * 0.5f;
 
                     pos.x = Random.Range(-shake, shake);
                     pos.y = Random.Range(-shake, shake); 
                     // Offsets under half the amount are pushed outward so the box shake avoids the
                     // centre. With shake 0.5, 0.1 becomes 0.4 and -0.1 becomes -0.6.
-                    if (Mathr.Abs(pos.x) < heapminus)
+                    if (Mathr.Abs(pos.x) < halfShake)
                         pos.x = pos.x < 0 ? pos.x - shake : shake - pos.x;
-                    if (Mathr.Abs(pos.y) < heapminus)
+                    if (Mathr.Abs(pos.y) < halfShake)
                         pos.y = pos.y < 0 ? pos.y - shake : shake - pos.y;
 
                     ShakeTransform.localPosition = pos;
@@ -108,7 +108,7 @@ namespace Rapid.Unity.Behaviours
                     Vector3 pos = ShakeTransform.localPosition;
                     // The angle covers only half a turn, and the signed radius mirrors it onto the
                     // other half of the circle.
-                    Vector2 p = Radians2.ToVector(Random.Range(0, (float)Mathf.PI)) * Random.Range(-shake, shake);
+                    Vector2 p = Radians2.ToVector(Random.Range(0, Mathf.PI)) * Random.Range(-shake, shake);
 
                     pos.x = p.x;
                     pos.y = p.y;

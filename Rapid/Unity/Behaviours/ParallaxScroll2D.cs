@@ -27,13 +27,12 @@ namespace Rapid.Unity.Behaviours
 
             Vector3 targetPos = followTarget.localPosition;
             Vector3 pt = transform.localPosition;
-            Vector2 newPos = GetParallaxPositionX(targetPos);
+            Vector2 newPos = GetParallaxPosition(targetPos);
 
-            var newPt = new Vector3(FollowX ? newPos.x : pt.x, FollowY ? newPos.y : pt.y, pt.z);
-            transform.localPosition = newPt;
+            transform.localPosition = new Vector3(FollowX ? newPos.x : pt.x, FollowY ? newPos.y : pt.y, pt.z);
             }
 
-        private Vector2 GetParallaxPositionX (Vector2 target)
+        private Vector2 GetParallaxPosition (Vector2 target)
             {
             return new Vector2(Mathr.Clamp(target.x*scale.x, clampMin.x, clampMax.x), Mathr.Clamp(target.y*scale.y, clampMin.y, clampMax.y));
             }

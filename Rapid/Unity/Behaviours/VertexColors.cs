@@ -110,8 +110,7 @@ namespace Rapid.Unity.Behaviours
             // Every vertex gets the same tint.
             for (int i = 0; i < _colors.Length; i++)
                 {
-                ref Color32 color = ref _colors[i];
-                color = tint;
+                _colors[i] = tint;
                 }
 
             // Colours are written to the shared mesh, so every filter using that mesh shows them.

@@ -167,8 +167,7 @@ namespace Rapid.Unity.Behaviours
 
             for( int i = 0; i < _colors.Length; i++ )
                 {
-                ref Color32 color = ref _colors[i];
-                color = _verticesLerps[i].Lerp(startColor, endColor);
+                _colors[i] = _verticesLerps[i].Lerp(startColor, endColor);
                 }
 
             mesh.colors32 = _colors;

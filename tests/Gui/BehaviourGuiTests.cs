@@ -13,7 +13,7 @@ using Input = UnityEngine.Input;
 namespace Game.Tests
 {
     /// <summary>
-    /// 004 behaviours and 005 GUI controls run through the stand-in engine's frames. The GUI camera
+    /// Behaviours and 005 GUI controls run through the stand-in engine's frames. The GUI camera
     /// is orthographic (size 5) at z = -10 on a 1024x768 screen, so one world unit is 76.8 pixels
     /// and the screen centre is the world origin. A pointer is handed to the controls as the
     /// game's pointer handlers do (Control.AssignPointer with one WorldPointer per camera), and
@@ -155,7 +155,7 @@ namespace Game.Tests
             public override bool SetType(string type) { Shown.Add(type); return true; }
         }
 
-        // ---------------- 004 ----------------
+        // ---------------- behaviours ----------------
 
         [Fact]
         public void RapidBehaviourCachesComponentsAndMovesIn2D()

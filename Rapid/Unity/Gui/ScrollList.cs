@@ -385,18 +385,18 @@ namespace Rapid.Unity.Gui
 					_scrollVelocity += (_snapNearest - _startDragPos) * 0.05f;
 					
 					_assignedInput.Pointer.AssignedObject = null;
-					_assignedInput.Pointer.State = 1;
+					_assignedInput.Pointer.State = Rapid.Input.InputPointer.NoInteraction;
 					_assignedInput.Pointer= null;
 					_assignedInput.Reset();
 				}
 				return;
 			}
 
-			// Movement below the threshold does not scroll. Past it, the pointer enters state 3
+			// Movement below the threshold does not scroll. Past it, the pointer enters Holding
 			// and _moved stops Release from passing a tap to the children.
 			if(!_assignedInput.IsDragging && Mathr.Abs(_measuredDelta) > MinimumDragThreshold)
 			{
-				_assignedInput.SetState(3);
+				_assignedInput.SetState(Rapid.Input.PointerState.Holding);
 				_moved = true;
 			}else if(!_assignedInput.IsDragging)
 			{
@@ -474,7 +474,7 @@ namespace Rapid.Unity.Gui
 			// control.
 			if( !_moved )
 			{
-				pointer.SetState( 2 );
+				pointer.SetState( Rapid.Input.PointerState.Pushed );
 				foreach(Control c in _containedControls)
 				{
 					c.Release( pointer );
@@ -502,7 +502,7 @@ namespace Rapid.Unity.Gui
 			_startDragPos = Mathr.Snap(_scrollPos, Spacing);
 			_scrollVelocity = 0;
 			_measuredDelta = 0f;
-			_assignedInput.SetState(2);
+			_assignedInput.SetState(Rapid.Input.PointerState.Pushed);
 		}
 		public virtual void ReleaseDrag()
 		{

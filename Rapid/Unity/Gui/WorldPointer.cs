@@ -34,13 +34,13 @@ namespace Rapid.Unity.Gui
 		
 		public bool IsActive
 		{
-			// State 0 means the pointer is no longer active, and state 3 means it is dragging.
-			get{ return Pointer != null && Pointer.State != 0;}
+			// Released means the pointer is no longer active, and Holding means it is dragging.
+			get{ return Pointer != null && Pointer.State != Rapid.Input.PointerState.Released;}
 		}
 		
 		public bool IsDragging
 		{
-			get{ return Pointer != null && Pointer.State == 3;}
+			get{ return Pointer != null && Pointer.State == Rapid.Input.PointerState.Holding;}
 		}
 		
 		public void SetState(int state)

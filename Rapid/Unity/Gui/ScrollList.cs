@@ -379,9 +379,8 @@ namespace Rapid.Unity.Gui
 				if(Mathr.Abs(_measuredDelta) > MinimumDragThreshold)
 				{
 					_snapping = 2;
-					float a = _measuredDelta > 0 ? _startDragPos + Spacing
+					_snapNearest = _measuredDelta > 0 ? _startDragPos + Spacing
 							: _startDragPos - Spacing;
-					_snapNearest = a;
 					_scrollVelocity += (_snapNearest - _startDragPos) * 0.05f;
 					
 					_assignedInput.Pointer.AssignedObject = null;
@@ -618,8 +617,8 @@ namespace Rapid.Unity.Gui
 		{
 			// Distance is measured in units of half the visible extent. Example: half extent 5, a
 			// control 2.5 away and amount 0.25 give 0.125.
-			float minScale = 1f / GetPos(( BoundsMax - BoundsMin ) * 0.5f);
-			float op = GetOutOfBounds();
+			float oneOverHalfExtent = 1f / GetPos(( BoundsMax - BoundsMin ) * 0.5f);
+			float outOfBounds = GetOutOfBounds();
 			for(int i = 0, n = _containedControls.Count; i < n; ++i)
 			{
 				Transform t = _containedControls[i].transform;
@@ -628,7 +627,7 @@ namespace Rapid.Unity.Gui
 				if(ScaleElementsFromCenter)
 				{
 					float d = GetPos(t.position);
-					float dist = minScale * Mathr.Abs(op - d);
+					float dist = oneOverHalfExtent * Mathr.Abs(outOfBounds - d);
 					dist = Mathr.Clamp01(dist * ScaleElementsAmount);
 					float f = ScaleElementsInverse ? Mathr.Lerp(dist, MinElementScale, 1f):
 							Mathr.Lerp(dist, 1f, MinElementScale);

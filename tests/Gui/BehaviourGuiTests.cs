@@ -13,7 +13,7 @@ using Input = UnityEngine.Input;
 namespace Game.Tests
 {
     /// <summary>
-    /// Behaviours and 005 GUI controls run through the stand-in engine's frames. The GUI camera
+    /// Behaviours and GUI controls run through the stand-in engine's frames. The GUI camera
     /// is orthographic (size 5) at z = -10 on a 1024x768 screen, so one world unit is 76.8 pixels
     /// and the screen centre is the world origin. A pointer is handed to the controls as the
     /// game's pointer handlers do (Control.AssignPointer with one WorldPointer per camera), and
@@ -418,7 +418,7 @@ namespace Game.Tests
             AssertNoExceptions();
         }
 
-        // ---------------- 005 ----------------
+        // ---------------- GUI ----------------
 
         [Fact]
         public void AssignPointerGivesThePointerToTheFrontControlUnderIt()

@@ -340,11 +340,11 @@ namespace Rapid.Unity.Localization
 			i++;
 
 			// Deside if there are more languages
-			int c = StringTools.ToDigit(entries[i]);
+			int languageCount = StringTools.ToDigit(entries[i]);
 
 			// Only the first digit is read, so any count from 2 to 9 switches on multi-language
 			// parsing.
-			if(c > 1) { multiLanguage = true; }
+			if(languageCount > 1) { multiLanguage = true; }
 
 			// Incrmenet past number or language content start
 			i++;
@@ -362,9 +362,9 @@ namespace Rapid.Unity.Localization
 
 					while(i < entries.Length)
 					{
-						char c1 = entries[i];
+						char ch = entries[i];
 
-						if(StringTools.IsWhiteSpaceOrNewLine(c1) || char.IsControl(c1))
+						if(StringTools.IsWhiteSpaceOrNewLine(ch) || char.IsControl(ch))
 						{
 							i++;
 							continue;
@@ -372,7 +372,7 @@ namespace Rapid.Unity.Localization
 
 						bool readKey = false;
 
-						switch(c1)
+						switch(ch)
 						{
 							// Content is coming up
 							case '{':	
@@ -412,7 +412,7 @@ namespace Rapid.Unity.Localization
 								state = ParseState.ReadKey;
 								// A '[' is left for ReadKey (the loop's i++ comes back to it), which
 								// rejects params with no key name before them.
-								if(c1 == '[') { i--; } else { builder.Append(c1); }
+								if(ch == '[') { i--; } else { builder.Append(ch); }
 								break;
 							}
 						}
@@ -428,20 +428,20 @@ namespace Rapid.Unity.Localization
 					
 						for(;i < entries.Length;i++)
 						{
-							char cc = entries[i];
+							char ch = entries[i];
 
 							// Start reading content
-							if(cc == '{')
+							if(ch == '{')
 							{
 								state = (multiLanguage && !languageFound) ? ParseState.ReadLanguage : ParseState.ReadContent;
 								break;
 							}
-							else if(cc == '[')
+							else if(ch == '[')
 							{
 								state = ParseState.ReadParams;
 								break;
 							}
-							else if(char.IsWhiteSpace(cc))
+							else if(char.IsWhiteSpace(ch))
 							{
 								continue;
 							}
@@ -453,24 +453,24 @@ namespace Rapid.Unity.Localization
 					
 						for(;i < entries.Length;i++)
 						{
-							char c3 = entries[i];
+							char ch = entries[i];
 
 							bool stateHasChanged = false;
 
 							// End of key name, starting parameters to entry
-							if(StringTools.IsWhiteSpaceOrNewLine(c3))
+							if(StringTools.IsWhiteSpaceOrNewLine(ch))
 							{
 								state = ParseState.ScanClause;
 								stateHasChanged = true;
 							}
 							// Start reading entry parameters
-							else if(c3 == '[')
+							else if(ch == '[')
 							{
 								state = ParseState.ReadParams;
 								stateHasChanged = true;
 							}
 							// Start reading languages
-							else if(c3 == '{')
+							else if(ch == '{')
 							{
 								state = multiLanguage ? ParseState.ReadLanguage : ParseState.ReadContent;
 								stateHasChanged = true;
@@ -501,7 +501,7 @@ namespace Rapid.Unity.Localization
 							}
 							else
 							{
-								builder.Append(c3);
+								builder.Append(ch);
 							}
 						}
 
@@ -511,10 +511,10 @@ namespace Rapid.Unity.Localization
 
 					for(;i < entries.Length;i++)
 					{
-						char c2 = entries[i];
+						char ch = entries[i];
 
 						// Done reading param string
-						if(c2 == ']')
+						if(ch == ']')
 						{
 							// Once the params are done, the next '[' or '{' is looked for.
 							state = ParseState.ScanClause;
@@ -522,7 +522,7 @@ namespace Rapid.Unity.Localization
 							break;
 						}
 						// Ignore
-						else if(char.IsControl(c2) || char.IsWhiteSpace(c2))
+						else if(char.IsControl(ch) || char.IsWhiteSpace(ch))
 						{
 							continue;
 						}
@@ -588,9 +588,9 @@ namespace Rapid.Unity.Localization
 							break;
 						}
 
-						char c3 = entries[i];
+						char ch = entries[i];
 
-						if(StringTools.IsPrintAndNotWhite(c3))
+						if(StringTools.IsPrintAndNotWhite(ch))
 						{
 							state = ParseState.ReadContent;
 							i--;
@@ -604,9 +604,9 @@ namespace Rapid.Unity.Localization
 
 					for(;i < entries.Length;i++)
 					{
-						char c5 = entries[i];
+						char ch = entries[i];
 
-						if(c5 == '[' || c5 == '{')
+						if(ch == '[' || ch == '{')
 						{
 							string lang = builder.ToString().Trim();
 							builder.Length = 0;
@@ -617,7 +617,7 @@ namespace Rapid.Unity.Localization
 							if(lang == this._languageString)
 							{
 								languageFound = true;
-								state = (c5 == '{') ? ParseState.ReadContent : ParseState.ReadParams;
+								state = (ch == '{') ? ParseState.ReadContent : ParseState.ReadParams;
 								break;
 							}
 							else
@@ -625,10 +625,10 @@ namespace Rapid.Unity.Localization
 								StringTools.ScanUntil(entries, ref i, '}');
 							}
 						}
-						else if(c5 == '}') { trim = true; state = ParseState.Scan; break; }
-						else if(StringTools.IsPrintAndNotWhite(c5))
+						else if(ch == '}') { trim = true; state = ParseState.Scan; break; }
+						else if(StringTools.IsPrintAndNotWhite(ch))
 						{
-							builder.Append(c5);
+							builder.Append(ch);
 						}
 					}
 
@@ -638,10 +638,10 @@ namespace Rapid.Unity.Localization
 
 					for(;i < entries.Length;i++)
 					{
-						char c4 = entries[i];
+						char ch = entries[i];
 
 						// End of reading content
-						if(c4 == '}')
+						if(ch == '}')
 						{
 							// With trimming on, leading and trailing spaces, tabs and newlines are
 							// stripped from the content.
@@ -662,26 +662,26 @@ namespace Rapid.Unity.Localization
 								// After the chosen language, the remaining blocks are skipped:
 								// each '{' arms a '}' to close its block, and the first '}' that
 								// is not closing a block ends the entry.
-								bool _multiLanguages = true;
+								bool outsideBlock = true;
 
 								i++;
 
 								while(i < entries.Length)
 								{
-									c4 = entries[i];
+									ch = entries[i];
 
-									if(c4 == '}')
+									if(ch == '}')
 									{
-										if(_multiLanguages)
+										if(outsideBlock)
 										{
 											break;
 										}
 
-										_multiLanguages = true;
+										outsideBlock = true;
 									}
-									else if(c4 == '{')
+									else if(ch == '{')
 									{
-										_multiLanguages = false;
+										outsideBlock = false;
 									}	
 
 									i++;
@@ -694,7 +694,7 @@ namespace Rapid.Unity.Localization
 							break;
 						}
 
-						builder.Append(c4);
+						builder.Append(ch);
 					}
 					break;
 				}

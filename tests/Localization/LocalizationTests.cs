@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// 006 localization through the stand-in engine: the database is built as a scene holds it
+    /// Localization through the stand-in engine: the database is built as a scene holds it
     /// (fields set before Awake), its language files come from a TextAsset, a Resources path and a
     /// file under Application.dataPath, all written to a temporary folder.
     /// </summary>

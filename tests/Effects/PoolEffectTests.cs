@@ -13,7 +13,7 @@ using ZalteVio;
 namespace Game.Tests
 {
     /// <summary>
-    /// 003 pools, resources, effects, tweens, ease animations and audio, run through the stand-in
+    /// Pools, resources, effects, tweens, ease animations and audio, run through the stand-in
     /// engine's frames. Prefabs are Host.CreatePrefab objects; the ResourceCollector and the
     /// AudioEffectCollector are scene objects whose serialized lists are filled as a scene holds them.
     /// RTime has no clock here: each frame's smoothed delta is a fixed 0.25 s.

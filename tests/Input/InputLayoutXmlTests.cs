@@ -16,7 +16,7 @@ using Input = UnityEngine.Input;
 namespace Game.Tests
 {
     /// <summary>
-    /// 003 input (InputManager as the app's InputHub runs it, devices and keys), pixel layout,
+    /// Input (InputManager as the app's InputHub runs it, devices and keys), pixel layout,
     /// UnityXml for engine objects and debug drawing, through the stand-in engine's frames. The
     /// screen is 1024x768 and the camera orthographic with size 5, so one pixel is 5/384 world units.
     /// </summary>

@@ -14,7 +14,7 @@ using Sprite = Rapid.Sprites.Sprite;
 namespace Game.Tests
 {
     /// <summary>
-    /// 003 Sprites through the stand-in engine's frames, on sprite data the tests make (SpriteKit).
+    /// Sprites through the stand-in engine's frames, on sprite data the tests make (SpriteKit).
     /// The animation tests run on a fixed RTime.SmoothDelta with a non-global clock, so frame
     /// steps are exact.
     /// </summary>

@@ -28,7 +28,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// 003 runtime, base component, camera lookup and small helpers through the stand-in's frames.
+    /// The runtime, base component, camera lookup and small helpers through the stand-in's frames.
     /// </summary>
     [Collection("Engine")]
     public class RuntimeTests : IDisposable

@@ -167,14 +167,14 @@ namespace Rapid.Xml {
 			// Serialize fields
 			foreach (FieldInfo f in fields) {
 				// Get the object for this field
-				object packaw = f.GetValue(obj);
+				object value = f.GetValue(obj);
 
 				// Must not be null and must be valid
-				if (packaw == null)
+				if (value == null)
 					continue;
 
 				// Handle the field
-				SerializeField(node, packaw, f);
+				SerializeField(node, value, f);
 			}
 
 			// Serialize properties
@@ -183,21 +183,21 @@ namespace Rapid.Xml {
 				if (!p.CanRead) continue;
 
 				// Get the object for this field
-				object packaw = null;
+				object value = null;
 				// A getter that throws drops only that property from the output, not the whole
 				// object.
 				try {
-					packaw = p.GetValue(obj, null);
+					value = p.GetValue(obj, null);
 				} catch {
 					continue;
 				}
 
 				// Must not be null and must be valid
-				if (packaw == null)
+				if (value == null)
 					continue;
 
 				// Handle the field
-				SerializeField(node, packaw, p);
+				SerializeField(node, value, p);
 			}
 
 			// Return node
@@ -211,7 +211,7 @@ namespace Rapid.Xml {
 		protected void SerializeField<T>(XmlNode node, object obj, T f) where T : MemberInfo {
 			// Get specifics
 			Type t = obj.GetType();
-			Type packaw;
+			Type elementType;
 
 			// Basic type, make an attribute from it
 			string name = SerializationTools.GetSerializedName(f);
@@ -220,22 +220,22 @@ namespace Rapid.Xml {
 			}
 
 			// Array
-			else if (ReflectionTools.IsArray(t, out packaw)) {
+			else if (ReflectionTools.IsArray(t, out elementType)) {
 				// Basic type, make array from attribute
 				Array arr = (Array)obj;
 				// Arrays of basic elements go into one attribute on the parent node rather than
 				// into child nodes.
-				if (ReflectionTools.IsBasic(packaw)) {
+				if (ReflectionTools.IsBasic(elementType)) {
 					node.CreateAttribute(name, arr);
 				}
 
 				// Custom type, serialize in a special manner
-				else if (IsCustomValueType(packaw)) {
-					SerializeCustomTypeArray(node, obj, f, packaw);
+				else if (IsCustomValueType(elementType)) {
+					SerializeCustomTypeArray(node, obj, f, elementType);
 				}
 
 				// Multi-dimensional array, not yet supported...
-				else if (ReflectionTools.IsArray(packaw)) {
+				else if (ReflectionTools.IsArray(elementType)) {
 				}
 
 				// Make array into single child
@@ -564,8 +564,8 @@ namespace Rapid.Xml {
 				// Multi dimensional array (2D)
 				else if (ReflectionTools.IsArray(element_type)) {
 					// Can they do more than 2D arrays???
-					Type foo_bar = element_type.GetElementType();
-					if (ReflectionTools.IsArray(foo_bar)) {
+					Type inner_type = element_type.GetElementType();
+					if (ReflectionTools.IsArray(inner_type)) {
 						// Only two levels of nested arrays are supported; deeper nesting always
 						// throws, whatever the error settings.
 						throw new NotImplementedException("TODO: > 2 DIMENSIONAL ARRAYS");
@@ -585,16 +585,16 @@ namespace Rapid.Xml {
 						return;
 
 					// Gather up array
-					Array arr2 = Array.CreateInstance(foo_bar.MakeArrayType(), list_node.Count);
+					Array rows = Array.CreateInstance(inner_type.MakeArrayType(), list_node.Count);
 					for (int k = 0; k < list_node.Count; k++) {
-						XmlNode foobar = list_node[k];
+						XmlNode row_node = list_node[k];
 						// A row node with no children yields a null row.
-						Array arr = DeserializeArray(foobar, foo_bar);
-						arr2.SetValue(arr, k);
+						Array row = DeserializeArray(row_node, inner_type);
+						rows.SetValue(row, k);
 					}
 
 					// Apply to field
-					ReflectionTools.SetValue(f, obj, arr2);
+					ReflectionTools.SetValue(f, obj, rows);
 				}
 
 				// Collection array (Classic?)
@@ -717,10 +717,10 @@ namespace Rapid.Xml {
 			// Get all the children in the array
 			ArrayList contents = new ArrayList(node.Count);
 			for (int k = 0; k < node.Count; k++) {
-				XmlNode arr = node[k];
+				XmlNode element_node = node[k];
 				// Null results from failed elements are kept in place, so the array length always
 				// equals the child count.
-				contents.Add(DeserializeInternal(arr, elemType));
+				contents.Add(DeserializeInternal(element_node, elemType));
 			}
 
 			// Set and return array
@@ -732,14 +732,14 @@ namespace Rapid.Xml {
 		protected IList DeserializeList(XmlNode node, Type listType) {
 			// Get inner type
 			Type[] list_argz = listType.GetGenericArguments();
-			Type list_type = list_argz.Length > 0 ? list_argz[0] : null;
+			Type item_type = list_argz.Length > 0 ? list_argz[0] : null;
 
 			// Create the list & go through its children to build it up
 			IList list = (IList)Activator.CreateInstance(listType);
 			for (int k = 0; k < node.Count; k++) {
 				XmlNode en = node[k];
 				// Each element goes through Deserialize with the current attribute filter.
-				list.Add(list_type != null ? Deserialize(en, list_type) : Deserialize(en));
+				list.Add(item_type != null ? Deserialize(en, item_type) : Deserialize(en));
 			}
 
 			// Return the list

@@ -57,7 +57,7 @@ namespace Rapid.Collections
         public void Push( T element ) {
             Add( element );
             if ( this._count > 1 ) {
-                SinkDown( EndIndex );
+                SiftUp( EndIndex );
             }
         }
 
@@ -69,7 +69,7 @@ namespace Rapid.Collections
             T end = PopLast();
             if ( this._count > 0 ) {
                 this._content[0] = end;
-                BubbleUp( 0 );
+                SiftDown( 0 );
             }
             return root;
         }
@@ -104,7 +104,7 @@ namespace Rapid.Collections
         /// Swaps the node upward while it compares lower than its parent, with equal items left in
         /// place.
         /// </summary>
-        private void SinkDown( int nodeIndex ) {
+        private void SiftUp( int nodeIndex ) {
             T element = this._content[ nodeIndex ];
             int parentIndex = 0;
             T parent = default(T);
@@ -124,7 +124,7 @@ namespace Rapid.Collections
         /// <summary>
         /// Moves the node down, swapping with the smaller child while that child is smaller.
         /// </summary>
-        private void BubbleUp( int n ) {
+        private void SiftDown( int n ) {
             int len = this._count;
             T element = this._content[n];
             int swapIndex = 0;

@@ -181,7 +181,7 @@ namespace Rapid.Collections
 
             public bool MoveNext() {
                 // Runs over Capacity cells in array order, not over the array length.
-                return ( this._index = this._index + 1 ) < this._list.Capacity;
+                return ++this._index < this._list.Capacity;
             }
 
             public void Dispose() {
@@ -190,11 +190,11 @@ namespace Rapid.Collections
         }
 
         IEnumerator<T> IEnumerable<T>.GetEnumerator() {
-            return (IEnumerator<T>)new Enumerator(this);
+            return new Enumerator(this);
         }
 
         IEnumerator IEnumerable.GetEnumerator() {
-            return (IEnumerator)new Enumerator(this);
+            return new Enumerator(this);
         }
     }
 }

@@ -240,7 +240,7 @@ namespace Rapid.Collections
             }
 
             public bool MoveNext() {
-                return ( this._index = this._index + 1 ) < this._list.Capacity;
+                return ++this._index < this._list.Capacity;
             }
 
             public void Dispose() {
@@ -249,11 +249,11 @@ namespace Rapid.Collections
         }
 
         IEnumerator<T> IEnumerable<T>.GetEnumerator() {
-            return (IEnumerator<T>)new Enumerator(this);
+            return new Enumerator(this);
         }
 
         IEnumerator IEnumerable.GetEnumerator() {
-            return (IEnumerator)new Enumerator(this);
+            return new Enumerator(this);
         }
     }
 }

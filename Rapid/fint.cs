@@ -11,9 +11,9 @@ public struct fint: IEquatable<fint>, IComparable<fint> {
     public const int SHIFT_AMOUNT = 12; //12
     public const int MOD = (1 << SHIFT_AMOUNT) - 1;
     public const int ShiftInt = 1 << SHIFT_AMOUNT;
-    public const float ShiftFloat = (float)ShiftInt;
+    public const float ShiftFloat = ShiftInt;
     public const float ShiftFloatK = 1f / ShiftFloat;
-    public const double ShiftDouble = (double)ShiftInt;
+    public const double ShiftDouble = ShiftInt;
     public const double ShiftDoubleThou = ShiftDouble / 1000.0;
     public const double ShiftDoubleK = 1.0 / ShiftDouble;
 
@@ -28,7 +28,7 @@ public struct fint: IEquatable<fint>, IComparable<fint> {
     /// </summary>
     public fint(int preDecimal, int postDecimal) {
         //post decimals are always 1000 max, allow conversion to number equal to 1000 with 12 bit
-        var postK = (int)((double)postDecimal * ShiftDoubleThou);
+        var postK = (int)(postDecimal * ShiftDoubleThou);
 
         raw = (((preDecimal << SHIFT_AMOUNT) | (postK & MOD)));
     }
@@ -86,7 +86,7 @@ public struct fint: IEquatable<fint>, IComparable<fint> {
 
     public double DoubleValue {
         get {
-            return (double)raw * ShiftDoubleK;
+            return raw * ShiftDoubleK;
         }
     }
 

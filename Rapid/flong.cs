@@ -13,9 +13,9 @@ public struct flong: IEquatable<flong>, IComparable<flong> {
     public const long SHIFT_AMOUNT_L = 12;
     public const long MOD = (1L << SHIFT_AMOUNT) - 1L;
     public const long ShiftOne = 1L << SHIFT_AMOUNT;
-    public const float ShiftFloat = (float)ShiftOne;
-    public const float ShiftFloatK = 1f / (float)ShiftOne;
-    public const double ShiftOneDouble = (double)ShiftOne;
+    public const float ShiftFloat = ShiftOne;
+    public const float ShiftFloatK = 1f / ShiftOne;
+    public const double ShiftOneDouble = ShiftOne;
     public const double ShiftDoubleThou = ShiftOneDouble / 1000.0;
     public const double ShiftDoubleK = 1.0 / ShiftOneDouble;
 
@@ -32,7 +32,7 @@ public struct flong: IEquatable<flong>, IComparable<flong> {
 
     public flong(long preDecimal, int postDecimal) {
         //post decimals are always 1000 max, allow conversion to number equal to 1000 with 12 bit
-        var postK = (ulong)((double)postDecimal * ShiftDoubleThou);
+        var postK = (ulong)(postDecimal * ShiftDoubleThou);
 
         raw = (((preDecimal << SHIFT_AMOUNT) | (long)(postK & MOD)));
     }

@@ -98,7 +98,7 @@ public struct flong: IEquatable<flong>, IComparable<flong> {
             numberOfIterations = 16;
         }
         else if (f.raw > 100 * ShiftOne) {
-            numberOfIterations = SHIFT_AMOUNT;
+            numberOfIterations = 12;
         }
         return flong.Sqrt(f, numberOfIterations);
     }

@@ -131,11 +131,11 @@ namespace Rapid
             // The counter goes up before timing, so the first frame is number 1.
             ++this.FrameCount;
             DateTime now = this.Now;
-            double ts = this._realTimeSinceStartup;
+            double previousRealTime = this._realTimeSinceStartup;
             this._realTimeSinceStartup = ( now - this._startupTime ).TotalSeconds;
             // Real time is measured from startup, so the step is the gap since the last tick, or
             // since startup on the first frame.
-            double delta = this._realTimeSinceStartup - ts;
+            double delta = this._realTimeSinceStartup - previousRealTime;
             // Clamped before smoothing and scaling; a 1 s hitch counts as 0.15 s everywhere below.
             this.RealDelta = Mathr.Min((float)delta, this.MaxDelta);
             this.RealDeltaSmoothing.Push( this.RealDelta );

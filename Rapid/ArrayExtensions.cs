@@ -29,8 +29,7 @@ namespace Rapid
         /// Pads with defaultValue until Count reaches capacity; it never shrinks or overwrites.
         /// </summary>
         public static void ExpandCapacity<T>(this IList<T> list, int capacity, T defaultValue = default(T)) {
-            int ct = list.Count;
-            for ( int i = ct; i < capacity; ++i ) {
+            for ( int i = list.Count; i < capacity; ++i ) {
                 list.Add( defaultValue );
             }
         }

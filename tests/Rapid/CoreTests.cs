@@ -10,7 +10,7 @@ namespace Game.Tests
 {
     public class CoreTests
     {
-        // 5. Frame clock
+        // Frame clock
         [Fact]
         public void GlobalClockTicksScalesAndPublishesToRTime() {
             var clock = new Clock(true, true);
@@ -41,7 +41,7 @@ namespace Game.Tests
             Assert.Equal(0f, clock.DeltaK);
         }
 
-        // 6. Easing
+        // Easing
         [Fact]
         public void EaseCurvesAnimateAndPunch() {
             Assert.Equal(5f, EaseType.QuadInOut.Animate(0.5f, 0f, 10f), 4);
@@ -57,7 +57,7 @@ namespace Game.Tests
             Assert.Equal(40f, EaseMath.QuadIn(2f, 0f, 10f), 4);
         }
 
-        // 7. Fixed-point numbers
+        // Fixed-point numbers
         [Fact]
         public void FixedPointArithmeticComparisonsAndConversions() {
             fint a = fint.FromDouble(2.5);
@@ -91,7 +91,7 @@ namespace Game.Tests
             Assert.Throws<ArithmeticException>(() => flong.Sqrt(flong.OneMinus));
         }
 
-        // 8. Masks, Enum<T>, anchors, array helpers
+        // Masks, Enum<T>, anchors, array helpers
         [Fact]
         public void MasksEnumsAnchorsAndArrays() {
             int mask = Mask.SetFlagAt(0, 3, true) | Mask.SetFlags(0, 2, true);
@@ -126,7 +126,7 @@ namespace Game.Tests
             Assert.Throws<ArgumentException>(() => Enum<LoopMode>.Parse("cycle"));
         }
 
-        // 9. 2-D grids
+        // 2-D grids
         [Fact]
         public void GridsIndexRowMajorAndSectorsShift() {
             IGrid2<int> square = Grid2.CreateGrid(new Point2(4, 2), new int[8]);
@@ -160,7 +160,7 @@ namespace Game.Tests
             Assert.Equal(16, grid.Count(v => v == 1));
         }
 
-        // 10. Priority heap
+        // Priority heap
         [Fact]
         public void BinaryHeapPopsInPriorityOrder() {
             var heap = new BinaryHeap<int>(2);
@@ -181,7 +181,7 @@ namespace Game.Tests
             Assert.ThrowsAny<IndexOutOfRangeException>(() => heap.Pop());
         }
 
-        // 11. Named resource collections
+        // Named resource collections
         private sealed class Named
         {
             public string Name;

@@ -147,8 +147,8 @@ namespace Rapid.Collections
                     child2 = this._content[child2Index];
                     // The right child has to beat the smaller of the node and the left child, so
                     // the least of the three moves up.
-                    T element2 = ( swapIndex >= 0 ) ? child1 : element;
-                    if ( child2.CompareTo(element2) < 0 ) {
+                    T smaller = ( swapIndex >= 0 ) ? child1 : element;
+                    if ( child2.CompareTo(smaller) < 0 ) {
                         swapIndex = child2Index;
                     }
                 } 

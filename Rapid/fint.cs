@@ -43,7 +43,7 @@ public struct fint: IEquatable<fint>, IComparable<fint> {
     /// </summary>
     public static readonly fint Third = One / fint.FromWholeNumber(3);
     public static readonly fint Quarter = new fint(0, 250);
-    public static readonly fint Eight = new fint(0, 125);
+    public static readonly fint Eighth = new fint(0, 125);
 
     public static readonly fint MaxValue = new fint(int.MaxValue);
     public static readonly fint MinValue = new fint(int.MinValue);
@@ -58,8 +58,8 @@ public struct fint: IEquatable<fint>, IComparable<fint> {
 	public static readonly fint Sqrt2 = fint.Sqrt(fint.FromWholeNumber(2));
 	public static readonly fint Sqrt3 = fint.Sqrt(fint.FromWholeNumber(3));
 
-    public static readonly fint DotHalfQuarterMax = One - fint.Eight;
-    public static readonly fint DotHalfQuarterMin = OneMinus + fint.Eight;
+    public static readonly fint DotHalfQuarterMax = One - fint.Eighth;
+    public static readonly fint DotHalfQuarterMin = OneMinus + fint.Eighth;
 
 	//The sine table is for q12
 	readonly static int[] SIN_TABLE = new int[]{0,71,142,214,285,357,428,499,570,641,711,781,851,921,990,

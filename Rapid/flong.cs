@@ -44,7 +44,7 @@ public struct flong: IEquatable<flong>, IComparable<flong> {
     public static readonly flong Half = new flong(0, 500);
     public static readonly flong Third = One / flong.FromWholeNumber(3);
     public static readonly flong Quarter = new flong(0, 250);
-    public static readonly flong Eight = new flong(0, 125);
+    public static readonly flong Eighth = new flong(0, 125);
 
     public static readonly flong MaxValue = new flong(int.MaxValue);
     public static readonly flong MinValue = new flong(int.MinValue);
@@ -59,8 +59,8 @@ public struct flong: IEquatable<flong>, IComparable<flong> {
 	public static readonly flong Sqrt2 = flong.Sqrt(flong.FromWholeNumber(2));
 	public static readonly flong Sqrt3 = flong.Sqrt(flong.FromWholeNumber(3));
 
-    public static readonly flong DotHalfQuarterMax = One - flong.Eight;
-    public static readonly flong DotHalfQuarterMin = OneMinus + flong.Eight;
+    public static readonly flong DotHalfQuarterMax = One - flong.Eighth;
+    public static readonly flong DotHalfQuarterMin = OneMinus + flong.Eighth;
 
 	//The sine table is for q12
 	readonly static int[] SIN_TABLE = new int[]{0,71,142,214,285,357,428,499,570,641,711,781,851,921,990,

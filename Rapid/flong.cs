@@ -10,7 +10,7 @@ namespace Rapid {
 public struct flong: IEquatable<flong>, IComparable<flong> {
     //note: the 12 bits to the right are the post decimal bits and the rest is for big ints
     public const int SHIFT_AMOUNT = 12;
-    public const long SHIFT_AMOUNT_L = 12;
+    public const long SHIFT_AMOUNT_L = SHIFT_AMOUNT;
     public const long MOD = (1L << SHIFT_AMOUNT) - 1L;
     public const long ShiftOne = 1L << SHIFT_AMOUNT;
     public const float ShiftFloat = ShiftOne;

@@ -24,7 +24,7 @@ namespace Rapid
         public bool IsGlobal { get; private set; }
         public double FixedTime = 0.0;
         public double TimeSinceStartup = 0.0;
-        public float FixedDelta = 0.016666668f;
+        public float FixedDelta = 1.0f / 60.0f;
         public float RealDelta = 0.0f;
         public float RealSmoothDelta = 0.0f;
         public float Delta = 0.0f;

@@ -233,13 +233,13 @@ namespace Rapid.Xml
 			{
                 // IndexOf uses the attribute's own equality, not its name, so a same-named but
                 // unequal attribute gets added as a second entry.
-                int anodepos = Attributes.IndexOf(attrib);
+                int index = Attributes.IndexOf(attrib);
 
-                if(anodepos >= 0)
+                if(index >= 0)
                 {
                     if (overwriteAttributes)
                     {
-                        Attributes[anodepos].Overwrite(attrib);
+                        Attributes[index].Overwrite(attrib);
                     }
                 }
                 else
@@ -262,18 +262,18 @@ namespace Rapid.Xml
             return Children[pos];
 		}
 
-		public XmlNode FindChild(string type)
+		public XmlNode FindChild(string name)
 		{
 			for (int i = 0; i < Count; i++)
 			{
-				if (GetChild(i).Name == type)
+				if (GetChild(i).Name == name)
 				{
 					return GetChild(i);
 				}
 			}
 
 			// Unlike TryFindChild this throws; only the first child with that name is returned.
-			throw new Exception("Could not find child \"" + type + "\"!");
+			throw new Exception("Could not find child \"" + name + "\"!");
 		}
 
 		// Returns null if did not find child

@@ -14,7 +14,7 @@ namespace Rapid.Xml {
 		/// Cached so each layout lookup reuses one Type handle instead of evaluating typeof on
 		/// every call.
 		/// </summary>
-		internal static Type XmlLayoutAttribute = typeof(XmlLayout);
+		internal static Type XmlLayoutType = typeof(XmlLayout);
 
 		// Types
 		protected static readonly Type XmlSerializableType = typeof(IXmlSerializable);
@@ -27,20 +27,20 @@ namespace Rapid.Xml {
 		public static XmlLayoutOptions GetLayoutOptions<T>(T m) where T : MemberInfo {
 			// Only the first XmlLayout found is used, even though the attribute allows multiple
 			// instances; inherited ones are included.
-			object[] l = m.GetCustomAttributes(XmlLayoutAttribute, true);
-			return (l == null || l.Length <= 0) ? XmlLayoutOptions.None : ((XmlLayout)(l[0])).Layout;
+			object[] layouts = m.GetCustomAttributes(XmlLayoutType, true);
+			return (layouts == null || layouts.Length <= 0) ? XmlLayoutOptions.None : ((XmlLayout)(layouts[0])).Layout;
 		}
 		/// <summary>
 		/// The member's own XmlLayout wins; without one, the layout declared on type t is used
 		/// instead.
 		/// </summary>
 		public static XmlLayoutOptions GetLayoutOptions<T>(T m, Type t) where T : MemberInfo {
-			object[] l = m.GetCustomAttributes(XmlLayoutAttribute, true);
-			return (l == null || l.Length <= 0) ? GetLayoutOptions(t) : ((XmlLayout)(l[0])).Layout;
+			object[] layouts = m.GetCustomAttributes(XmlLayoutType, true);
+			return (layouts == null || layouts.Length <= 0) ? GetLayoutOptions(t) : ((XmlLayout)(layouts[0])).Layout;
 		}
 		public static XmlLayoutOptions GetLayoutOptions(Type t) {
-			object[] l = t.GetCustomAttributes(XmlLayoutAttribute, true);
-			return (l == null || l.Length <= 0) ? XmlLayoutOptions.None : ((XmlLayout)(l[0])).Layout;
+			object[] layouts = t.GetCustomAttributes(XmlLayoutType, true);
+			return (layouts == null || layouts.Length <= 0) ? XmlLayoutOptions.None : ((XmlLayout)(layouts[0])).Layout;
 		}
 		#endregion
 		#region Methods

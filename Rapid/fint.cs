@@ -99,9 +99,7 @@ public struct fint: IEquatable<fint>, IComparable<fint> {
     /// </summary>
     public static fint Sqrt(fint f) {
         //from flong Sqrt
-        var fl = new flong(f.raw);
-        var flSqrt = flong.Sqrt(fl);
-        return new fint(flSqrt.raw);
+        return new fint(flong.Sqrt(new flong(f.raw)).raw);
     }
 
     public static fint FromWholeNumber(int number) {

@@ -330,15 +330,15 @@ namespace Rapid.Xml {
 			}
 
 			// Polymorphism check
-			string dyn_type_name = null;
+			string dyn_attribute_name = null;
 			// For a dynamic type, the attribute named by IsDynamicOptional holds the concrete type
 			// name.
 			if (SerializationTools.IsDynamic(t)) {
 				// Might be an optional dynamic
-				bool dyn_optional = SerializationTools.IsDynamicOptional(t, out dyn_type_name);
+				bool dyn_optional = SerializationTools.IsDynamicOptional(t, out dyn_attribute_name);
 
 				// Get the value of the type
-				XmlAttribute attri = node.TryGetAttribute(dyn_type_name);
+				XmlAttribute attri = node.TryGetAttribute(dyn_attribute_name);
 				string dyn_type = (attri == null) ? String.Empty : attri.Value;
 
 				// Invalid type
@@ -346,7 +346,7 @@ namespace Rapid.Xml {
 					// If the type attribute is missing and the type is optional or errors are off,
 					// the declared type t is used as is.
 					if (UseErrors && !dyn_optional) {
-						DeserializationException err = new DeserializationException("Couldn't find attribute \"" + dyn_type_name + "\" when deserializing type " + t.ToString() + Environment.NewLine + SourceError(node));
+						DeserializationException err = new DeserializationException("Couldn't find attribute \"" + dyn_attribute_name + "\" when deserializing type " + t.ToString() + Environment.NewLine + SourceError(node));
 						if (ThrowErrors) throw err;
 						_collectedErrors.Add(err);
 						return null;
@@ -486,12 +486,12 @@ namespace Rapid.Xml {
 						object enum_val = null;
 						// Enums use CombinedValues so that a flags value split across several
 						// values is joined before Enum.Parse.
-						string enum_tmp = attri.CombinedValues();
+						string enum_text = attri.CombinedValues();
 						try {
-							enum_val = Enum.Parse(t, enum_tmp);
+							enum_val = Enum.Parse(t, enum_text);
 						} catch {
 							if (UseErrors) {
-								Exception err = new Exception("Unable to parse Enum value \"" + enum_tmp + "\" as " + t + ". " + SourceError(node));
+								Exception err = new Exception("Unable to parse Enum value \"" + enum_text + "\" as " + t + ". " + SourceError(node));
 								if (ThrowErrors) throw err;
 								_collectedErrors.Add(err);
 							}

@@ -105,8 +105,7 @@ namespace ZalteVio
 
             // The quad is scaled uniformly so its width matches the screen's world width, e.g. a
             // 5-unit quad on a 10-unit screen is doubled.
-            float pixelScale = AppUtils.ScreenSizeWorld.x / quad.Width;
-            quad.Size2 *= pixelScale;
+            quad.Size2 *= AppUtils.ScreenSizeWorld.x / quad.Width;
         }
 
         /// <summary>
@@ -139,20 +138,20 @@ namespace ZalteVio
             // example, a 1024x512 texture on a 2048x1536 screen gives 2 against 3, so the height
             // fills and the width becomes 2x height.
             Point2 size = quad.renderer.material.mainTexture.GetSize();
-            float diff_width = (float )UnityEngine.Screen.width / (float)size.x;
-            float diff_height = Screen.height / (float)size.y;
+            float widthRatio = (float)Screen.width / size.x;
+            float heightRatio = Screen.height / (float)size.y;
 
             Vector3 pixelScale = AppUtils.PixelScale;
 
-            if (diff_width > diff_height) 
+            if (widthRatio > heightRatio) 
             {
                 quad.Width = (Screen.width - inset.x) * pixelScale.x;
-                quad.Height = (float)size.y *  ( quad.Width / (float)size.x );
+                quad.Height = size.y *  ( quad.Width / size.x );
             } 
             else 
             {
                 quad.Height = (Screen.height - inset.y) * pixelScale.y;
-                quad.Width = (float)size.x *  ( quad.Height / (float)size.y );
+                quad.Width = size.x *  ( quad.Height / size.y );
             }
         }
 
@@ -164,7 +163,7 @@ namespace ZalteVio
         {
             get 
             {
-                return (float)Screen.width / (float)Screen.height;
+                return (float)Screen.width / Screen.height;
             }
         }
 

@@ -144,7 +144,7 @@ public class MenuReceiver : MonoExtended, IPointerHandler, IGuiEventReciever
 
             if (obj.GetComponent<TextMesh>())
             {
-                var col = (Color)obj.GetComponent<TextMesh>().color;
+                var col = obj.GetComponent<TextMesh>().color;
                 obj.GetComponent<TextMesh>().color = new Color(col.r, col.g, col.b, 0);
             }
         }

@@ -45,10 +45,9 @@ namespace ZalteVio
 			}
 			Vector3 position = (!this.Local) ? base.Position3 : base.transform.localPosition;
 			Vector3 worldPoint = this.TargetCamera.ViewportToWorldPoint (this.Position);
-			float orthographicSize = this.TargetCamera.orthographicSize;
 			// World units per pixel is the view height (twice orthographicSize) over pixelHeight, e.g.
 			// size 5 on a 1000px screen gives 0.01, so a PixelOffset of 100 moves 1 unit.
-			float unitsPerPixel = orthographicSize * 2f / this.TargetCamera.pixelHeight;
+			float unitsPerPixel = this.TargetCamera.orthographicSize * 2f / this.TargetCamera.pixelHeight;
 			if (this.IgnoreX) {
 				worldPoint.x = position.x;
 			} else {

@@ -41,7 +41,7 @@ public class AppScript : MonoBehaviour
     /// Rebuilt in Start with exactly four entries. ChangeTextLanguage writes indexes 0 to 3
     /// directly.
     /// </summary>
-    public AppScript.AppData[] AppList;
+    public AppData[] AppList;
 
     /// <summary>
     /// Index of the list entry shown in the top panel. The arrow cases keep it between 0 and
@@ -61,7 +61,7 @@ public class AppScript : MonoBehaviour
         this.ScoundCamera.gameObject.SetActive(true);
         // Must come before ChangeTextLanguage, which writes into these four entries. Fields not
         // set there stay null.
-        this.AppList = new AppScript.AppData[4];
+        this.AppList = new AppData[4];
         this.ChangeTextLanguage();
         // Panel i gets entry i, so AppInfo must not hold more panels than AppList's four entries.
         // Renaming child 1 to the URL makes its click message the store link.

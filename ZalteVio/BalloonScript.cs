@@ -47,8 +47,7 @@ public class BalloonScript : MonoBehaviour
 		if (FloatUp==true)
 		{
 			// Rises 2 units per second while z falls by 0.25 per second.
-			var PostionV = new Vector3(transform.position.x, transform.position.y+2* Time.deltaTime, transform.position.z - 0.25f*Time.deltaTime);
-			transform.position = PostionV;
+			transform.position = new Vector3(transform.position.x, transform.position.y+2* Time.deltaTime, transform.position.z - 0.25f*Time.deltaTime);
 		}
 
 		if (Popped==true)

@@ -42,8 +42,7 @@ public class CalamityScript : MonoBehaviour
 		{
 			// Moves left 1.5 units per second. The sine term is added every frame, so the bob
 			// depends on frame rate.
-			var PostionV = new Vector3(transform.position.x-1.5f*Time.deltaTime, transform.position.y + 0.015f * Mathf.Sin (1*Time.time), transform.position.z);
-			transform.position = PostionV;
+			transform.position = new Vector3(transform.position.x-1.5f*Time.deltaTime, transform.position.y + 0.015f * Mathf.Sin (1*Time.time), transform.position.z);
 		}
 
 		if (Popped==true)
@@ -60,14 +59,12 @@ public class CalamityScript : MonoBehaviour
 						PoppedID++;
 						if (PoppedSPrites.Length <= PoppedID)
 						{
-						var PostionV = new Vector3(transform.position.x-1.5f * Time.deltaTime, transform.position.y-7 * Time.deltaTime, transform.position.z);
-						transform.position = PostionV;
+						transform.position = new Vector3(transform.position.x-1.5f * Time.deltaTime, transform.position.y-7 * Time.deltaTime, transform.position.z);
 						}
 				}
 				else
 				{
-					var PostionV = new Vector3(transform.position.x-1.5f * Time.deltaTime, transform.position.y-7 * Time.deltaTime, transform.position.z);
-					transform.position = PostionV;
+					transform.position = new Vector3(transform.position.x-1.5f * Time.deltaTime, transform.position.y-7 * Time.deltaTime, transform.position.z);
 				}
 				
 			}

@@ -382,10 +382,9 @@ public class MusicMesageReceiver : MonoBehaviour
 							FlasherParent.LookAt(new Vector3(FlasherParent.position.x, FlasherParent.position.y, 5000), new Vector3(WorldPosTutch.y, WorldPosTutch.x, 0));
 						}
 						Quaternion Q = FlasherParent.localRotation;
-						float f = Q.eulerAngles.z;
 						// LookAt may also set x and y rotation, so only z is kept to hold the knob
 						// flat.
-						Q.eulerAngles = new Vector3(0,0,f);
+						Q.eulerAngles = new Vector3(0,0,Q.eulerAngles.z);
 						FlasherParent.localRotation = Q;
 						FlasherParent.localRotation = Q;
 						FlasherBG.localRotation = Q;
@@ -414,8 +413,7 @@ public class MusicMesageReceiver : MonoBehaviour
 						FlasherParent.LookAt(new Vector3(FlasherParent.position.x, FlasherParent.position.y, 5000), new Vector3(WorldPosTutch.y, WorldPosTutch.x, 0));
 					}
 					Quaternion Q = FlasherParent.localRotation;
-					float f = Q.eulerAngles.z;
-					Q.eulerAngles = new Vector3(0,0,f);
+					Q.eulerAngles = new Vector3(0,0,Q.eulerAngles.z);
 					FlasherParent.localRotation = Q;
 					FlasherParent.localRotation = Q;
 					FlasherBG.localRotation = Q;
@@ -446,8 +444,7 @@ public class MusicMesageReceiver : MonoBehaviour
 							WiperParent.LookAt(new Vector3(WiperParent.position.x, WiperParent.position.y, 5000), new Vector3(-WorldPosTutch.y, WorldPosTutch.x, 0));
 							//Chance the rotation to unity acording to our new calc
 							Quaternion Q = WiperParent.localRotation;
-							float f = Q.eulerAngles.z;
-							Q.eulerAngles = new Vector3(0,0,f);
+							Q.eulerAngles = new Vector3(0,0,Q.eulerAngles.z);
 							WiperParent.localRotation = Q;
 							WiperParent.localRotation = Q;
 							WiperBG.localRotation = Q;
@@ -477,8 +474,7 @@ public class MusicMesageReceiver : MonoBehaviour
 						WiperParent.LookAt(new Vector3(WiperParent.position.x, WiperParent.position.y, 5000), new Vector3(-WorldPosTutch.y, WorldPosTutch.x, 0));
 						//Chance the rotation to unity acording to our new calc
 						Quaternion Q = WiperParent.localRotation;
-						float f = Q.eulerAngles.z;
-						Q.eulerAngles = new Vector3(0,0,f);
+						Q.eulerAngles = new Vector3(0,0,Q.eulerAngles.z);
 						WiperParent.localRotation = Q;
 						WiperParent.localRotation = Q;
 						WiperBG.localRotation = Q;

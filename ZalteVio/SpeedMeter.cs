@@ -34,16 +34,16 @@ public class SpeedMeter : MonoBehaviour {
 		
 		Quaternion Q = transform.localRotation;
 		// Cos adds a wobble of at most one degree either way.
-		float f = CurrentDegree + Mathf.Cos(Timmer);
+		float angle = CurrentDegree + Mathf.Cos(Timmer);
 		//We add the vaibrating
-		if(f > 180 && f < 220){
-			f = 180;
+		if(angle > 180 && angle < 220){
+			angle = 180;
 		}
-		else if(f < 280 && f > 230){
-			f = 230;
+		else if(angle < 280 && angle > 230){
+			angle = 230;
 		}
 		
-		Q.eulerAngles = new Vector3(0,0, f + 110); 
+		Q.eulerAngles = new Vector3(0,0, angle + 110); 
 		transform.localRotation = Q;
 	}
 }

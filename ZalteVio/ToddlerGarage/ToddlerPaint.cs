@@ -123,9 +123,9 @@ namespace ZalteVio.ToddlerGarage
                 TargetHeight = 786;
             ScreenHeight = Camera.main.orthographicSize*2;
             ScreenWidth = (ScreenHeight/Screen.height)*Screen.width;
-            float xd = ScreenWidth/ TargetWidth*100;
-            float yd = ScreenHeight / TargetHeight*(108);
-            BG.transform.localScale= new Vector3(xd,yd,0.1f);
+            float bgScaleX = ScreenWidth/ TargetWidth*100;
+            float bgScaleY = ScreenHeight / TargetHeight*(108);
+            BG.transform.localScale= new Vector3(bgScaleX,bgScaleY,0.1f);
             CanvasWidth = 2048;
             CanvasHeight = 1024;
             float LeftSide= CameraConvert.ScreenToWorldPoint( new Vector3(Screen.width * (1-percentageIcons),Screen.height *0.5f,502.1f)).x;

@@ -159,7 +159,7 @@ namespace ZalteVio.ToddlerGarage
             int layer = 0;
             SpriteCameraSetting cameraSetting = SpriteDatabase.Current.GetCameraSetting(layer);
             _pixelsToWorld = cameraSetting.Scale;
-            _canvasBounds = new Aabb2((Vector2)CanvasMin.position, (Vector2)CanvasMax.position);
+            _canvasBounds = new Aabb2(CanvasMin.position, CanvasMax.position);
             _canvasSize = _canvasBounds.Size;
             // Width is capped at 2048 and rounded up to a power of two, e.g. 1500 px becomes 2048.
             // Height stays at the value set in Start.

@@ -156,7 +156,6 @@ namespace ZalteVio
 		}
 			
 			Vector3 iconPos = Vector3.zero;
-			int layer = LayerMask.NameToLayer("GuiLayer2");
 			// A row wraps at twice the distance of Anchor1 from the centre.
 			float wrapX = Mathr.Abs(Anchor1.localPosition.x) * 2f;
 			MovieInfo[] movies = Movies.GetComponent<MoviePlayer>().Movies;

@@ -76,7 +76,7 @@ namespace ZalteVio
             SetActive(false);
         }
 
-        public void OnClick(Rapid.Unity.Gui.IGuiClickable sender, Rapid.Unity.Gui.WorldPointer pointer)
+        public void OnClick(IGuiClickable sender, WorldPointer pointer)
         {
             switch (sender.Name)
             {
@@ -85,7 +85,7 @@ namespace ZalteVio
                 break;
             default:
                 // Any name other than "close" is parsed as a SystemLanguage name.
-                Rapid.Unity.Localization.LanguageDatabase.CurrentLanguage = Rapid.Enum<UnityEngine.SystemLanguage>.Parse(sender.Name);
+                Rapid.Unity.Localization.LanguageDatabase.CurrentLanguage = Enum<SystemLanguage>.Parse(sender.Name);
                 SelectSound.Play();
                 break;
             }
@@ -97,11 +97,11 @@ namespace ZalteVio
             return;
         }
 
-        public void OnSubmit(Rapid.Unity.Gui.TextInput sender)
+        public void OnSubmit(TextInput sender)
         {
         }
 
-        public void OnSnap(Rapid.Unity.Gui.ScrollList sender)
+        public void OnSnap(ScrollList sender)
         {
         }
     }

@@ -18,12 +18,12 @@ public class YesNoScript : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        if (Rapid.Unity.Localization.LanguageDatabase.CurrentLanguageString == "Swedish")
+        if (LanguageDatabase.CurrentLanguageString == "Swedish")
             YesText.GetComponent<TextMesh>().text = "Ja";
         else
             YesText.GetComponent<TextMesh>().text = "Yes";
 
-        if (Rapid.Unity.Localization.LanguageDatabase.CurrentLanguageString == "Swedish")
+        if (LanguageDatabase.CurrentLanguageString == "Swedish")
             NoText.GetComponent<TextMesh>().text = "Nej";
         else
             NoText.GetComponent<TextMesh>().text = "No";

@@ -273,10 +273,10 @@ namespace ZalteVio.Movies
         /// </summary>
         private Sprite SpawnGetIcon(MovieInfo movie)
         {
-            IPooled sp = MovieIconNoBtn.SpawnGet();
-            sp.transform.parent = NextMovieAnimator.transform;
-            sp.transform.localPosition = Vector3.zero;
-            Sprite child = sp.GetComponent<Sprite>();
+            IPooled pooled = MovieIconNoBtn.SpawnGet();
+            pooled.transform.parent = NextMovieAnimator.transform;
+            pooled.transform.localPosition = Vector3.zero;
+            Sprite child = pooled.GetComponent<Sprite>();
             child.SetType(movie.Icon);
             child.Opacity = 0;
             return child;

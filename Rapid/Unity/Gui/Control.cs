@@ -161,62 +161,62 @@ namespace Rapid.Unity.Gui
 
             // Assign input
             LinkedListNode<Control> current = AllActiveControls.First;
-            Control cr = null;
+            Control control = null;
             while (current != null)
             {
-                cr = current.Value;
+                control = current.Value;
                 // The node is advanced first so every continue below still moves on.
                 current = current.Next;
 
                 // Listed controls that are inactive or disabled are skipped, and the warning
                 // appears only in the editor.
-                if (!cr.Active || !cr.enabled)
+                if (!control.Active || !control.enabled)
                 {
                     if (Application.isEditor)
-                        UnityEngine.Debug.LogWarning("Control " + cr.name + " is in active list but is not active/enabled!");
+                        UnityEngine.Debug.LogWarning("Control " + control.name + " is in active list but is not active/enabled!");
                     continue; // continue to the next control
                 }
 
                 // Makes sure the control is within the mask (too bad that full 32 bit mask is not possible)
-                if (!cr.IsInMask(HitMask)) continue;
+                if (!control.IsInMask(HitMask)) continue;
 
                 // Pop order follows the heap's use of CompareTo, which compares z only.
-                SortedControls.Push(cr);
+                SortedControls.Push(control);
             }
 
             // Go through all controls sorted by z, and pick the top one that will have input
-            Control _hit = null;
+            Control hit = null;
             while (SortedControls.Count > 0)
             {
-                cr = SortedControls.Pop();
-                WorldPointer cp = GetPointer(pointers, cr.Layer);
+                control = SortedControls.Pop();
+                WorldPointer pointer = GetPointer(pointers, control.Layer);
 
                 // If reserved input, just asign reserved input to all controls
-                if (_hit != null)
+                if (hit != null)
                 {
                     // After the first hit, every remaining control gets only OnReservedInput, with
                     // no bounds update or hit test.
-                    cr.OnReservedInput(cp);
+                    control.OnReservedInput(pointer);
                     continue;
                 }
 
                 // Bounds are updated just before the hit test so it uses current positions. The
                 // hit control is then given a null sender to mark it as the first receiver.
-                cr.UpdateBounds();
+                control.UpdateBounds();
 
-                if (!cr.CanRecieveInput(cp)) continue;
+                if (!control.CanRecieveInput(pointer)) continue;
 
                 // Great, this control is a hit
-                cr.RecieveInput(cp, null);
+                control.RecieveInput(pointer, null);
 
                 if (debug && Application.isEditor)
-                    cr.DebugDrawBounds(Color.red, 0.5f);
+                    control.DebugDrawBounds(Color.red, 0.5f);
 
-                _hit = cr;
+                hit = control;
             }
 
-            LastHitControl = _hit;
-            return _hit != null; // The input has been assigned, and the pointer has set AssignedObject to this
+            LastHitControl = hit;
+            return hit != null; // The input has been assigned, and the pointer has set AssignedObject to this
         }
 
         public virtual bool Touches(Vector2 point)
@@ -267,15 +267,15 @@ namespace Rapid.Unity.Gui
         /// <summary>
         /// Overridable to determine whether or not a pointer touches the control.
         /// </summary>
-        public virtual bool CanRecieveInput(WorldPointer d)
+        public virtual bool CanRecieveInput(WorldPointer pointer)
         {
-            return Touches(d.WorldPosition);
+            return Touches(pointer.WorldPosition);
         }
 
         /// <summary>
         /// Assigns the input to this control, or forwards it to the input forwarder.
         /// </summary>
-        public virtual void RecieveInput(WorldPointer d, Control sentFrom)
+        public virtual void RecieveInput(WorldPointer pointer, Control sentFrom)
         {
             _sender = sentFrom;
             // _sender is recorded even when the input is forwarded on.
@@ -283,14 +283,14 @@ namespace Rapid.Unity.Gui
             {
                 // The first control in a forwarding chain is kept as sender: if A forwards to B
                 // and B to C, C sees A.
-                _inputForwarder.RecieveInput(d, (sentFrom == null) ? this : sentFrom);
+                _inputForwarder.RecieveInput(pointer, (sentFrom == null) ? this : sentFrom);
                 return;
             }
 
-            _assignedInput = d;
+            _assignedInput = pointer;
             // The pointer records the control that actually keeps the input, which is the end of
             // any forwarding chain.
-            d.Pointer.AssignedObject = this;
+            pointer.Pointer.AssignedObject = this;
             OnInput();
         }
 
@@ -328,7 +328,7 @@ namespace Rapid.Unity.Gui
         /// <summary>
         /// Called after an input is in the stack of controls, but after the first control was assigned
         /// </summary>
-        public virtual void OnReservedInput(WorldPointer d)
+        public virtual void OnReservedInput(WorldPointer pointer)
         {
             ;
         }

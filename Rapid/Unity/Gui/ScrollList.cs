@@ -202,8 +202,7 @@ namespace Rapid.Unity.Gui
 				{					
 					if(_containedControls.Count == 1)
 						return _containedControls[0];
-					int i = SnappedIndex;
-					return _containedControls[i];
+					return _containedControls[SnappedIndex];
 				}
 				return null;
 			}
@@ -289,10 +288,10 @@ namespace Rapid.Unity.Gui
 				{
 					// The pull is at least MinimumDragThreshold, so the list does not crawl on the
 					// last bit before the edge.
-					float d = outOfBounds > 0 ? Mathr.Max( outOfBounds, MinimumDragThreshold)
+					float pull = outOfBounds > 0 ? Mathr.Max( outOfBounds, MinimumDragThreshold)
 									: Mathr.Min(outOfBounds, -MinimumDragThreshold);
-					float a = -d * ScrollBack * delta;
-					Mathr.SeekLinear(ref _scrollVelocity, a, ScrollBackAcceleration * AbsVelocity *delta);
+					float targetVelocity = -pull * ScrollBack * delta;
+					Mathr.SeekLinear(ref _scrollVelocity, targetVelocity, ScrollBackAcceleration * AbsVelocity *delta);
 					// State 3 raises OnSnap once the list is back in bounds. States: 0 idle, 1
 					// released after a drag, 2 seeking _snapNearest, 3 returning from out of
 					// bounds.
@@ -402,10 +401,9 @@ namespace Rapid.Unity.Gui
 				return;
 			}
 
-			float d = Mathr.Abs( delta );
 			// A faster frame replaces the velocity outright. A slower one only blends in, keeping
 			// inertia for the release.
-			if(d > Mathr.Abs( _scrollVelocity ))
+			if(Mathr.Abs( delta ) > Mathr.Abs( _scrollVelocity ))
 			{
 				_scrollVelocity = delta;
 			}else
@@ -445,14 +443,14 @@ namespace Rapid.Unity.Gui
 		void UpdatePosition()
 		{
 			Vector3 p = transform.localPosition;
-			float wp = RealPosition;
+			float realPosition = RealPosition;
 
 			if(_horizontal)
 			{
-				p.x = wp;
+				p.x = realPosition;
 			}else
 			{
-				p.y = wp;
+				p.y = realPosition;
 			}
 			if(Application.isEditor)
 			{
@@ -525,8 +523,7 @@ namespace Rapid.Unity.Gui
 			// serialized controls), before its slot is set in the list's space.
 			_containedControls.Add( control );
 			OnAdd( control );
-			int index = _containedControls.Count;
-			SetPosition( control.transform, index - 1);
+			SetPosition( control.transform, _containedControls.Count - 1);
 			
 			UpdateScrollBound();
 		}
@@ -541,21 +538,21 @@ namespace Rapid.Unity.Gui
 		public virtual void Remove(Control control)
 		{
 			bool isFound = false;
-			Control tc = null;
+			Control contained = null;
 			for(int i = 0; i < _containedControls.Count; i++)
 			{
-				tc = _containedControls[i];
+				contained = _containedControls[i];
 				// Only the first matching entry is removed.
-				if(!isFound && control == tc)
+				if(!isFound && control == contained)
 				{
 					_containedControls.RemoveAt(i);
 					i--;
 					isFound = true;
 					if(i < 0 || i >= _containedControls.Count)
 						continue;
-					tc = _containedControls[i];
+					contained = _containedControls[i];
 				}
-				SetPosition( tc.transform, i);
+				SetPosition( contained.transform, i);
 			}
 			UpdateScrollBound();
 		}

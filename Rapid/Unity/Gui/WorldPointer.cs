@@ -12,14 +12,13 @@ namespace Rapid.Unity.Gui
 		public Vector2 WorldPosition;
 		Vector2 _lastPosition;
 
-		public WorldPointer(Rapid.Input.InputPointer p, Camera camera)
+		public WorldPointer(Rapid.Input.InputPointer pointer, Camera camera)
 		{
-			Pointer = p;
+			Pointer = pointer;
 			Camera = camera;
 			// With no camera the position is zero. Last and current start equal, so the first
 			// Delta is zero.
-			Vector2 wp = camera == null ? Vector2.zero : (Vector2)camera.ScreenToWorldPoint(p.ScreenPosition);
-			_lastPosition = WorldPosition = wp;
+			_lastPosition = WorldPosition = camera == null ? Vector2.zero : (Vector2)camera.ScreenToWorldPoint(pointer.ScreenPosition);
 		}
 
 		public Vector2 Delta

@@ -35,17 +35,17 @@ namespace Rapid.Unity.Gui
 		}
 
 		/// <summary>
-		/// Repeats charType len times. For example, 3 and "*" give "***". A len of 0 or less gives
+		/// Repeats character len times. For example, 3 and "*" give "***". A len of 0 or less gives
 		/// an empty string.
 		/// </summary>
-		public static string BuildPasswordString(int len, string charType)
+		public static string BuildPasswordString(int len, string character)
 		{
-			string s = string.Empty;
+			string password = string.Empty;
 			for(int i = 0; i < len; i++)
 			{
-				s+=charType;
+				password+=character;
 			}
-			return s;
+			return password;
 		}
 
 		protected virtual void Start()
@@ -77,9 +77,9 @@ namespace Rapid.Unity.Gui
 
 		protected void UpdateText()
 		{
-			string s = UnityEngine.Input.inputString;
-			bool isTextChanged = s.Length > 0;
-			foreach(char c in s)
+			string input = UnityEngine.Input.inputString;
+			bool isTextChanged = input.Length > 0;
+			foreach(char c in input)
 			{
 				// A backspace on empty text does not count as a change.
 				if(c == '\b')

@@ -34,10 +34,9 @@ namespace Rapid.Unity.Gui
             _dragging = false;
             _startDrag = _assignedInput.WorldPosition;
 
-            // Make sure the direction that the limit is relative to fits the configured angle
-            Quaternion q = Quaternion.Euler(0, 0, _dragDirectionAngle);
+            // Make sure the direction that the limit is relative to fits the configured angle.
             // The angle turns up counterclockwise about z, so 90 gives (-1, 0).
-            _dragDirectionVector = q * Vector3.up;
+            _dragDirectionVector = Quaternion.Euler(0, 0, _dragDirectionAngle) * Vector3.up;
         }
 
         /// <summary>
@@ -73,10 +72,10 @@ namespace Rapid.Unity.Gui
                 Vector2 deltaVector = _assignedInput.WorldPosition - _startDrag;
                 // Squared lengths are compared to avoid a square root: a max of 2 compares against
                 // 4.
-                float m2 = deltaVector.sqrMagnitude;
+                float sqrDelta = deltaVector.sqrMagnitude;
 
                 // The drag has become too much and is being released
-                if (m2 > (_maxDragDelta * _maxDragDelta))
+                if (sqrDelta > (_maxDragDelta * _maxDragDelta))
                 {
                     // Only movement before the drag starts is limited. Once dragging, neither
                     // limit is checked again.
@@ -85,7 +84,7 @@ namespace Rapid.Unity.Gui
                 }
 
                 // Don't have a drag yet
-                if (m2 < (_minDragDelta * _minDragDelta))
+                if (sqrDelta < (_minDragDelta * _minDragDelta))
                     return;
 
                 // Make sure that the drag is within the angle limits if there are any

@@ -583,19 +583,18 @@ namespace Rapid.Unity.Gui
 
 		public void LoopWrapAll()
 		{
-			float p = _scrollPos + Offset + LoopOffset;
+			float position = _scrollPos + Offset + LoopOffset;
 			// Whole spacings are moved from _scrollPos into the loop position. Example: spacing 2
-			// and p 3.2 give d = 2, and _scrollPos drops by 4.
-			int d = Mathr.RoundInt( p / Spacing );
-			if(d == 0)
+			// and position 3.2 give 2 steps, and _scrollPos drops by 4.
+			int steps = Mathr.RoundInt( position / Spacing );
+			if(steps == 0)
 			{
 				return;
 			}
-			_loopPosition += d;
-			int len = _containedControls.Count;
-			Mathr.CircularWrap(ref _loopPosition, 0, len);
+			_loopPosition += steps;
+			Mathr.CircularWrap(ref _loopPosition, 0, _containedControls.Count);
 			
-			float delta = d * Spacing;
+			float delta = steps * Spacing;
 
 			_scrollPos -= delta;
 			// The snap target shifts by the same amount so a snap in progress keeps its place.

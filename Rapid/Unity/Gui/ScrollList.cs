@@ -622,12 +622,12 @@ namespace Rapid.Unity.Gui
 
 				if(ScaleElementsFromCenter)
 				{
-					float d = GetPos(t.position);
-					float dist = oneOverHalfExtent * Mathr.Abs(outOfBounds - d);
+					float position = GetPos(t.position);
+					float dist = oneOverHalfExtent * Mathr.Abs(outOfBounds - position);
 					dist = Mathr.Clamp01(dist * ScaleElementsAmount);
-					float f = ScaleElementsInverse ? Mathr.Lerp(dist, MinElementScale, 1f):
+					float scale = ScaleElementsInverse ? Mathr.Lerp(dist, MinElementScale, 1f):
 							Mathr.Lerp(dist, 1f, MinElementScale);
-					_containedControls[i].transform.localScale = new Vector3(f, f, 1f);
+					_containedControls[i].transform.localScale = new Vector3(scale, scale, 1f);
 				}
 			}
 		}

@@ -37,9 +37,9 @@ namespace Rapid.Unity.Localization
 		{
 			for(int i = 0;i < this.Entries.Count;i++)
 			{
-				LanguageValueKey v = this.Entries[i];
+				LanguageValueKey entry = this.Entries[i];
 
-				if(v.Language == language) { return v.Value; }
+				if(entry.Language == language) { return entry.Value; }
 			}
 
 			// A language with no entry uses DefaultSprite.

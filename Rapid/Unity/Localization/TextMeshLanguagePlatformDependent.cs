@@ -31,12 +31,12 @@ namespace Rapid.Unity.Localization
 				// Found sub-entry
 				if(Entries[i].Platform == platform)
 				{
-					TextEntry en = LanguageDatabase.Current.TryFindEntry(Entries[i].Id);
+					TextEntry platformEntry = LanguageDatabase.Current.TryFindEntry(Entries[i].Id);
 
-					if(en != null)
+					if(platformEntry != null)
 					{
-						_textMesh.characterSize = _originalScale * en.Scale;
-						_textMesh.text = en.Content;
+						_textMesh.characterSize = _originalScale * platformEntry.Scale;
+						_textMesh.text = platformEntry.Content;
 					}
 					else
 					{

@@ -125,7 +125,7 @@ namespace Game.Tests
             };
         }
 
-        // ---------------- 1. loading ----------------
+        // ---------------- loading ----------------
 
         [Fact]
         public void AwakeLoadsBothFormsFromEverySource()
@@ -148,7 +148,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // ---------------- 2. choosing the language ----------------
+        // ---------------- choosing the language ----------------
 
         [Fact]
         public void SavedLanguageWinsOverTheDevice()
@@ -209,7 +209,7 @@ namespace Game.Tests
             Assert.Equal(new[] { SystemLanguage.Swedish, SystemLanguage.English, SystemLanguage.Swedish }, recorder.Heard);
         }
 
-        // ---------------- 3. language-dependent components ----------------
+        // ---------------- language-dependent components ----------------
 
         [Fact]
         public void TextMeshFollowsTheLanguageWithItsFont()
@@ -313,7 +313,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // ---------------- 4. fonts by language ----------------
+        // ---------------- fonts by language ----------------
 
         [Fact]
         public void FontCollectorPicksTheFontOfTheLanguage()
@@ -348,7 +348,7 @@ namespace Game.Tests
             Assert.Equal("Body", font.Find("Unknown").GroupName);
         }
 
-        // ---------------- 5. entries from xml ----------------
+        // ---------------- entries from xml ----------------
 
         [Fact]
         public void EntriesLoadFromXml()
@@ -370,7 +370,7 @@ namespace Game.Tests
             Assert.Equal(2f, entry.Scale);
         }
 
-        // ---------------- leads mended in the text parser ----------------
+        // ---------------- the text parser ----------------
 
         [Fact]
         public void KeyParamsInAMultiLanguageFileStillChooseTheLanguage()

@@ -108,10 +108,10 @@ namespace Rapid.Unity.Behaviours
                     Vector3 pos = ShakeTransform.localPosition;
                     // The angle covers only half a turn, and the signed radius mirrors it onto the
                     // other half of the circle.
-                    Vector2 p = Radians2.ToVector(Random.Range(0, Mathf.PI)) * Random.Range(-shake, shake);
+                    Vector2 offset = Radians2.ToVector(Random.Range(0, Mathf.PI)) * Random.Range(-shake, shake);
 
-                    pos.x = p.x;
-                    pos.y = p.y;
+                    pos.x = offset.x;
+                    pos.y = offset.y;
 
                     ShakeTransform.localPosition = pos;
                     break;

@@ -145,7 +145,7 @@ namespace Game.Tests
         {
             public int Inputs, Reserved;
             public override void OnInput() { Inputs++; }
-            public override void OnReservedInput(WorldPointer d) { Reserved++; }
+            public override void OnReservedInput(WorldPointer pointer) { Reserved++; }
         }
 
         /// <summary>Records the sprite types the button asks for (no sprite database needed).</summary>

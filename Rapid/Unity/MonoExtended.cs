@@ -421,16 +421,16 @@ namespace Rapid.Unity
 
         public virtual XmlNode ToXml()
         {
-            XmlSerializerUnity s = new XmlSerializerUnity( SerializerOptions.ReadAttributes | SerializerOptions.SerializeAllPrivateMembers );
-            return s.Serialize( this );
+            XmlSerializerUnity serializer = new XmlSerializerUnity( SerializerOptions.ReadAttributes | SerializerOptions.SerializeAllPrivateMembers );
+            return serializer.Serialize( this );
         }
 
 
         public virtual XmlNode SerializeAllMembers()
         {
             // Uses the same options as ToXml, so both produce the same output.
-            XmlSerializerUnity s = new XmlSerializerUnity( SerializerOptions.ReadAttributes | SerializerOptions.SerializeAllPrivateMembers );
-            return s.Serialize( this );
+            XmlSerializerUnity serializer = new XmlSerializerUnity( SerializerOptions.ReadAttributes | SerializerOptions.SerializeAllPrivateMembers );
+            return serializer.Serialize( this );
         }
 
 

@@ -299,23 +299,23 @@ namespace Rapid.Unity
         // SpawnGet
         public IPooled SpawnGet(Vector3 position) 
         { 
-            IPooled n = GetObject(position);
-            n.Spawn();
-            return n;
+            IPooled pooled = GetObject(position);
+            pooled.Spawn();
+            return pooled;
         }
         public IPooled SpawnGet(Vector3 position, Quaternion rotation) 
         { 
-            IPooled n = GetObject(position);
-            n.transform.localRotation = rotation;
-            n.Spawn();
-            return n;
+            IPooled pooled = GetObject(position);
+            pooled.transform.localRotation = rotation;
+            pooled.Spawn();
+            return pooled;
         }
         public IPooled SpawnGetDelayed(Vector3 position, Quaternion rotation, float delay) 
         { 
-            IPooled n = GetObject(position);
-            n.transform.localRotation = rotation;
-            n.Spawn(delay);
-            return n;
+            IPooled pooled = GetObject(position);
+            pooled.transform.localRotation = rotation;
+            pooled.Spawn(delay);
+            return pooled;
         }
 
         public IPooled GetObject() { return GetObject(_prefabTransform.localPosition); }

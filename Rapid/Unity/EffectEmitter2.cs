@@ -403,7 +403,7 @@ namespace Rapid.Unity
             // We are still not at the max particle count, so we want to create a new one...
             if (_particles.Count < _maxParticles)
             {
-                var newParticle = _subEffectParticlePool.GetObject() as IPooled;
+                var newParticle = _subEffectParticlePool.GetObject();
                 // Reserved particles stay attached so the pool does not reclaim them while this
                 // emitter holds them.
                 newParticle.Reserved = true; // We don't want it to be removed from hierarchy

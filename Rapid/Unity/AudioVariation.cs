@@ -247,8 +247,8 @@ namespace Rapid.Unity
 
 		public AudioEffect Get()
 		{
-			var h = GetNext();
-			if(h != null) return h;
+			var handle = GetNext();
+			if(handle != null) return handle;
 			// Returns null once the pool has reached _maxNum and no source could be reused;
 			// callers then drop the sound.
 			if(_maxNum > 0 && _handles.Count >= _maxNum) return null;
@@ -258,35 +258,35 @@ namespace Rapid.Unity
 
 		internal AudioEffect CreateNew()
 		{
-			GameObject n = null;
+			GameObject go = null;
 			string name = "Sound_" + _clip.name + "_" + (_handles.Count + 1);
 
 			if(_audioSettings != null)
 			{
-				n = (GameObject)UnityEngine.Object.Instantiate(_audioSettings.gameObject, Vector3.zero, Quaternion.identity);
-				n.name = name;
+				go = (GameObject)UnityEngine.Object.Instantiate(_audioSettings.gameObject, Vector3.zero, Quaternion.identity);
+				go.name = name;
 			}
 			else
 			{
-				n = new GameObject(name);
+				go = new GameObject(name);
 			}
 
-			AudioSource s = n.GetComponent<AudioSource>();
-			if(s == null) s = n.AddComponent<AudioSource>();
+			AudioSource source = go.GetComponent<AudioSource>();
+			if(source == null) source = go.AddComponent<AudioSource>();
 
-			s.clip = _clip;
+			source.clip = _clip;
 			// Volume starts at zero so a new source stays silent until Play sets the volume.
-			s.volume = 0;
-			s.panLevel = _defaultPanLevel;
-			s.priority = _priority;
-			s.Stop();
+			source.volume = 0;
+			source.panLevel = _defaultPanLevel;
+			source.priority = _priority;
+			source.Stop();
 
-			AudioEffect h = n.GetOrAddComponent<AudioEffect>();
-			_handles.Add(h);
+			AudioEffect handle = go.GetOrAddComponent<AudioEffect>();
+			_handles.Add(handle);
 
 			// Pointing _lastIndex at the new entry makes GetNext start its search just after it.
 			_lastIndex = _handles.Count - 1;
-			return h;
+			return handle;
 		}
 
 		AudioEffect GetNext()
@@ -301,19 +301,19 @@ namespace Rapid.Unity
 			int max = _maxNum <= 0 ? count : Mathr.Clamp(count, 1, _maxNum);
 			int i = 0;
 			int j = _lastIndex + 1;
-			AudioEffect h = null;
+			AudioEffect handle = null;
 
 			for(; j != _lastIndex && i < max; ++i, ++j) // make sure we dont get stuck
 			{
 				if(j >= count) j = 0;
-				h = _handles[j];
+				handle = _handles[j];
 
 				// With _overwriteFirstPlayed the next entry is taken even if it is still playing,
 				// which cuts off the oldest sound.
-				if(_overwriteFirstPlayed || h.IsFree)
+				if(_overwriteFirstPlayed || handle.IsFree)
 				{
 					_lastIndex = j;
-					return h;
+					return handle;
 				}
 			}
 

@@ -356,22 +356,22 @@ namespace Rapid.Unity {
         {
             if (sourceMat == null)
                 return null;
-            PhysicMaterialExtended e;
+            PhysicMaterialExtended material;
             // Gives null for a material that was not registered. Without the lookup the list is
             // searched.
             if (_physicMaterialLookup == null)
                 return PhysicMaterials.Find(p => p.Material == sourceMat);
-            _physicMaterialLookup.TryGetValue(sourceMat.GetInstanceID(), out e);
-            return e;
+            _physicMaterialLookup.TryGetValue(sourceMat.GetInstanceID(), out material);
+            return material;
         }
         public static void OnProjectileHit(ref RaycastHit hit, int bulletCode)
         {
             // The collider's shared material picks the surface; surfaces without an extended
             // material produce no hit effect.
-            PhysicMaterialExtended p = Current.FindPhysicMaterialExtended(hit.collider.sharedMaterial);
-            if (p == null)
+            PhysicMaterialExtended material = Current.FindPhysicMaterialExtended(hit.collider.sharedMaterial);
+            if (material == null)
                 return;
-            p.OnProjectileHit(bulletCode, hit.point, Quaternion.FromToRotation(Vector3.up, hit.normal));
+            material.OnProjectileHit(bulletCode, hit.point, Quaternion.FromToRotation(Vector3.up, hit.normal));
         }
         /* These are simply for convenience, saves one line. */
         public static void OnRicochet(int projectileCode, ref RaycastHit hit)
@@ -391,18 +391,18 @@ namespace Rapid.Unity {
         {
             // The resource id is taken to be the prefab name; pools are searched before effects.
             string id = prefab.name;
-            object r = ((IResourceCollection)_resourceDatabase.IPools).TryFindResource(id);
-            if (r != null)
+            object resource = ((IResourceCollection)_resourceDatabase.IPools).TryFindResource(id);
+            if (resource != null)
             {
-                (r as Pool).ApplyChangesToInstances();
+                (resource as Pool).ApplyChangesToInstances();
                 return;
             }
-            r = ((IResourceCollection)_resourceDatabase.IEffects).TryFindResource(id);
-            if (r != null)
+            resource = ((IResourceCollection)_resourceDatabase.IEffects).TryFindResource(id);
+            if (resource != null)
             {
-                IEffectSpawner e = r as IEffectSpawner;
-                for (int i = 0; i < ((ISpawner)e).Instances; i++)
-                    prefab.ApplyChanges(((ISpawner)e).GetInstance(i), true);
+                IEffectSpawner spawner = resource as IEffectSpawner;
+                for (int i = 0; i < ((ISpawner)spawner).Instances; i++)
+                    prefab.ApplyChanges(((ISpawner)spawner).GetInstance(i), true);
                 return;
             }
         }

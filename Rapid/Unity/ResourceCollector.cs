@@ -123,7 +123,7 @@ namespace Rapid.Unity {
                 p.InitializeRecursive(p.Prefab.transform);
                 IEffectSpawner spawner = p.IPooledPrefab as IEffectSpawner;
                 if (spawner != null)
-                    ((ICollection<IEffectSpawner>)_resourceDatabase.IEffects).Add(spawner);
+                    _resourceDatabase.IEffects.Add(spawner);
             }
         }
 		internal void Initialize()
@@ -162,7 +162,7 @@ namespace Rapid.Unity {
                 for (int i = 0; i < collector.SoundCollections.Count; i++)
                 {
                     AudioCollection snd = collector.SoundCollections[i];
-                    ((ICollection<IEffectSpawner>)ResourceDatabase.IEffects).Add(snd);
+                    ResourceDatabase.IEffects.Add(snd);
                 }
             }
 			
@@ -187,7 +187,7 @@ namespace Rapid.Unity {
                     // The prefab name is kept so that id lookups by prefab name find this copy.
                     go.name = prefab.name;
                     go.transform.localPosition = prefab.transform.localPosition;
-                    ((ICollection<IEffectSpawner>)_resourceDatabase.IEffects).Add(go.GetInheritedType<IEffectSpawner>());
+                    _resourceDatabase.IEffects.Add(go.GetInheritedType<IEffectSpawner>());
                 }
             }
             // Must run before the physic materials, which read the projectile lookup.
@@ -209,7 +209,7 @@ namespace Rapid.Unity {
                     // A material without projectile hit effects has no lookup.
                     if (material.ProjectileHitEffects != null)
                         material.InitializeProjectileLookup(ProjectileLookup);
-                    ((ICollection<PhysicMaterialExtended>)ResourceDatabase.IPhysicMaterialsExtended).Add(material);
+                    ResourceDatabase.IPhysicMaterialsExtended.Add(material);
                     if (_usePhysicsMaterialLookup)
                         _physicMaterialLookup.Add(material.Material.GetInstanceID(), material);
                 }
@@ -391,13 +391,13 @@ namespace Rapid.Unity {
         {
             // The resource id is taken to be the prefab name; pools are searched before effects.
             string id = prefab.name;
-            object resource = ((IResourceCollection)_resourceDatabase.IPools).TryFindResource(id);
+            object resource = _resourceDatabase.IPools.TryFindResource(id);
             if (resource != null)
             {
                 (resource as Pool).ApplyChangesToInstances();
                 return;
             }
-            resource = ((IResourceCollection)_resourceDatabase.IEffects).TryFindResource(id);
+            resource = _resourceDatabase.IEffects.TryFindResource(id);
             if (resource != null)
             {
                 IEffectSpawner spawner = resource as IEffectSpawner;

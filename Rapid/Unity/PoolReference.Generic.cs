@@ -116,14 +116,14 @@ namespace Rapid.Unity {
             // Spawn is called before listeners are notified, so listeners see an already spawned
             // object.
             _lastSpawned = PoolHandle.GetObject() as T;
-            ((IPooled)_lastSpawned).Spawn();
+            _lastSpawned.Spawn();
             OnSpawn(_lastSpawned);
             return _lastSpawned;
         }
         public virtual T SpawnGet(Vector3 position)
         {
             _lastSpawned = PoolHandle.GetObject(position) as T;
-            ((IPooled)_lastSpawned).Spawn();
+            _lastSpawned.Spawn();
             OnSpawn(_lastSpawned);
             return _lastSpawned;
         }
@@ -132,8 +132,8 @@ namespace Rapid.Unity {
             // Rotation is set as localRotation after fetching at the position; the pool itself is
             // only given the position.
             _lastSpawned = PoolHandle.GetObject(position) as T;
-            ((IBehaviour)_lastSpawned).transform.localRotation = rotation;
-            ((IPooled)_lastSpawned).Spawn();
+            _lastSpawned.transform.localRotation = rotation;
+            _lastSpawned.Spawn();
             OnSpawn(_lastSpawned);
             return _lastSpawned;
         }
@@ -142,8 +142,8 @@ namespace Rapid.Unity {
             // The object is handed to listeners as soon as Spawn(delay) is called, before the
             // delay has passed.
             _lastSpawned = PoolHandle.GetObject(position) as T;
-            ((IBehaviour)_lastSpawned).transform.localRotation = rotation;
-            ((IPooled)_lastSpawned).Spawn(delay);
+            _lastSpawned.transform.localRotation = rotation;
+            _lastSpawned.Spawn(delay);
             OnSpawn(_lastSpawned);
             return _lastSpawned;
         }

@@ -165,15 +165,15 @@ namespace Rapid.Unity
 
 		void Update()
 		{
-			float sd = RTime.SmoothDelta;
+			float smoothDelta = RTime.SmoothDelta;
 
 			if(EmitEnabled)
 			{
-				float td = RTime.Delta;
+				float delta = RTime.Delta;
 
 				// The timer accumulates rate times delta; at rate 10 and a 0.016 delta it gains
 				// 0.16 per frame, so it emits about every seventh frame.
-				_emitTimer += _emitRate * td;
+				_emitTimer += _emitRate * delta;
 				// At most one batch is emitted per frame, so rates above the frame rate cannot be
 				// reached.
 				if(_emitTimer >= 1.0f)
@@ -184,7 +184,7 @@ namespace Rapid.Unity
 			}
 
 			// Simulation uses the smoothed delta while the emission timer uses the raw delta.
-			Step(sd);
+			Step(smoothDelta);
 		}
 
 		public virtual void ClearParticles()

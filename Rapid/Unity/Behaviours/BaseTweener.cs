@@ -64,12 +64,12 @@ namespace Rapid.Unity.Behaviours
 
 		protected virtual void Update()
 		{
-			float sd = RTime.SmoothDelta;
+			float delta = RTime.SmoothDelta;
 
 			// A zero delta, as when paused, neither advances the tween nor fires OnAnimate.
-			if(sd <= 0.0f) return;
+			if(delta <= 0.0f) return;
 
-			bool done = !Tweener.AdvancePosition(sd);
+			bool done = !Tweener.AdvancePosition(delta);
 			OnAnimate();
 
 			if(done)

@@ -328,67 +328,67 @@ namespace Rapid.Sprites
             float vBorderA = _grid.Borders.yMin * v;
             float vBorderB = _grid.Borders.yMax * v;
 
-            // Inner uv lines: a 64 wide texture with left border 8 and right border 16 gives lA
-            // 0.125 and lB 0.75.
-            float lA = uLeft + uBorderA;
-            float lB = uRight - uBorderB;
+            // Inner uv lines: a 64 wide texture with left border 8 and right border 16 gives
+            // uInnerLeft 0.125 and uInnerRight 0.75.
+            float uInnerLeft = uLeft + uBorderA;
+            float uInnerRight = uRight - uBorderB;
             // If opposite borders sum past the texture size these cross and the center samples
             // reversed.
-            float bA = vBottom + vBorderA;
-            float bB = vTop - vBorderB;
+            float vInnerBottom = vBottom + vBorderA;
+            float vInnerTop = vTop - vBorderB;
 
             // Bottom-left quad.
             _uvs[0] = new Vector2(uLeft, vBottom);
-            _uvs[1] = new Vector2(lA, vBottom);
-            _uvs[2] = new Vector2(uLeft, bA);
-            _uvs[3] = new Vector2(lA, bA);
+            _uvs[1] = new Vector2(uInnerLeft, vBottom);
+            _uvs[2] = new Vector2(uLeft, vInnerBottom);
+            _uvs[3] = new Vector2(uInnerLeft, vInnerBottom);
 
             // Bottom-middle quad.
-            _uvs[4] = new Vector2(lA, vBottom);
-            _uvs[5] = new Vector2(lB, vBottom);
-            _uvs[6] = new Vector2(lA, bA);
-            _uvs[7] = new Vector2(lB, bA);
+            _uvs[4] = new Vector2(uInnerLeft, vBottom);
+            _uvs[5] = new Vector2(uInnerRight, vBottom);
+            _uvs[6] = new Vector2(uInnerLeft, vInnerBottom);
+            _uvs[7] = new Vector2(uInnerRight, vInnerBottom);
 
             // Bottom-right quad.
-            _uvs[8] = new Vector2(lB, vBottom);
+            _uvs[8] = new Vector2(uInnerRight, vBottom);
             _uvs[9] = new Vector2(uRight, vBottom);
-            _uvs[10] = new Vector2(lB, bA);
-            _uvs[11] = new Vector2(uRight, bA);
+            _uvs[10] = new Vector2(uInnerRight, vInnerBottom);
+            _uvs[11] = new Vector2(uRight, vInnerBottom);
 
             // Middle-left quad.
-            _uvs[12] = new Vector2(uLeft, bA);
-            _uvs[13] = new Vector2(lA, bA);
-            _uvs[14] = new Vector2(uLeft, bB);
-            _uvs[15] = new Vector2(lA, bB);
+            _uvs[12] = new Vector2(uLeft, vInnerBottom);
+            _uvs[13] = new Vector2(uInnerLeft, vInnerBottom);
+            _uvs[14] = new Vector2(uLeft, vInnerTop);
+            _uvs[15] = new Vector2(uInnerLeft, vInnerTop);
 
             // Center quad.
-            _uvs[16] = new Vector2(lA, bA);
-            _uvs[17] = new Vector2(lB, bA);
-            _uvs[18] = new Vector2(lA, bB);
-            _uvs[19] = new Vector2(lB, bB);
+            _uvs[16] = new Vector2(uInnerLeft, vInnerBottom);
+            _uvs[17] = new Vector2(uInnerRight, vInnerBottom);
+            _uvs[18] = new Vector2(uInnerLeft, vInnerTop);
+            _uvs[19] = new Vector2(uInnerRight, vInnerTop);
 
             // Middle-right quad.
-            _uvs[20] = new Vector2(lB, bA);
-            _uvs[21] = new Vector2(uRight, bA);
-            _uvs[22] = new Vector2(lB, bB);
-            _uvs[23] = new Vector2(uRight, bB);
+            _uvs[20] = new Vector2(uInnerRight, vInnerBottom);
+            _uvs[21] = new Vector2(uRight, vInnerBottom);
+            _uvs[22] = new Vector2(uInnerRight, vInnerTop);
+            _uvs[23] = new Vector2(uRight, vInnerTop);
 
             // Top-left quad.
-            _uvs[24] = new Vector2(uLeft, bB);
-            _uvs[25] = new Vector2(lA, bB);
+            _uvs[24] = new Vector2(uLeft, vInnerTop);
+            _uvs[25] = new Vector2(uInnerLeft, vInnerTop);
             _uvs[26] = new Vector2(uLeft, vTop);
-            _uvs[27] = new Vector2(lA, vTop);
+            _uvs[27] = new Vector2(uInnerLeft, vTop);
 
             // Top-middle quad.
-            _uvs[28] = new Vector2(lA, bB);
-            _uvs[29] = new Vector2(lB, bB);
-            _uvs[30] = new Vector2(lA, vTop);
-            _uvs[31] = new Vector2(lB, vTop);
+            _uvs[28] = new Vector2(uInnerLeft, vInnerTop);
+            _uvs[29] = new Vector2(uInnerRight, vInnerTop);
+            _uvs[30] = new Vector2(uInnerLeft, vTop);
+            _uvs[31] = new Vector2(uInnerRight, vTop);
 
             // Top-right quad.
-            _uvs[32] = new Vector2(lB, bB);
-            _uvs[33] = new Vector2(uRight, bB);
-            _uvs[34] = new Vector2(lB, vTop);
+            _uvs[32] = new Vector2(uInnerRight, vInnerTop);
+            _uvs[33] = new Vector2(uRight, vInnerTop);
+            _uvs[34] = new Vector2(uInnerRight, vTop);
             _uvs[35] = new Vector2(uRight, vTop);
 
             _mesh.uv = _uvs;
@@ -423,11 +423,11 @@ namespace Rapid.Sprites
 
             if (SpriteDatabase.Current != null)
             {
-                SpriteCameraSetting camera = SpriteDatabase.Current.GetCameraSetting(Layer);
+                SpriteCameraSetting cameraSetting = SpriteDatabase.Current.GetCameraSetting(Layer);
 
-                if (camera != null)
+                if (cameraSetting != null)
                 {
-                    pixelsToUnits = camera.Scale;
+                    pixelsToUnits = cameraSetting.Scale;
                 }
             }
 

@@ -150,8 +150,8 @@ namespace Rapid.Sprites
             Vector2 textureSize = size.Vector();
 
             // Get the scale of the quad's layer.
-            SpriteCameraSetting camera = SpriteDatabase.Current.GetCameraSetting(Layer);
-            _worldScale = camera.Scale;
+            SpriteCameraSetting cameraSetting = SpriteDatabase.Current.GetCameraSetting(Layer);
+            _worldScale = cameraSetting.Scale;
 
             // Calculate texture size in world units.
             _textureToWorld = textureSize * _worldScale;

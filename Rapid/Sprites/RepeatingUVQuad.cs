@@ -74,17 +74,17 @@ namespace Rapid.Sprites
 
         public virtual void InitializeUVs()
         {
-            var r = renderer;
-            if (r == null)
+            var rend = renderer;
+            if (rend == null)
                 return;
 
-            var m = r.sharedMaterial;
-            if (m == null)
+            var material = rend.sharedMaterial;
+            if (material == null)
                 return;
 
-            var t = m.mainTexture as Texture2D;
+            var texture = material.mainTexture as Texture2D;
 
-            if (t == null)
+            if (texture == null)
             {
                 return;
             }
@@ -92,7 +92,7 @@ namespace Rapid.Sprites
             // Either the custom pixel rectangle or the whole texture defines one tile. It is
             // multiplied by the camera scale of the sprite's layer, or by 1 when there is no
             // sprite database.
-            var tileSize = UseCustomPixelRect ? PixelRect.Size() : t.GetSize ().Vector();            
+            var tileSize = UseCustomPixelRect ? PixelRect.Size() : texture.GetSize ().Vector();            
             var scale = (SpriteDatabase.Current == null ? 1 : SpriteDatabase.Current.GetCameraSetting(Layer).Scale);
 
             _textureToWorld = tileSize * scale;

@@ -80,9 +80,9 @@ namespace Rapid.Game
             // } ".
             StringBuilder buffer = new StringBuilder(Id);
             buffer.Append(" { ");
-            foreach (var s in SubEffects)
+            foreach (var subEffect in SubEffects)
             {
-                buffer.Append(s.Id);
+                buffer.Append(subEffect.Id);
             }
             buffer.Append(" } ");
             return buffer.ToString();
@@ -367,9 +367,9 @@ namespace Rapid.Game
             XmlNode node = new XmlNode("MultiEffect");
             XmlNode subEffects = new XmlNode("SubEffects");
             node.Add(subEffects);
-            foreach (var eff in SubEffects)
+            foreach (var subEffect in SubEffects)
             {
-                subEffects.Add(eff.ToXml());
+                subEffects.Add(subEffect.ToXml());
             }
             return node;
         }

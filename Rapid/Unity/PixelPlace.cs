@@ -30,15 +30,15 @@ public class PixelPlace : MonoExtended {
    /// Only x and y are overwritten, and the existing z is kept.
    /// </summary>
    public void UpdatePosition() {
-      Vector2 mpos   = parameters.GetPosition(Layer);
+      Vector2 target   = parameters.GetPosition(Layer);
 
-      Vector3 oldpos = local ? transform.localPosition : transform.position;
-      oldpos.x       = mpos.x;
-      oldpos.y       = mpos.y;
+      Vector3 position = local ? transform.localPosition : transform.position;
+      position.x       = target.x;
+      position.y       = target.y;
       if(local) {
-         transform.localPosition = oldpos;
+         transform.localPosition = position;
       }else{
-         transform.position = oldpos;
+         transform.position = position;
       }
    }
    #endregion

@@ -159,7 +159,7 @@ namespace Rapid.Unity
             if (type == MaterialType) return Materials.TryFind(id) as T;
             // A PhysicMaterial is reached through its extended wrapper; the Unity bool conversion
             // returns null when the wrapper is missing or destroyed.
-            if (type == PhysicMaterialType) { PhysicMaterialExtended e = PhysicMaterialsExtended.TryFind(id); return e ? e.Material as T : null; }
+            if (type == PhysicMaterialType) { PhysicMaterialExtended material = PhysicMaterialsExtended.TryFind(id); return material ? material.Material as T : null; }
             if (type == PhysicMaterialExtendedType) return PhysicMaterialsExtended.TryFind(id) as T;
             if (type.IsRelated(EffectType)) return Effects.TryFind(id) as T;
             if (type == PoolType) return PoolCollector.Current.TryFindPool(id) as T;

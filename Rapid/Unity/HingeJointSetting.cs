@@ -29,16 +29,16 @@ namespace Rapid.Unity
             Flags = node.TryGetAttributeValue("Flags", HingeJointFlags.Default);
 
             // Node with the chain according to the serializer...
-            foreach (XmlNode n in node)
+            foreach (XmlNode child in node)
             {
-                if (n.Name == "Motor")
-                    Motor = UnityXml.LoadJointMotor(n);
+                if (child.Name == "Motor")
+                    Motor = UnityXml.LoadJointMotor(child);
 
-                if (n.Name == "Limits")
-                    Limits = UnityXml.LoadJointLimit(n);
+                if (child.Name == "Limits")
+                    Limits = UnityXml.LoadJointLimit(child);
 
-                if (n.Name == "Spring")
-                    Spring = UnityXml.LoadJointSpring(n);
+                if (child.Name == "Spring")
+                    Spring = UnityXml.LoadJointSpring(child);
             }
         }
     }

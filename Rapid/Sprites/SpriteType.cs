@@ -210,11 +210,11 @@ public sealed class SpriteType : IEnumerable<SpriteAnimation>, IResource
         // Animation names are stored in the sheet qualified by the type name. For a type "Blocks",
         // the entry "Destroy" is looked up as "Blocks.Destroy".
         string prefix = _name + ".";
-        foreach (XmlNode n in node)
+        foreach (XmlNode child in node)
         {
-            if (n.Name == "Animation")
+            if (child.Name == "Animation")
             {
-                string name = prefix + n.GetAttribute("Name").Value;
+                string name = prefix + child.GetAttribute("Name").Value;
                 SpriteAnimation anim = _sheet.FindSpriteAnimation(name);
 
                 // An animation that cannot be found stops the load rather than leaving a gap in
@@ -223,9 +223,9 @@ public sealed class SpriteType : IEnumerable<SpriteAnimation>, IResource
 
                 _animations.Add(anim);
             }
-            else if (n.Name == "Frame")
+            else if (child.Name == "Frame")
             {
-                ReadStaticFrame(n);
+                ReadStaticFrame(child);
             }
         }
     }

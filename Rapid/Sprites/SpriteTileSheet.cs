@@ -199,16 +199,16 @@ public sealed partial class SpriteTileSheet : SpriteSheetBase
                     for (int k = 0; k < group.Count; k++)
                     {
                         XmlNode position = group[k];
-                        Point2 vec = position.GetAttribute("Position").ValuePoint2;
+                        Point2 tile = position.GetAttribute("Position").ValuePoint2;
                         // Frame ids are the column name, then the group name, then the child name,
                         // for example "Solid" + "Foreground" + child.
-                        CreateFrame(frameIndex++, vec, position.TryGetAttributeValue("Solid", false), id+position.Name);
+                        CreateFrame(frameIndex++, tile, position.TryGetAttributeValue("Solid", false), id+position.Name);
                     }
                 }
                 else
                 {   // single vector...
-                    Point2 vec = group.GetAttribute("Position").ValuePoint2;
-                    CreateFrame(frameIndex++, vec, group.TryGetAttributeValue("Solid", false), id);
+                    Point2 tile = group.GetAttribute("Position").ValuePoint2;
+                    CreateFrame(frameIndex++, tile, group.TryGetAttributeValue("Solid", false), id);
                 }
             }
         }

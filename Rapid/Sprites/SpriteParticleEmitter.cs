@@ -139,9 +139,9 @@ namespace Rapid.Sprites
 
             var useSubEmitters = UseSubEmitters;
 
-            // j counts live particles seen so the loop can stop early once all _activeParticles
-            // have been processed.
-            for (int j = 0, i = 0; i < _particles.Count && j < _activeParticles; i++)
+            // aliveCount counts live particles seen so the loop can stop early once all
+            // _activeParticles have been processed.
+            for (int aliveCount = 0, i = 0; i < _particles.Count && aliveCount < _activeParticles; i++)
             {
                 var particle = _particles[i];
                 if (!particle.Active) continue;
@@ -168,7 +168,7 @@ namespace Rapid.Sprites
                     }
                 }
 
-                j++;
+                aliveCount++;
                 var t = particle.CachedTransform;
 
                 if (applyGravity)

@@ -179,10 +179,10 @@ namespace Rapid.Sprites {
             if(source == null) {
                 return;
             }
-            var spr = source as Sprite;
-            if(spr != null) {
-                if(spr.SpriteType != null) {
-                    SetType(spr.SpriteType);
+            var sourceSprite = source as Sprite;
+            if(sourceSprite != null) {
+                if(sourceSprite.SpriteType != null) {
+                    SetType(sourceSprite.SpriteType);
                 }
             }
         }

@@ -74,8 +74,8 @@ namespace Rapid.Unity {
       protected override void Awake() {
          base.Awake();
          // The lifetime baselines, from the emitter's energies.
-         _minEmit           = _emitter.minEnergy;
-         _maxEmit           = _emitter.maxEnergy;
+         _minEnergy         = _emitter.minEnergy;
+         _maxEnergy         = _emitter.maxEnergy;
          _localVelocity     = _emitter.localVelocity.Magnitude();
          _worldVelocity     = _emitter.worldVelocity.Magnitude();
       }
@@ -118,15 +118,15 @@ namespace Rapid.Unity {
          _tempChanged = true;
       }
       public void ScaleLifeTime(float scale) {
-         _emitter.minEnergy = _minEmit * scale;
-         _emitter.maxEnergy = _maxEmit * scale;
+         _emitter.minEnergy = _minEnergy * scale;
+         _emitter.maxEnergy = _maxEnergy * scale;
          _tempChanged = true;
       }
       /// <summary>
       /// Scales the lifetimes so that the longest is the time needed to cover the distance.
       /// </summary>
       public void ScaleLifeTimeByDistance(float distance, bool local) {
-         ScaleLifeTime(CalculateLifeTimeOverDistance(distance, local) / _maxEmit);
+         ScaleLifeTime(CalculateLifeTimeOverDistance(distance, local) / _maxEnergy);
       }
 
 
@@ -147,8 +147,8 @@ namespace Rapid.Unity {
          _emitter.Emit(amount);
          if(_tempChanged) {
             _tempChanged = false;
-            _emitter.minEnergy = _minEmit;
-            _emitter.maxEnergy = _maxEmit;
+            _emitter.minEnergy = _minEnergy;
+            _emitter.maxEnergy = _maxEnergy;
          }
       }
       public void Emit(Vector3 position, int amount) {
@@ -215,8 +215,8 @@ namespace Rapid.Unity {
          _emitter.minEnergy = savedMinEnergy;
       }
 
-      float _minEmit             = 0.0f;
-      float _maxEmit             = 0.0f;
+      float _minEnergy           = 0.0f;
+      float _maxEnergy           = 0.0f;
       float _localVelocity       = 0.0f;
       float _worldVelocity       = 0.0f;
       bool  _tempChanged         = false;

@@ -44,9 +44,9 @@ namespace Rapid.Unity
         private int _lastFetchIndex = -1;
 
         /// <summary>
-        /// The last pool index for choosing sub effects in rotating fashion
+        /// The last effect index for choosing sub effects in rotating fashion
         /// </summary>
-        private int _lastPoolIndex = -1;
+        private int _lastEffectIndex = -1;
 
         /// <summary>
         /// The maximum step distance in world-space that the effect should move before spawning any sub-effects, due to high speeds that would otherwise leave holes in the effects.
@@ -373,13 +373,13 @@ namespace Rapid.Unity
                 // ============================================
 
                 // Increment to next in chain...
-                if (++_lastPoolIndex >= _effects.Count)
-                    _lastPoolIndex = 0;
+                if (++_lastEffectIndex >= _effects.Count)
+                    _lastEffectIndex = 0;
 
-                p.Emitter = _effects[_lastPoolIndex];
+                p.Emitter = _effects[_lastEffectIndex];
                 // The interval uses the same index as the effect, so the interval list must be at
                 // least as long as the effect list.
-                p.Interval = _effectIntervals[_lastPoolIndex];
+                p.Interval = _effectIntervals[_lastEffectIndex];
 
                 // The count rises even when a live particle was taken over, so it can exceed the
                 // real number of live particles.

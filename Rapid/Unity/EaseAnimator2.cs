@@ -501,13 +501,13 @@ namespace Rapid.Unity
             {
 
                 // z scale is read back and kept so only x and y are animated.
-                var s = transform.localScale;
-                var sa = _currentAnimation.GetScale(_percentage);
+                var scale = transform.localScale;
+                var easedScale = _currentAnimation.GetScale(_percentage);
 
-                s.x = sa.x;
-                s.y = sa.y;
+                scale.x = easedScale.x;
+                scale.y = easedScale.y;
 
-                transform.localScale = s;
+                transform.localScale = scale;
             }
         }
 

@@ -375,25 +375,25 @@ namespace Rapid.Unity
             foreach (Component component in gameObject.GetComponents())
             {
                 // So we use its IXmlSerializable interface to return us an XmlNode
-                var c = component as IXmlSerializable;
+                var serializable = component as IXmlSerializable;
 
-                if (c != null)
+                if (serializable != null)
                 {
                     // With allPublic, an extra node from SerializeAllMembers is added before the
                     // component's own node. Both land in Components, and each is later passed to
                     // LoadComponent under its own element name.
                     if (allPublic)
                     {
-                        var cb = component as MonoExtended;
-                        if (cb != null)
+                        var extended = component as MonoExtended;
+                        if (extended != null)
                         {
-                            node.Add(cb.SerializeAllMembers());
+                            node.Add(extended.SerializeAllMembers());
                         }
                     }
 
                     // The node's element name must resolve to a type in LoadComponent, or loading
                     // this object throws.
-                    node.Add(c.ToXml());
+                    node.Add(serializable.ToXml());
                 }
             }
 

@@ -99,10 +99,10 @@ namespace Rapid.Input
         protected virtual void UpdateTime()
         {
             FrameCount = Time.frameCount;
-            var t = DateTime.UtcNow;
+            var now = DateTime.UtcNow;
             var lastTime = TimeSinceStartup;
 
-            TimeSinceStartup = (t - _startupTime).TotalSeconds;
+            TimeSinceStartup = (now - _startupTime).TotalSeconds;
             DeltaTime = (float)(TimeSinceStartup - lastTime);
         }
 

@@ -25,10 +25,10 @@ namespace Rapid.Unity
 
 		public static void Dispose()
 		{
-			var c = Current;
+			var manager = Current;
 			Current = null;
 
-			if(c != null) c.DisposeInstance();
+			if(manager != null) manager.DisposeInstance();
 		}
 
 		public static Camera FindBestCamera(GameObject gameObject)

@@ -191,9 +191,7 @@ namespace Rapid.Unity
                 return new Layer(layerIndex);
             }
 
-            string layerName = a.Value;
-
-            return new Layer(layerName);
+            return new Layer(a.Value);
         }
 
         public static void SetAabb2(

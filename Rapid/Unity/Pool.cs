@@ -337,15 +337,15 @@ namespace Rapid.Unity
             if (_handles == null)
                 _handles = new List<IPooled>(_maxNum <= 0 ? 8 : _maxNum);
 
-            int ct = _handles.Count;
-            int maxProbes = ct;
+            int count = _handles.Count;
+            int maxProbes = count;
             if (_maxNum > 0)
-                maxProbes = Mathr.Clamp(ct, 1, _maxNum);
+                maxProbes = Mathr.Clamp(count, 1, _maxNum);
 
             // CreateObject leaves _lastIndex at Count, one past the last handle. Clamping keeps
             // the wrap-around scan in range.
-            if (_lastIndex > ct)
-                _lastIndex = ct;
+            if (_lastIndex > count)
+                _lastIndex = count;
 
             int probe = 1;
             // Scans for a recyclable handle, starting just after the last one used and wrapping to
@@ -354,10 +354,10 @@ namespace Rapid.Unity
             for (int i = _lastIndex + 1; probe <= maxProbes; probe++, i++)
             {
                 // Loop around
-                if (i >= ct)
+                if (i >= count)
                     i = 0;
 
-                if (i >= ct)
+                if (i >= count)
                     break;
 
                 IPooled handle = _handles[i];
@@ -395,12 +395,12 @@ namespace Rapid.Unity
         }
         public IPooled GetOldest()
         {
-            int ct = _handles.Count;
+            int count = _handles.Count;
 
             // Round-robin step: moves to the handle after the last one handed out, wrapping to 0.
             // There must be at least one handle, or the indexer throws.
             int i = _lastIndex + 1;
-            if (i >= ct)
+            if (i >= count)
                 i = 0;
             _lastIndex = i;
 
